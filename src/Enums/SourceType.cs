@@ -1,0 +1,11 @@
+namespace Calrerel.Stratus.Works.Revit.Enums
+{
+    /// <summary>
+    /// Where data comes from.
+    /// </summary>
+    public enum SourceType
+    {
+        Excel,
+        Revit
+    }
+}
