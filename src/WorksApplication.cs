@@ -130,8 +130,7 @@ namespace Calrerel.Stratus.Works.Revit
             RevitEventHandlers.Register(UIControlledApplication);
 
             LicenseManager = new LicenseManager();
-            if (LicenseManager.CheckApplicationIsLicensed(false))
-                RevitEventHandlers.Register(application);
+            LicenseManager.CheckApplicationIsLicensed(false);
 
             return Result.Succeeded;
         }

@@ -1204,6 +1204,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                             printLine = printLine + bendLine.Rotation.ToString() + "\t\t";
                             printLine += bendLine.Angle.ToString();
                             sw.WriteLine(printLine);
+                            bendProfile = bendProfile + bendLine.Rotation.ToString() + ", ";
                             bendNumber++;
                         }
                         sw.WriteLine("----------------------------------------------------------");

@@ -336,6 +336,7 @@ namespace Calrerel.Stratus.Works.Revit.EventHandlers
             WorksApplication.SettingsViewModel.RevitDependentSettings.AddedElementIdsConduit.Clear();
             WorksApplication.SettingsViewModel.RevitDependentSettings.AddedElementIdsEquipmentAndRooms.Clear();
             WorksApplication.SettingsViewModel.RevitDependentSettings.ModifiedElementIdsConduit.Clear();
+            WorksApplication.SettingsViewModel.RevitDependentSettings.ModifiedElementIdsEquipmentAndRooms.Clear();
         }
 
         /// <summary>

@@ -37,9 +37,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                 trans.Commit();
             }
 
-            // The property is set to null and then dereferenced on the next line, so the reset
-            // depends on the SettingsViewModel getter rebuilding an instance.
-            WorksApplication.SettingsViewModel = null;
+            WorksApplication.SettingsViewModel = new UserInterface.ViewModels.SettingsViewModel();
             WorksApplication.SettingsViewModel.RevitDependentSettings = new RevitDependentSettings(WorksApplication.UIControlledApplication);
 
             return Result.Succeeded;

@@ -22,7 +22,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    internal class CommandConnectKick : IExternalCommand
+    public class CommandConnectKick : IExternalCommand
     {
         /// <summary>
         /// Set on every run, then read by the routing calls that follow.

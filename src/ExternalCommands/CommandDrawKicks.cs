@@ -22,7 +22,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    internal class CommandDrawKicks : IExternalCommand
+    public class CommandDrawKicks : IExternalCommand
     {
         private Document _document;
         private readonly string MessageBoxTitle = ApplicationData.APPNAME;

@@ -23,7 +23,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    internal class CommandDrawOffsets : IExternalCommand
+    public class CommandDrawOffsets : IExternalCommand
     {
         private Document _document;
         private readonly string MessageBoxTitle = ApplicationData.APPNAME;

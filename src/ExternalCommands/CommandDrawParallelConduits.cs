@@ -14,7 +14,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
 	/// </summary>
 	[Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    internal class CommandDrawParallelConduits : IExternalCommand
+    public class CommandDrawParallelConduits : IExternalCommand
     {
         Result IExternalCommand.Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {

@@ -22,7 +22,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    class CommandIdentifyOffsets : IExternalCommand
+    public class CommandIdentifyOffsets : IExternalCommand
     {
         readonly string MessageBoxTitle = ApplicationData.APPNAME;
 

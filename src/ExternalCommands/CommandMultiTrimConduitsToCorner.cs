@@ -21,7 +21,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    class CommandMultiTrimConduitsToCorner : IExternalCommand
+    public class CommandMultiTrimConduitsToCorner : IExternalCommand
     {
         private Autodesk.Revit.DB.Document _document;
         private Autodesk.Revit.Creation.Document _creationDocument;

@@ -19,7 +19,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    class CommandPlaceVerticalConduit : IExternalCommand
+    public class CommandPlaceVerticalConduit : IExternalCommand
     {
         private Document _document;
 

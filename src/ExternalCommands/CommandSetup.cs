@@ -76,7 +76,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
             // kept.
             if (documentDataManager.CurrentDocumentData == null)
             {
-                documentDataManager.SetCurrentDocument(WorksApplication.ActiveRevitDocument);
+                documentDataManager.SetCurrentDocument(WorksApplication.ActiveRevitDocument, true);
             }
 
             try

@@ -24,7 +24,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    internal class CommandSpaceParallelConduits : IExternalCommand
+    public class CommandSpaceParallelConduits : IExternalCommand
     {
         /// <summary>
         /// Settings are reloaded on every run so edits made between runs take effect.

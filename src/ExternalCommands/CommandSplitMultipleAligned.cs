@@ -28,7 +28,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
         {
             // check the license state
             // if it's not licensed - do not allow access
-            if (!LicenseManagement.WorksApplication.LicenseManager.CheckApplicationIsLicensed(true))
+            if (!WorksApplication.LicenseManager.CheckApplicationIsLicensed(true))
             {
                 // Stops before touching the document, so an unlicensed run changes nothing and
                 // sends no analytics.

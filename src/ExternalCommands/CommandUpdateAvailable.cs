@@ -23,7 +23,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
         {
             // check the license state
             // if it's not licensed - do not allow access
-            if (!LicenseManagement.WorksApplication.LicenseManager.CheckApplicationIsLicensed(true))
+            if (!WorksApplication.LicenseManager.CheckApplicationIsLicensed(true))
             {
                 // Even opening the account page needs a confirmed licence, so an unlicensed user
                 // gets Failed here.

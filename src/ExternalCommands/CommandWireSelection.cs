@@ -51,7 +51,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
         private void DoExecute(UIDocument uidoc)
         {
             //Check Licensing
-            if (!LicenseManagement.WorksApplication.LicenseManager.CheckApplicationIsLicensed(true))
+            if (!WorksApplication.LicenseManager.CheckApplicationIsLicensed(true))
             {
                 // Returns before collecting the selection or opening any transaction.
                 return;
@@ -67,7 +67,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
             if (uidoc != null && uidoc.Selection != null)
             {
                 //Check Filters
-                var filter = new ConduitFilter(true, true, LicenseManagement.WorksApplication.SettingsViewModel.GlobalSettings.CategoryFlexPipe);
+                var filter = new ConduitFilter(true, true, WorksApplication.SettingsViewModel.GlobalSettings.CategoryFlexPipe);
                 foreach (ElementId id in uidoc.Selection.GetElementIds())
                 {
                     var e = uidoc.Document.GetElement(id);
@@ -87,7 +87,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                 conduits.AddRange(runs);
 
                 //If flex, add from review
-                if (LicenseManagement.WorksApplication.SettingsViewModel.GlobalSettings.CategoryFlexPipe)
+                if (WorksApplication.SettingsViewModel.GlobalSettings.CategoryFlexPipe)
                 {
                     // Flex parts are added only when the flex category setting is on, matching the
                     // filter built above.

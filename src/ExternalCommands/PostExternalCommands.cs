@@ -17,7 +17,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
         {
             // check the license state
             // if it's not licensed - do not allow access
-            if (!LicenseManagement.WorksApplication.LicenseManager.CheckApplicationIsLicensed(true))
+            if (!WorksApplication.LicenseManager.CheckApplicationIsLicensed(true))
             {
                 // Unlicensed calls return silently; no command is queued.
                 return;
@@ -34,7 +34,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
 
             // PostCommand only queues the command; it runs after control returns to Revit, not
             // inside this call.
-            LicenseManagement.WorksApplication.SettingsViewModel.RevitDependentSettings.RevitUIApplication.PostCommand(cmdId);
+            WorksApplication.SettingsViewModel.RevitDependentSettings.RevitUIApplication.PostCommand(cmdId);
         }
     }
 }

@@ -42,8 +42,7 @@ namespace Calrerel.Stratus.Works.Revit.Services
             foreach (WireRecord wire in _ConduitPullSettings.Wires)
             {
                 sOutput += wire.OutputText();
-                // Only the last wire's text is kept here, while the report gets every wire.
-                _ConduitPullResults.WireData = wire.OutputText();
+                _ConduitPullResults.WireData += wire.OutputText();
             }
             // Results
             _ConduitPullResults.TotalReelResistance = _ConduitPullSettings.TotalReelResistance();

@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Calrerel.Electrical.WPF.Styles.Converters;
+using Calrerel.Stratus.Works.Revit.Converters;
 using Calrerel.Stratus.Works.Revit.Application;
 using Calrerel.Stratus.Works.Revit.Constants;
 using Calrerel.Stratus.Works.Revit.Data;

@@ -241,10 +241,7 @@ namespace Calrerel.Stratus.Works.Shared.Licensing.UI
                     {
                         //--create key for specific product (nested within the vendor key)
                         string productKey = GTPSOFTWARE_REGISTRY_KEY + @"\" + vm.Product.ProductName; //nest product key inside of the vendor key
-                        // OpenSubKey without write access returns a read-only key, so SetValue
-                        // throws for an existing key and the values are not updated; only a newly
-                        // created key takes them.
-                        var productRegKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(productKey);
+                        var productRegKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(productKey, true);
                         if (productRegKey == null)
                         {
                             productRegKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(productKey);

@@ -1,0 +1,12 @@
+namespace Calrerel.Stratus.Works.Shared.Licensing.Web
+{
+    public enum LicenseStatus
+    {
+        None,
+        Valid,
+        Expired,
+        Invalid,
+        FailedToLoadLicenseFile,
+        FailedToValidateWithServer
+    }
+}

@@ -1,0 +1,17 @@
+namespace Calrerel.Stratus.Works.Revit.Interfaces
+{
+    /// <summary>
+    /// A wire group of one type and size; Quantity is the conductor count.
+    /// </summary>
+    public interface IWire
+    {
+        string Database { get; set; }
+        string Gauge { get; set; }
+        string ID { get; set; }
+        string Insulation { get; set; }
+        string Material { get; set; }
+        int Quantity { get; set; }
+        double ReelTension { get; set; }
+        WireType WireType { get; set; }
+    }
+}
