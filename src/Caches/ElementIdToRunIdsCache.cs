@@ -58,7 +58,7 @@ namespace Calrerel.Stratus.Works.Revit.Caches
         /// <summary>
         /// Gets a list of conduit run id's from an element passed in (only Conduit and ConduitFittings are guaranteed to work).
         /// </summary>
-        public static List<ElementId> GetConduitRunIds(Element element)
+        public static List<ElementId> GetConduitRunIds(this Element element)
         {
             try
             {

@@ -1194,28 +1194,28 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                 {
                     var partType = Utilities.GetPartType(ele);
                     double length = 0;
-                    Connector con1 = null;
-                    Connector con2 = null;
+                    Connector connector1 = null;
+                    Connector connector2 = null;
                     if (partType == (int)PartType.Elbow)
                     {
                         length = Utilities.GetElbowLength(ele);
-                        GetConnectors(ele, out con1, out con2);
+                        GetConnectors(ele, out connector1, out connector2);
                     }
                     else
                     {
-                        GetConnectors(ele, out con1, out con2);
-                        if (con1 != null && con2 != null)
+                        GetConnectors(ele, out connector1, out connector2);
+                        if (connector1 != null && connector2 != null)
                         {
-                            length = con1.Origin.DistanceTo(con2.Origin);
+                            length = connector1.Origin.DistanceTo(connector2.Origin);
                         }
                     }
 
-                    var prevAdjust = con1?.Origin;
+                    var prevAdjust = connector1?.Origin;
 
                     // The connector farther from primaryPoint is the far side of the fitting, so
                     // the walk moves on from there and away from where the run was entered.
-                    if (con1?.Origin.DistanceTo(primaryPoint) > con2?.Origin.DistanceTo(primaryPoint))
-                        prevAdjust = con2.Origin;
+                    if (connector1?.Origin.DistanceTo(primaryPoint) > connector2?.Origin.DistanceTo(primaryPoint))
+                        prevAdjust = connector2.Origin;
 
                     var elements = GetNextElements(doc, ele, prevAdjust);
                     // GetNextElements can return an empty list when nothing is connected beyond

@@ -51,7 +51,7 @@ namespace Calrerel.Stratus.Works.Revit.Converters
                         }
                     }
 
-                    Geometry geometry = ClipBorderHelper.CalculateRoundRectangle(new Rect(0.0, 0.0, width, height), borderThickness, cornerRadius); //Calculates geometry
+                    System.Windows.Media.Geometry geometry = ClipBorderHelper.CalculateRoundRectangle(new Rect(0.0, 0.0, width, height), borderThickness, cornerRadius); //Calculates geometry
                     // A frozen geometry cannot be changed afterwards and can be shared across
                     // threads, so callers must not try to modify it.
                     geometry.Freeze(); //Allows for Frozen optimization

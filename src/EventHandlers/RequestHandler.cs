@@ -8,11 +8,9 @@ using Calrerel.Stratus.Works.Revit.Controllers;
 using Calrerel.Stratus.Works.Revit.Managers;
 using Calrerel.Stratus.Works.Revit.Services;
 using Calrerel.Stratus.Works.Revit.Helpers;
-using Calrerel.Stratus.Works.Revit.Views.Dialog;
 using Calrerel.Stratus.Works.Revit.Models;
 using Calrerel.Stratus.Works.Revit.Application;
 using static Calrerel.Stratus.Works.Revit.Helpers.Utilities;
-using Calrerel.Electrical.Common.Models.EventArguments;
 using Calrerel.Stratus.Works.Revit.Logging;
 
 

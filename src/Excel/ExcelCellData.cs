@@ -169,7 +169,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
         /// Returns null for a null cell or a reference lacking a row or column part. A cell without
         /// a CellValue is still returned, with Data null.
         /// </summary>
-        internal static ExcelCellData CreateFromCell(string worksheetName, Cell cell, SharedStringManager sharedStringManager)
+        internal static ExcelCellData CreateFromCell(string worksheetName, DocumentFormat.OpenXml.Spreadsheet.Cell cell, SharedStringManager sharedStringManager)
         {
             if (cell != null && TryParseCellReference(cell, out uint rowIndex, out string columnAlpha))
             {
@@ -251,7 +251,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
         /// <returns>
         ///   <c>true</c> if parsed; otherwise <c>false</c>.
         /// </returns>
-        internal static bool TryParseCellReference(Cell cell, out uint rowIndex, out string columnAlpha)
+        internal static bool TryParseCellReference(DocumentFormat.OpenXml.Spreadsheet.Cell cell, out uint rowIndex, out string columnAlpha)
         {
             // On failure the outputs stay at 0 and empty.
             rowIndex = 0;

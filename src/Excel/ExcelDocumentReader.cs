@@ -69,7 +69,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                                 // A maxRowCount of 0 means no limit. Rows are counted as stored in
                                 // the file, and rows with no cells are not stored, so the counter
                                 // follows stored rows rather than sheet row numbers.
-                                for (Row row = sheetData.GetFirstChild<Row>(); row != null && (maxRowCount == 0 || rowCounter <= maxRowCount); row = row.NextSibling<Row>(), rowCounter++)
+                                for (DocumentFormat.OpenXml.Spreadsheet.Row row = sheetData.GetFirstChild<DocumentFormat.OpenXml.Spreadsheet.Row>(); row != null && (maxRowCount == 0 || rowCounter <= maxRowCount); row = row.NextSibling<DocumentFormat.OpenXml.Spreadsheet.Row>(), rowCounter++)
                                 {
                                     var rowDataResult = ExtractExcelData(worksheetName, row, sharedStringManager);
                                     if (rowDataResult != null)
@@ -89,10 +89,10 @@ namespace Calrerel.Stratus.Works.Revit.Excel
         /// Each cell in the row is read in file order, and cells for which CreateFromCell returns
         /// null are skipped.
         /// </summary>
-        private List<ExcelCellData> ExtractExcelData(string worksheetName, Row row, SharedStringManager sharedStringManager)
+        private List<ExcelCellData> ExtractExcelData(string worksheetName, DocumentFormat.OpenXml.Spreadsheet.Row row, SharedStringManager sharedStringManager)
         {
             var rowCellList = new List<ExcelCellData>();
-            for( Cell cell = row.GetFirstChild<Cell>();  cell != null; cell = cell.NextSibling<Cell>())
+            for( DocumentFormat.OpenXml.Spreadsheet.Cell cell = row.GetFirstChild<DocumentFormat.OpenXml.Spreadsheet.Cell>();  cell != null; cell = cell.NextSibling<DocumentFormat.OpenXml.Spreadsheet.Cell>())
             {
                 var rowCellData = ExcelCellData.CreateFromCell(worksheetName, cell, sharedStringManager);
                 if( rowCellData != null) rowCellList.Add(rowCellData); 

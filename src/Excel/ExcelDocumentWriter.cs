@@ -7,7 +7,8 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using Calrerel.Stratus.Works.Revit.Logging;
 using BooleanValue = DocumentFormat.OpenXml.BooleanValue;
 using StringValue = DocumentFormat.OpenXml.StringValue;
-using Row = DocumentFormat.OpenXml.Spreadsheet.Row;
+using OpenXmlRow = DocumentFormat.OpenXml.Spreadsheet.Row;
+using OpenXmlCell = DocumentFormat.OpenXml.Spreadsheet.Cell;
 
 namespace Calrerel.Stratus.Works.Revit.Excel
 {
@@ -98,7 +99,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                 {
                     // No row exists. Find the first row with data (i.e. not the row with the headings)
                     // and use that as a template row to create a new row
-                    Row firstNonEmptyRow = FindRow(sheetData, x => x.RowIndex.Value > 2);
+                    OpenXmlRow firstNonEmptyRow = FindRow(sheetData, x => x.RowIndex.Value > 2);
                     if ( firstNonEmptyRow == null )
                     {
                         firstNonEmptyRow = FindRow(sheetData, x => x.RowIndex.Value > 1);
@@ -225,14 +226,14 @@ namespace Calrerel.Stratus.Works.Revit.Excel
             }
         }
 
-        private Row CloneRow( Row row, uint rowIndex )
+        private OpenXmlRow CloneRow( OpenXmlRow row, uint rowIndex )
         {
             // Captured before RowIndex is changed; used to rewrite each cell reference.
             string oldRowIndex = row.RowIndex;
-            var newRow = (Row)row.Clone();
+            var newRow = (OpenXmlRow)row.Clone();
             newRow.RowIndex = rowIndex;
 
-            for ( var cell = newRow.GetFirstChild<Cell>(); cell != null; cell = cell.NextSibling<Cell>())
+            for ( var cell = newRow.GetFirstChild<OpenXmlCell>(); cell != null; cell = cell.NextSibling<OpenXmlCell>())
             {
                 if ( cell.CellReference != null )
                 {
@@ -252,7 +253,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
             return newRow;
         }
 
-        private void UpdateRow( Row row, IEnumerable<ExcelCellData> rowData, SharedStringManager sharedStringManager )
+        private void UpdateRow( OpenXmlRow row, IEnumerable<ExcelCellData> rowData, SharedStringManager sharedStringManager )
         {
             // Items without a column letter have no target cell and are skipped.
             foreach ( var item in rowData.Where(x => !string.IsNullOrEmpty(x.ColumnAlpha)) )
@@ -266,7 +267,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                 else
                 {
                     // Cell doesn't exist. Create one and insert into corrrect place in the row
-                    Cell newCell = new Cell
+                    OpenXmlCell newCell = new OpenXmlCell
                     {
                         CellReference = item.CellReference
                     };
@@ -278,9 +279,9 @@ namespace Calrerel.Stratus.Works.Revit.Excel
             }
         }
 
-        private Cell FindCell( Row row, Func<Cell, bool> predicate )
+        private OpenXmlCell FindCell( OpenXmlRow row, Func<OpenXmlCell, bool> predicate )
         {
-            for ( var cell = row.GetFirstChild<Cell>(); cell != null; cell = cell.NextSibling<Cell>() )
+            for ( var cell = row.GetFirstChild<OpenXmlCell>(); cell != null; cell = cell.NextSibling<OpenXmlCell>() )
             {
                 if ( predicate( cell ) )
                 {
@@ -291,9 +292,9 @@ namespace Calrerel.Stratus.Works.Revit.Excel
             return null;
         }
 
-        private Row FindRow( SheetData sheet, Func<Row, bool> predicate )
+        private OpenXmlRow FindRow( SheetData sheet, Func<OpenXmlRow, bool> predicate )
         {
-            for ( var row = sheet.GetFirstChild<Row>(); row != null; row = row.NextSibling<Row>() )
+            for ( var row = sheet.GetFirstChild<OpenXmlRow>(); row != null; row = row.NextSibling<OpenXmlRow>() )
             {
                 if ( predicate( row ) )
                 {
@@ -305,11 +306,11 @@ namespace Calrerel.Stratus.Works.Revit.Excel
         }
 
 
-        private void InsertNewCell( Row row, Cell newCell )
+        private void InsertNewCell( OpenXmlRow row, OpenXmlCell newCell )
         {
             var newColumnNumber = GetColumnNumber(newCell);
 
-            for ( var cell = row.GetFirstChild<Cell>(); cell != null; cell = cell.NextSibling<Cell>() )
+            for ( var cell = row.GetFirstChild<OpenXmlCell>(); cell != null; cell = cell.NextSibling<OpenXmlCell>() )
             {
                 // Pattern: Want to insert the new cell before the first cell in the row that has an index
                 // greater than the new cell's index
@@ -323,7 +324,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
 
                 // Flip-side of the coin. If there's a new cell and we don't find one that's bigger,
                 // that means the new cell goes at the end of the row
-                var nextCell = cell.NextSibling<Cell>();
+                var nextCell = cell.NextSibling<OpenXmlCell>();
                 if ( nextCell != null && GetColumnNumber( nextCell ) > newColumnNumber )
                 {
                     row.InsertBefore(newCell, nextCell);
@@ -343,13 +344,13 @@ namespace Calrerel.Stratus.Works.Revit.Excel
         /// Rows must stay ordered by RowIndex inside SheetData; the new row goes before the first
         /// row with a larger index, or at the end.
         /// </summary>
-        private void InsertNewRow( SheetData sheetData, Row newRow)
+        private void InsertNewRow( SheetData sheetData, OpenXmlRow newRow)
         {
             // Pattern: Want to insert the new row before the first row in the sheet that has an index
             // greater than the new row's index
             uint newRowIndex = newRow.RowIndex.Value;
 
-            for ( var row = sheetData.GetFirstChild<Row>(); row != null; row = row.NextSibling<Row>() )
+            for ( var row = sheetData.GetFirstChild<OpenXmlRow>(); row != null; row = row.NextSibling<OpenXmlRow>() )
             {
                 if ( row.RowIndex.Value > newRowIndex )
                 {
@@ -360,7 +361,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                 
                 // Flip-side of the coin. If there's a new row and we don't find one that's bigger,
                 // that means the new row goes at the end of the sheet
-                var nextRow = row.NextSibling<Row>();
+                var nextRow = row.NextSibling<OpenXmlRow>();
                 if ( nextRow != null && nextRow.RowIndex.Value > newRowIndex)
                 {
                     sheetData.InsertBefore(newRow, nextRow);
@@ -380,7 +381,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
         /// Returns -1 when the reference cannot be parsed, which places such cells before any valid
         /// column.
         /// </summary>
-        private int GetColumnNumber( Cell cell )
+        private int GetColumnNumber( OpenXmlCell cell )
         {
             uint rowNumber;
             string columnAlpha;
@@ -392,7 +393,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
             return -1;
         }
 
-        private static void SetCellValue( Cell cell, ExcelCellData item, SharedStringManager sharedStringManager )
+        private static void SetCellValue( OpenXmlCell cell, ExcelCellData item, SharedStringManager sharedStringManager )
         {
             // Formula cells keep their formula and cached value; the item's data is ignored for
             // them.

@@ -1,11 +1,5 @@
-using SpreadsheetGear;
 using System.Xml;
 using System.Xml.Serialization;
-using Microsoft.Office.Interop.Excel;
-using WorkSheet = Microsoft.Office.Interop.Excel.Worksheet;
-using DocumentFormat.Tools.Managers;
-using DocumentFormat.Tools.Formatting;
-using DocumentFormat.Tools.Converters;
 using DocumentFormat.OpenXml.Spreadsheet;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml;

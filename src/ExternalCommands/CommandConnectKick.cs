@@ -92,12 +92,12 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
 
             List<Element> elemList = ConduitSelectionHelper.GetElementList(this._document, selectedIds);
 
-            List<ConduitSet> conduitSets = ConduitSelectionHelper.GetConduitSets(elemList);
-            List<ConduitEndPointSet> endPoints = ConduitSelectionHelper.GetEndPointLists(conduitSets);
+            List<List<Element>> conduitSets = ConduitSelectionHelper.GetConduitSets(elemList);
+            List<Dictionary<Element, Connector>> endPoints = ConduitSelectionHelper.GetEndPointLists(conduitSets);
 
             // Only the closest pair of end point sets gets connected; other selected sets are left
             // as they are.
-            ConduitEndPointSet bestPair = ConduitRoutingHelper.CompareConnectorSetsAndReturnClosest(endPoints);
+            List<Dictionary<Element, Connector>> bestPair = ConduitRoutingHelper.CompareConnectorSetsAndReturnClosest(endPoints);
 
             ConduitRoutingHelper.GetConnectorsFromPointSet(bestPair, out Dictionary<Element, Element> genConduitData, out Dictionary<Connector, Connector> placedConnectors);
 

@@ -100,10 +100,10 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
             {
                 List<Element> elemList = ConduitSelectionHelper.GetElementList(this._document, selectedIds);
 
-                List<ConduitSet> conduitSets = ConduitSelectionHelper.GetConduitSets(elemList);
-                List<ConduitEndPointSet> endPoints = ConduitSelectionHelper.GetEndPointLists(conduitSets);
+                List<List<Element>> conduitSets = ConduitSelectionHelper.GetConduitSets(elemList);
+                List<Dictionary<Element, Connector>> endPoints = ConduitSelectionHelper.GetEndPointLists(conduitSets);
 
-                ConduitEndPointSet bestPair = ConduitRoutingHelper.CompareConnectorSetsAndReturnClosest(endPoints);
+                List<Dictionary<Element, Connector>> bestPair = ConduitRoutingHelper.CompareConnectorSetsAndReturnClosest(endPoints);
 
                 ConduitRoutingHelper.GetConnectorsFromPointSet(bestPair, out Dictionary<Element, Element> conduitData, out Dictionary<Connector, Connector> placedConnectors);
 

@@ -8,9 +8,7 @@ using Autodesk.Revit.DB.Electrical;
 using System.Windows;
 using Autodesk.Revit.UI.Selection;
 using Calrerel.Stratus.Works.Revit.Helpers;
-using Calrerel.Stratus.Works.Revit.Utilities;
 using Calrerel.Stratus.Works.Revit.DocumentManager;
-using Calrerel.Stratus.Works.Revit.OffsetTools;
 using Newtonsoft.Json;
 using Calrerel.Stratus.Works.Revit.Constants;
 

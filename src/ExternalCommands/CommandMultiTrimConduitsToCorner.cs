@@ -61,11 +61,11 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
 
             // The selection is turned into elements, then grouped into conduit sets, then reduced
             // to end point lists. Each step takes the one before as its input.
-            List<ConduitSet> endPointList = ConduitSelectionHelper.GetEndPointLists(
+            List<Dictionary<Element, Connector>> endPointList = ConduitSelectionHelper.GetEndPointLists(
                                             ConduitSelectionHelper.GetConduitSets(
                                             ConduitSelectionHelper.GetElementList(_document, elList)));
 
-            List<Connector> closestPoints = ConduitRoutingHelper.CompareConnectorSetsAndReturnClosest(endPointList);
+            List<Dictionary<Element, Connector>> closestPoints = ConduitRoutingHelper.CompareConnectorSetsAndReturnClosest(endPointList);
 
             Dictionary<Element, Element> ElToExtendCon_Table;
             Dictionary<Connector, Connector> ConnectorExtendConMap;

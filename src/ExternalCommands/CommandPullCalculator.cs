@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using UI = Autodesk.Revit.UI;
 using Calrerel.Stratus.Works.Revit.Filters;
 using Autodesk.Revit.UI.Selection;
-using Calrerel.Stratus.Works.Revit.Exporters;
 using Calrerel.Stratus.Works.Revit.Constants;
 
 namespace Calrerel.Stratus.Works.Revit.ExternalCommands

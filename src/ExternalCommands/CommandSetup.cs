@@ -86,7 +86,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                 ExtractPanelExportTemplates();
                 MethodResult<string> result = Utilities.GetProjectStandard(WorksApplication.ActiveRevitDocument);
                 // On a failed lookup the saved project standard keeps its previous value.
-                if (result.Status == MethodStatus.Success)
+                if (result.Status == Enums.MethodResultStatus.Success)
                 {
                     //save project standard
                     WorksApplication.SettingsViewModel.GlobalSettings.ProjStandard = result.Value;

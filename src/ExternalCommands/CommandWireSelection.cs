@@ -5,12 +5,10 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Calrerel.Stratus.Works.Revit.Application;
 using Calrerel.Stratus.Works.Revit.Constants;
-using Calrerel.Stratus.Works.Revit.ExtensibleStorage.Entities;
 using Calrerel.Stratus.Works.Revit.Filters;
 using Calrerel.Stratus.Works.Revit.Helpers;
 using Calrerel.Stratus.Works.Revit.ParameterDefinitions;
 using Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull;
-using Calrerel.Stratus.Works.Revit.Views;
 
 namespace Calrerel.Stratus.Works.Revit.ExternalCommands
 {

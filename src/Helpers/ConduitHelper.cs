@@ -114,7 +114,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                     conduitTransactionsMade = true;
                     using (var trans = new Transaction(document, "Stratus Works Change Conduit to Display Fitting Lines"))
                     {
-                        var failureHandlingOptions = Application.WorkSharingFailuresPreprocessor.ApplyToTransaction(trans);
+                        var failureHandlingOptions = WorkSharingFailuresPreprocessor.ApplyToTransaction(trans);
                         trans.Start();
                         foreach (var runId in conduitRunIdsList)
                         {
@@ -244,7 +244,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                 {
                     using (var trans = new Transaction(document, "Stratus Works Fix Conduit Run After Change Type"))
                     {
-                        var failureHandlingOptions = Application.WorkSharingFailuresPreprocessor.ApplyToTransaction(trans);
+                        var failureHandlingOptions = WorkSharingFailuresPreprocessor.ApplyToTransaction(trans);
                         trans.Start();
                         var newElements = new List<Element>();
                         newElements.AddRange(ReplaceConduits(document, conduitToAdd, failureHandlingOptions));
@@ -305,7 +305,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             return conduitTransactionsMade;
         }
 
-        private static List<Element> ReplaceConduits(Document document, List<Element> conduitsToReplace, Application.WorkSharingFailuresPreprocessor workSharingFailuresPreprocessor)
+        private static List<Element> ReplaceConduits(Document document, List<Element> conduitsToReplace, WorkSharingFailuresPreprocessor workSharingFailuresPreprocessor)
         {
             var newConduits = new List<Element>();
             var conduitsReplaced = new List<Element>();
@@ -355,7 +355,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             return newConduits;
         }
 
-        private static List<Element> ReplaceConduitFittings(Document document, List<Element> conduitFittingsToReplace, Application.WorkSharingFailuresPreprocessor workSharingFailuresPreprocessor)
+        private static List<Element> ReplaceConduitFittings(Document document, List<Element> conduitFittingsToReplace, WorkSharingFailuresPreprocessor workSharingFailuresPreprocessor)
         {
             var newConduitFittings = new List<Element>();
             var conduitFittingsReplaced = new List<Element>();
@@ -590,7 +590,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             }
         }
 
-        public static void CloneParametersFromSavedElements(Element toElement, Application.WorkSharingFailuresPreprocessor workSharingFailuresPreprocessor)
+        public static void CloneParametersFromSavedElements(Element toElement, WorkSharingFailuresPreprocessor workSharingFailuresPreprocessor)
         {
             // Saved data is matched by position: the nearest entry within 0.25 feet of the element
             // is used.

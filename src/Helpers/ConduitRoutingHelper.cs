@@ -1,15 +1,10 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI.Selection;
-using Calrerel.Electrical.WPF.Styles;
 using Calrerel.Stratus.Works.Revit.Application;
 using Calrerel.Stratus.Works.Revit.DocumentManager;
 using Calrerel.Stratus.Works.Revit.Extensions;
 using Calrerel.Stratus.Works.Revit.Models;
-using Calrerel.Stratus.Works.Revit.Schedules.Common;
-using Calrerel.Stratus.Works.Revit.Selection;
-using Calrerel.Stratus.Works.Revit.SignalR;
-using Calrerel.Stratus.Works.Revit.SignalR.Models;
 using Syncfusion.UI.Xaml.Grid;
 using System;
 using System.Collections.Generic;

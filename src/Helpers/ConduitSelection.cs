@@ -1,13 +1,11 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
-using Calrerel.Electrical.WPF.Styles.Windows;
 using log4net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using UtilityClasses;
 
 namespace Calrerel.Stratus.Works.Revit.Helpers
 {

@@ -164,7 +164,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             return volume;
         }
 
-        public static Line CreateLineBounded(XYZ startPt, XYZ endPt, bool returnNullIfLengthLessThanTolerance = false)
+        public static Line CreateLineBounded(this XYZ startPt, XYZ endPt, bool returnNullIfLengthLessThanTolerance = false)
         {
             if (startPt.DistanceTo(endPt) > LengthTolerance) //create line or arc
             {

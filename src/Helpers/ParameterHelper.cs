@@ -579,7 +579,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         /// on to other parameters with the same name; it returns null when none of them is on the
         /// wanted side.
         /// </summary>
-        public static Parameter LookupParameter(Element element, string parameterName, bool wantProjectParameter)
+        public static Parameter LookupParameter(this Element element, string parameterName, bool wantProjectParameter)
         {
             var param = LookupParameter(element, parameterName);
             if (param != null)
@@ -619,13 +619,13 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             return isProjectParam;
         }
 
-        public static Parameter LookupParameterAssert(Element element, string parameterName)
+        public static Parameter LookupParameterAssert(this Element element, string parameterName)
         {
             var result = LookupParameter(element, parameterName);
             return result;
         }
 
-        public static Parameter LookupParameterAssert(Element element, string parameterName, bool wantProjectParameter)
+        public static Parameter LookupParameterAssert(this Element element, string parameterName, bool wantProjectParameter)
         {
             var result = LookupParameter(element, parameterName, wantProjectParameter);
             return result;
@@ -688,7 +688,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         /// default of 4 gives up to 6 attempts in all, and a failure on the last one is lost
         /// without any report.
         /// </summary>
-        public static void SetParameterValueWithRetry(Parameter parameter, string value, int numberOfRetries = 4)
+        public static void SetParameterValueWithRetry(this Parameter parameter, string value, int numberOfRetries = 4)
         {
             int count = 0;
             while (true)
@@ -713,17 +713,17 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         /// The value goes through text in the current culture and is parsed back, so precision can
         /// be lost; for example 0.1+0.2 round-trips as 0.3.
         /// </summary>
-        public static void SetParameterValueWithRetry(Parameter parameter, double value, int numberOfRetries = 4)
+        public static void SetParameterValueWithRetry(this Parameter parameter, double value, int numberOfRetries = 4)
         {
             SetParameterValueWithRetry(parameter, value.ToString(), numberOfRetries);
         }
 
-        public static void SetParameterValueWithRetry(Parameter parameter, int value, int numberOfRetries = 4)
+        public static void SetParameterValueWithRetry(this Parameter parameter, int value, int numberOfRetries = 4)
         {
             SetParameterValueWithRetry(parameter, value.ToString(), numberOfRetries);
         }
 
-        public static void SetParameterValueWithRetry(Parameter parameter, ElementId value, int numberOfRetries = 4)
+        public static void SetParameterValueWithRetry(this Parameter parameter, ElementId value, int numberOfRetries = 4)
         {
             SetParameterValueWithRetry(parameter, value.IntegerValue.ToString(), numberOfRetries);
         }

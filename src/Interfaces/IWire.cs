@@ -10,8 +10,8 @@ namespace Calrerel.Stratus.Works.Revit.Interfaces
         string ID { get; set; }
         string Insulation { get; set; }
         string Material { get; set; }
-        int Quantity { get; set; }
-        double ReelTension { get; set; }
+        int Quantity { get; }
+        double ReelTension { get; }
         WireType WireType { get; set; }
     }
 }

@@ -45,13 +45,11 @@ namespace Calrerel.Stratus.Works.Revit.Managers
 
         public bool HasLegacyParameters()
         {
-            // One collector serves every rule; WherePasses narrows the same collector, so after
-            // the first name no element can match any later name unless it carries that first name
-            // too.
-            FilteredElementCollector collector = new FilteredElementCollector(_document);
-
             foreach (string legacyParameterName in _legacyParameterNameMap.Values)
             {
+                // A fresh collector per name: WherePasses narrows the collector it is called on,
+                // so a shared one would only find later names on elements that carry the first.
+                FilteredElementCollector collector = new FilteredElementCollector(_document);
                 SharedParameterApplicableRule rule = new SharedParameterApplicableRule(legacyParameterName);
                 ElementParameterFilter filter = new ElementParameterFilter(rule);
 

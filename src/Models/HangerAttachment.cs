@@ -722,7 +722,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 {
                     foreach (IConnectable connectable in ConnectablesByTierDict[tierId])
                     {
-                        ((ConnectableBase)connectable).RemoveAttachment(UniqueId, removeConnectableFromTag: false);
+                        ((ConnectableBase)connectable).RemoveAttachment(UniqueId, isRemoveConnectableFromAttachment: false);
                     }
                 }
             }
@@ -746,7 +746,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 {
                     if (isRemoveAttachmentFromConnectable && connectable is ConnectableBase)
                     {
-                        (connectable as ConnectableBase).RemoveAttachment(UniqueId, removeConnectableFromTag: false);
+                        (connectable as ConnectableBase).RemoveAttachment(UniqueId, isRemoveConnectableFromAttachment: false);
                     }
 
                     ConnectablesByTierDict[tierId].Remove(connectable);

@@ -232,7 +232,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
             var bracketComponent = _deviceSettingsVM.GetDeviceComponent(bracketName);
             var bracketElement = FamilyHelper.GetFamilyType(_document, BuiltInCategory.OST_ElectricalFixtures, "Bracket", bracketComponent.FamilyTypeName);
             int bracketId = bracketElement.Id.IntegerValue;
-            FamilyHelper.SetParameterValueWithRetry(bracketParameter, bracketId);
+            ParameterHelper.SetParameterValueWithRetry(bracketParameter, bracketId);
 
             // Iterate over the dictionary
             foreach (var bracket in bracketPositionDictionary)
@@ -270,7 +270,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 //Type Comments
                 Parameter typeCommentsParameter = ParameterHelper.LookupParameterAssert(receptacleSymbol, "Type Comments", false);
                 // Type Comments is set to the family name, not the part name.
-                ParameterHelper.SetParameterValueWithRetry(typeCommentsParameter, deviceComponent.Family, ParameterDataType.Text);
+                ParameterHelper.SetParameterValueWithRetry(typeCommentsParameter, deviceComponent.Family);
 
                 //Manufacturer
                 Parameter? manufacturerParameter = ParameterHelper.LookupParameter(receptacleSymbol, "Manufacturer", false);
@@ -278,7 +278,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 {
                     if (deviceComponent.Sheet != null && deviceComponent.Sheet.Catalog != null)
                     {
-                        ParameterHelper.SetParameterValueWithRetry(manufacturerParameter, deviceComponent.Sheet.Catalog.Name, ParameterDataType.Text);
+                        ParameterHelper.SetParameterValueWithRetry(manufacturerParameter, deviceComponent.Sheet.Catalog.Name);
                     }
                 }
 
@@ -286,7 +286,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 Parameter? costParameter = ParameterHelper.LookupParameter(receptacleSymbol, "Cost", false);
                 if (costParameter != null)
                 {
-                    ParameterHelper.SetParameterValueWithRetry(costParameter, deviceComponent.Cost, ParameterDataType.Text);
+                    ParameterHelper.SetParameterValueWithRetry(costParameter, deviceComponent.Cost);
                 }
 
                 // Unlike the Manufacturer step, this reads Sheet.Catalog without a null check.
@@ -313,7 +313,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
 
                         if (getParameter is not null && !getParameter.IsReadOnly)
                         {
-                            ParameterHelper.SetParameterValueWithRetry(getParameter, parameter.Value.ToString(), ParameterDataType.Text);
+                            ParameterHelper.SetParameterValueWithRetry(getParameter, parameter.Value.ToString());
 
                         }
                     }
@@ -340,21 +340,21 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 // component's own family must carry that name.
                 var boxElement = FamilyHelper.GetFamilyType(_document, BuiltInCategory.OST_ElectricalFixtures, "Back Box", boxComponent.FamilyTypeName);
                 int boxId = boxElement.Id.IntegerValue;
-                FamilyHelper.SetParameterValueWithRetry(boxParameter, boxId);
+                ParameterHelper.SetParameterValueWithRetry(boxParameter, boxId);
                 //Extension Ring/ Mud Ring Set up
                 if (!string.IsNullOrEmpty(bracketPositionData.Value.ExtensionRingName))
                 {
                     var extensionRingComponent = _deviceSettingsVM.GetDeviceComponent(bracketPositionData.Value.ExtensionRingName);
                     var extensionRingElement = FamilyHelper.GetFamilyType(_document, BuiltInCategory.OST_ElectricalFixtures, "Extension Ring", extensionRingComponent.FamilyTypeName);
                     int extensionRingId = extensionRingElement.Id.IntegerValue;
-                    FamilyHelper.SetParameterValueWithRetry(extensionRingParameter, extensionRingId);
+                    ParameterHelper.SetParameterValueWithRetry(extensionRingParameter, extensionRingId);
 
                 }
                 else
                 {
                     var extensionRingBlankElement = FamilyHelper.GetFamilyType(_document, BuiltInCategory.OST_ElectricalFixtures, "Blank", "Device Blank");
                     int extensionBlankId = extensionRingBlankElement.Id.IntegerValue;
-                    FamilyHelper.SetParameterValueWithRetry(extensionRingParameter, extensionBlankId);
+                    ParameterHelper.SetParameterValueWithRetry(extensionRingParameter, extensionBlankId);
                 }
 
                 if (!string.IsNullOrEmpty(bracketPositionData.Value.MudRingName))
@@ -362,13 +362,13 @@ namespace Calrerel.Stratus.Works.Revit.Models
                     var mudRingComponent = _deviceSettingsVM.GetDeviceComponent(bracketPositionData.Value.MudRingName);
                     var mudRingElement = FamilyHelper.GetFamilyType(_document, BuiltInCategory.OST_ElectricalFixtures, "Mud Ring", mudRingComponent.FamilyTypeName);
                     int mudRingId = mudRingElement.Id.IntegerValue;
-                    FamilyHelper.SetParameterValueWithRetry(mudRingParameter, mudRingId);
+                    ParameterHelper.SetParameterValueWithRetry(mudRingParameter, mudRingId);
                 }
                 else
                 {
                     var mudRingBlankElement = FamilyHelper.GetFamilyType(_document, BuiltInCategory.OST_ElectricalFixtures, "Blank", "Device Blank");
                     int mudRingBlankId = mudRingBlankElement.Id.IntegerValue;
-                    FamilyHelper.SetParameterValueWithRetry(mudRingParameter, mudRingBlankId);
+                    ParameterHelper.SetParameterValueWithRetry(mudRingParameter, mudRingBlankId);
                 }
 
             }
@@ -376,12 +376,12 @@ namespace Calrerel.Stratus.Works.Revit.Models
             {
                 var boxBlankElement = FamilyHelper.GetFamilyType(_document, BuiltInCategory.OST_ElectricalFixtures, "Blank", "Device Blank");
                 int boxblankId = boxBlankElement.Id.IntegerValue;
-                FamilyHelper.SetParameterValueWithRetry(boxParameter, boxblankId);
+                ParameterHelper.SetParameterValueWithRetry(boxParameter, boxblankId);
 
                 //Extension Ring/ Mud Ring Set up
-                FamilyHelper.SetParameterValueWithRetry(extensionRingParameter, boxblankId);
+                ParameterHelper.SetParameterValueWithRetry(extensionRingParameter, boxblankId);
 
-                FamilyHelper.SetParameterValueWithRetry(mudRingParameter, boxblankId);
+                ParameterHelper.SetParameterValueWithRetry(mudRingParameter, boxblankId);
             }
         }
 
@@ -467,19 +467,19 @@ namespace Calrerel.Stratus.Works.Revit.Models
             int id = blankReceptacleElement.Id.IntegerValue;
             if (devicePositionData.Value.DeviceName == "None")
             {
-                FamilyHelper.SetParameterValueWithRetry(devicePositionParameter, id);
+                ParameterHelper.SetParameterValueWithRetry(devicePositionParameter, id);
             }
             else
             {
                 var receptacleComponent = _deviceSettingsVM.GetDeviceComponent(devicePositionData.Value.DeviceName);
                 var receptacleElement = FamilyHelper.GetFamilyType(_document, BuiltInCategory.OST_ElectricalFixtures, "Receptacle", receptacleComponent.FamilyTypeName);
                 int receptacleId = receptacleElement.Id.IntegerValue;
-                FamilyHelper.SetParameterValueWithRetry(devicePositionParameter, receptacleId);
+                ParameterHelper.SetParameterValueWithRetry(devicePositionParameter, receptacleId);
             }
 
             if (devicePositionData.Value.CoverName == "None")
             {
-                FamilyHelper.SetParameterValueWithRetry(coverPositionParameter, id);
+                ParameterHelper.SetParameterValueWithRetry(coverPositionParameter, id);
 
             }
             else
@@ -487,7 +487,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 var coverComponent = _deviceSettingsVM.GetDeviceComponent(devicePositionData.Value.CoverName);
                 var coverElement = FamilyHelper.GetFamilyType(_document, BuiltInCategory.OST_ElectricalFixtures, "Cover", coverComponent.FamilyTypeName);
                 int coverId = coverElement.Id.IntegerValue;
-                FamilyHelper.SetParameterValueWithRetry(coverPositionParameter, coverId);
+                ParameterHelper.SetParameterValueWithRetry(coverPositionParameter, coverId);
             }
         }
 

@@ -5,7 +5,6 @@ using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using Calrerel.Stratus.Works.Revit.Application;
 using Calrerel.Stratus.Works.Revit.Constants;
-using Calrerel.Stratus.Works.Revit.Data.ParameterDefinitions;
 using Calrerel.Stratus.Works.Revit.Enums;
 using Calrerel.Stratus.Works.Revit.EventHandlers;
 using Calrerel.Stratus.Works.Revit.Helpers;

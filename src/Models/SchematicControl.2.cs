@@ -2,28 +2,24 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI.Selection;
 using Calrerel.Common.UI;
-using Calrerel.Stratus.Electrical;
 using Calrerel.Stratus.Works.Revit.Application;
 using Calrerel.Stratus.Works.Revit.Base;
 using Calrerel.Stratus.Works.Revit.Caches;
 using Calrerel.Stratus.Works.Revit.Constants;
 using Calrerel.Stratus.Works.Revit.Extensions;
-using Calrerel.Stratus.Works.Revit.Forms;
 using Calrerel.Stratus.Works.Revit.Helpers;
 using Calrerel.Stratus.Works.Revit.Interfaces;
-using Calrerel.Stratus.Works.Revit.Models.Settings;
 using Calrerel.Stratus.Works.Revit.ParameterDefinitions;
 using Calrerel.Stratus.Works.Revit.Schedules.Feeder;
-using Calrerel.Stratus.Works.Revit.UserInterface.Schedules.Feeder.Dialogs;
 using Calrerel.Stratus.Works.Revit.UserInterface.ViewModels;
 using Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull;
-using Calrerel.Stratus.Works.Revit.Utilities;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
+using Wire = Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull.Wire;
 
 namespace Calrerel.Stratus.Works.Revit.Models
 {

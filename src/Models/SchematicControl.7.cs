@@ -11,9 +11,7 @@ using Calrerel.Stratus.Works.Revit.Helpers;
 using Calrerel.Stratus.Works.Revit.Interfaces;
 using Calrerel.Stratus.Works.Revit.Logging;
 using Calrerel.Stratus.Works.Revit.Schedules.Feeder;
-using Calrerel.Stratus.Works.Revit.Schedules.Feeder.Models;
 using Calrerel.Stratus.Works.Revit.UserInterface.Views;
-using Calrerel.Stratus.Works.Revit.Utilities;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxImage = System.Windows.MessageBoxImage;
@@ -115,7 +113,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
 						var element = _document.GetElement(modifiedId);
 						if (element != null)
 						{
-							foreach (EquipmentNode node in _project.AllEquipmentNodes.Values.Where(x => x.SourceInformation.Any(y => y.UniqueId == element.UniqueId)))
+							foreach (EquipmentNode node in _project.AllEquipmentNodes.Values.Where(x => x.SourceInformation.Any(y => y.UniqueIds.Contains(element.UniqueId))))
 							{
 								AddUniqueElementIds(parameterUpdateElements, GetConnectionElementIds(node));
 							}
@@ -229,7 +227,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
 					// first pass.
 					if (WorksApplication.SettingsViewModel.LocalSettings.AutomaticSchematicNodeDetection)
 					{
-						foreach (Connection connection in connections.Where(x => x.IsDisconnect))
+						foreach (Connection connection in connections.Where(x => x.Added == false))
 						{
 							UpdateEquipmentConnectorFromRevitSystemGraph(
 								connection.Element,
@@ -552,7 +550,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
 					SourceInformationNode excelSourceInformation = null;
 					foreach (var si in node.SourceInformation)
 					{
-						if (si.SourceType == ProjectSourceType.Excel)
+						if (si.SourceType == Enums.SourceType.Excel)
 						{
 							excelSourceInformation = si as SourceInformationNode;
 							if (excelSourceInformation != null)

@@ -14,7 +14,6 @@ using Calrerel.Stratus.Works.Revit.Geometry;
 using Calrerel.Stratus.Works.Revit.Helpers;
 using Calrerel.Stratus.Works.Revit.Interfaces;
 using Calrerel.Stratus.Works.Revit.Models;
-using Calrerel.Stratus.Works.Revit.Models.Electrical;
 using Calrerel.Stratus.Works.Revit.ParameterDefinitions;
 using Calrerel.Stratus.Works.Revit.Results;
 using Calrerel.Stratus.Works.Revit.Schedules.Feeder;

@@ -27,7 +27,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
             {
                 // A plain conduit (no fitting) may leave "Conduit Length" unmapped; every other
                 // mapping needs a parameter for it to count as valid.
-                if (this.System == SystemType.Conduit && this.Fitting == FittingType.None)
+                if (this.System == SystemType.Conduit && this.Fitting == FittingType.Straight)
                 {
                     return !this.ParameterMappings.Where(x => !x.Field.Equals("Conduit Length"))
                         .Any(m => string.IsNullOrEmpty(m.Parameter));

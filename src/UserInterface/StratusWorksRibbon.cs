@@ -157,6 +157,12 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface
                                                                                typeof(ExternalCommands.CommandSchematicExportConduitLengths).FullName);
             pullDownButton.AddPushButton(pbdCommandExportConduitLengths);
 
+            PushButtonData pbdCommandExportPanelSchedules = new PushButtonData("btnCommandExportPanelSchedules",
+                                                                               ApplicationData.APPNAME + " Export Panel Schedules",
+                                                                               AssemblyPath,
+                                                                               typeof(ExternalCommands.CommandExportPanelSchedules).FullName);
+            pullDownButton.AddPushButton(pbdCommandExportPanelSchedules);
+
             PushButtonData pbdCommandClearParameterValues = new PushButtonData("btnCommandClearParameterValues",
                                                                                ApplicationData.APPNAME + " Clear Parameter Values",
                                                                                AssemblyPath,

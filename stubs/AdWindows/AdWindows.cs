@@ -9,10 +9,7 @@ using System.Windows.Media;
 namespace Autodesk.Private.Windows
 {
     /// <summary>Where an item sits inside a ribbon item group.</summary>
-    public enum RibbonItemGroupLocation
-    {
-        None
-    }
+    public enum RibbonItemGroupLocation { None }
 }
 
 namespace Autodesk.Windows
@@ -20,19 +17,11 @@ namespace Autodesk.Windows
     using Autodesk.Private.Windows;
 
     /// <summary>Size of a ribbon item.</summary>
-    public enum RibbonItemSize
-    {
-        Standard,
-        Large
-    }
+    public enum RibbonItemSize { Standard, Large }
 
     /// <summary>How a ribbon item may shrink or grow.</summary>
     [Flags]
-    public enum RibbonItemResizeStyles
-    {
-        None = 0,
-        ResizeWidth = 1
-    }
+    public enum RibbonItemResizeStyles { None = 0, ResizeWidth = 1 }
 
     /// <summary>Entry point to the host's ribbon.</summary>
     public static class ComponentManager
@@ -74,9 +63,7 @@ namespace Autodesk.Windows
     }
 
     /// <summary>The items of a panel source.</summary>
-    public class RibbonItemCollection : Collection<RibbonItem>
-    {
-    }
+    public class RibbonItemCollection : Collection<RibbonItem> { }
 
     /// <summary>Base of every ribbon item.</summary>
     public class RibbonItem
@@ -113,10 +100,7 @@ namespace Autodesk.Windows
     /// <summary>Data of ComponentManager.UIElementActivated.</summary>
     public class UIElementActivatedEventArgs : EventArgs
     {
-        public UIElementActivatedEventArgs(RibbonItem item)
-        {
-            Item = item;
-        }
+        public UIElementActivatedEventArgs(RibbonItem item) { Item = item; }
 
         /// <summary>The activated item; may be null.</summary>
         public RibbonItem Item { get; }

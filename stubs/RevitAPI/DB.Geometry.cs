@@ -108,6 +108,9 @@ namespace Autodesk.Revit.DB
             return t;
         }
 
+        /// <summary>This transform applied after <paramref name="right"/>.</summary>
+        public Transform Multiply(Transform right) => new Transform(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
+
         internal static Transform CreateTranslation(XYZ v) => new Transform(v, XYZ.BasisX, XYZ.UnitY, XYZ.BasisZ);
     }
 
@@ -216,7 +219,7 @@ namespace Autodesk.Revit.DB
     public abstract class Curve : GeometryObject
     {
         internal double StartParameter, EndParameter;
-        public bool IsBound { get; internal set; } = true;
+        internal bool IsBound { get; set; } = true;
 
         internal abstract XYZ Evaluate(double t);
         internal abstract double ClosestParameter(XYZ p);
@@ -270,7 +273,7 @@ namespace Autodesk.Revit.DB
         {
             if (this is Line l) { yield return l; yield break; }
             IList<XYZ> pts = Tessellate();
-            for (int i = 1; i < pts.Count; i++) yield return Line.CreateBound(pts[i - 1], pts[i]);
+            for (int i = 1; i < pts.Count; i++) yield return Line.Segment(pts[i - 1], pts[i]);
         }
     }
 
@@ -288,9 +291,11 @@ namespace Autodesk.Revit.DB
         public static Line CreateBound(XYZ endpoint1, XYZ endpoint2)
         {
             double length = endpoint1.DistanceTo(endpoint2);
-            if (length < 1e-6) throw new ArgumentsInconsistentException("Curve length is too small for Revit's tolerance.");
+            if (length < 0.00256026455729167) throw new ArgumentException("Curve length is too small for Revit's tolerance.");
             return new Line(endpoint1, endpoint2 - endpoint1, length, true);
         }
+
+        internal static Line Segment(XYZ a, XYZ b) => new Line(a, b - a, a.DistanceTo(b), true);
 
         public static Line CreateUnbound(XYZ origin, XYZ direction) => new Line(origin, direction, 1, false);
 
@@ -353,7 +358,7 @@ namespace Autodesk.Revit.DB
         {
             XYZ a = pointOnArc - end0, b = end1 - end0;
             XYZ n = a.CrossProduct(b);
-            if (n.GetLength() < 1e-9) throw new ArgumentsInconsistentException("The points are collinear.");
+            if (n.GetLength() < 1e-9) throw new ArgumentException("The points are collinear.");
             // Circumcentre of the triangle end0, pointOnArc, end1.
             XYZ center = end0 + (b.CrossProduct(n) * a.DotProduct(a) + n.CrossProduct(a) * b.DotProduct(b)) / (2 * n.DotProduct(n));
             XYZ normal = n.Normalize();

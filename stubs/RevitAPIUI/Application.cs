@@ -10,12 +10,7 @@ using Autodesk.Revit.UI.Events;
 namespace Autodesk.Revit.UI
 {
     /// <summary>Outcome of an external command or application call.</summary>
-    public enum Result
-    {
-        Failed = -1,
-        Succeeded = 0,
-        Cancelled = 1
-    }
+    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
 
     /// <summary>A command Revit runs from a ribbon button.</summary>
     public interface IExternalCommand
@@ -33,10 +28,7 @@ namespace Autodesk.Revit.UI
     /// <summary>What Revit hands an external command.</summary>
     public class ExternalCommandData
     {
-        public ExternalCommandData(UIApplication application)
-        {
-            Application = application;
-        }
+        public ExternalCommandData(UIApplication application) { Application = application; }
 
         public UIApplication Application { get; }
     }
@@ -52,12 +44,10 @@ namespace Autodesk.Revit.UI
 
         private readonly List<RevitCommandId> _postedCommands = new List<RevitCommandId>();
 
-        public UIApplication(Autodesk.Revit.ApplicationServices.Application application)
-        {
-            Application = application;
-        }
+        private readonly Autodesk.Revit.ApplicationServices.Application _application;
 
-        public Autodesk.Revit.ApplicationServices.Application Application { get; }
+        public UIApplication(Autodesk.Revit.ApplicationServices.Application application) { _application = application; }
+
 
         /// <summary>The document shown in the active window; null when none is open.</summary>
         public UIDocument ActiveUIDocument
@@ -66,15 +56,15 @@ namespace Autodesk.Revit.UI
             {
                 lock (ActiveDocuments)
                 {
-                    return Application != null && ActiveDocuments.TryGetValue(Application, out UIDocument uiDocument) ? uiDocument : null;
+                    return _application != null && ActiveDocuments.TryGetValue(_application, out UIDocument uiDocument) ? uiDocument : null;
                 }
             }
             set
             {
                 lock (ActiveDocuments)
                 {
-                    if (value == null) ActiveDocuments.Remove(Application);
-                    else ActiveDocuments[Application] = value;
+                    if (value == null) ActiveDocuments.Remove(_application);
+                    else ActiveDocuments[_application] = value;
                 }
             }
         }
@@ -132,24 +122,29 @@ namespace Autodesk.Revit.UI
             _shownElements.AddRange(elementIds);
         }
 
-        /// <summary>Nothing is drawn, so there is nothing to redraw.</summary>
-        public void RefreshActiveView()
+        /// <summary>
+        /// Places one instance of the symbol at each point queued on Selection.PendingPoints, then
+        /// ends as the user's Esc does, with OperationCanceledException.
+        /// </summary>
+        public void PromptForFamilyInstancePlacement(FamilySymbol familySymbol)
         {
+            if (familySymbol == null) throw new ArgumentNullException(nameof(familySymbol));
+            while (Selection.PendingPoints.Count > 0)
+                Document.Create.NewFamilyInstance(Selection.PendingPoints.Dequeue(), familySymbol, null, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+            throw new Autodesk.Revit.Exceptions.OperationCanceledException("The user ended the placement.");
         }
 
         /// <summary>Nothing is drawn, so there is nothing to redraw.</summary>
-        public void UpdateAllOpenViews()
-        {
-        }
+        public void RefreshActiveView() { }
+
+        /// <summary>Nothing is drawn, so there is nothing to redraw.</summary>
+        public void UpdateAllOpenViews() { }
     }
 
     /// <summary>A view window; it keeps its last zoom.</summary>
     public class UIView
     {
-        public UIView(ElementId viewId)
-        {
-            ViewId = viewId;
-        }
+        public UIView(ElementId viewId) { ViewId = viewId; }
 
         public ElementId ViewId { get; }
 
@@ -226,10 +221,7 @@ namespace Autodesk.Revit.UI
     /// <summary>A Revit command, named as in the journal or by an add-in command's id.</summary>
     public class RevitCommandId
     {
-        private RevitCommandId(string name)
-        {
-            Name = name;
-        }
+        private RevitCommandId(string name) { Name = name; }
 
         public string Name { get; }
 
@@ -247,10 +239,7 @@ namespace Autodesk.Revit.UI
     /// <summary>Hooks an add-in onto a built-in command.</summary>
     public class AddInCommandBinding
     {
-        internal AddInCommandBinding(RevitCommandId revitCommandId)
-        {
-            RevitCommandId = revitCommandId;
-        }
+        internal AddInCommandBinding(RevitCommandId revitCommandId) { RevitCommandId = revitCommandId; }
 
         public RevitCommandId RevitCommandId { get; }
 
@@ -258,10 +247,7 @@ namespace Autodesk.Revit.UI
     }
 
     /// <summary>Outcome of ExternalEvent.Raise.</summary>
-    public enum ExternalEventRequest
-    {
-        Accepted
-    }
+    public enum ExternalEventRequest { Accepted }
 
     /// <summary>Work a modeless window hands back to Revit.</summary>
     public interface IExternalEventHandler
@@ -275,10 +261,7 @@ namespace Autodesk.Revit.UI
     {
         private readonly IExternalEventHandler _handler;
 
-        private ExternalEvent(IExternalEventHandler handler)
-        {
-            _handler = handler;
-        }
+        private ExternalEvent(IExternalEventHandler handler) { _handler = handler; }
 
         /// <summary>True once raised, until Revit calls the handler.</summary>
         public bool IsPending { get; private set; }

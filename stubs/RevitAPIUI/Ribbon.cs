@@ -11,10 +11,7 @@ namespace Autodesk.Revit.UI
 {
     #region Ribbon
     /// <summary>Kind of target of a contextual help link.</summary>
-    public enum ContextualHelpType
-    {
-        Url
-    }
+    public enum ContextualHelpType { Url }
 
     /// <summary>The help (F1) target of a ribbon item.</summary>
     public class ContextualHelp
@@ -46,10 +43,7 @@ namespace Autodesk.Revit.UI
     {
         private readonly string _text;
 
-        protected ButtonData(string name, string text) : base(name)
-        {
-            _text = text;
-        }
+        protected ButtonData(string name, string text) : base(name) { _text = text; }
     }
 
     /// <summary>A button that runs an IExternalCommand class of an assembly.</summary>
@@ -68,17 +62,13 @@ namespace Autodesk.Revit.UI
     /// <summary>A button that drops down a list of push buttons.</summary>
     public class PulldownButtonData : ButtonData
     {
-        public PulldownButtonData(string name, string text) : base(name, text)
-        {
-        }
+        public PulldownButtonData(string name, string text) : base(name, text) { }
     }
 
     /// <summary>A pulldown whose top shows the last used push button.</summary>
     public class SplitButtonData : PulldownButtonData
     {
-        public SplitButtonData(string name, string text) : base(name, text)
-        {
-        }
+        public SplitButtonData(string name, string text) : base(name, text) { }
     }
 
     /// <summary>An item placed on a panel.</summary>
@@ -87,10 +77,7 @@ namespace Autodesk.Revit.UI
         private readonly RibbonItemData _data;
         private ContextualHelp _contextualHelp;
 
-        protected RibbonItem(RibbonItemData data)
-        {
-            _data = data;
-        }
+        protected RibbonItem(RibbonItemData data) { _data = data; }
 
         internal string Name => _data.Name;
         public string ToolTip { get; set; }
@@ -104,9 +91,7 @@ namespace Autodesk.Revit.UI
     /// <summary>A button on a panel.</summary>
     public abstract class RibbonButton : RibbonItem
     {
-        protected RibbonButton(ButtonData data) : base(data)
-        {
-        }
+        protected RibbonButton(ButtonData data) : base(data) { }
 
         public ImageSource Image { get; set; }
         public ImageSource LargeImage { get; set; }
@@ -114,18 +99,14 @@ namespace Autodesk.Revit.UI
 
     public class PushButton : RibbonButton
     {
-        internal PushButton(PushButtonData data) : base(data)
-        {
-        }
+        internal PushButton(PushButtonData data) : base(data) { }
     }
 
     public class PulldownButton : RibbonButton
     {
         private readonly List<PushButton> _items = new List<PushButton>();
 
-        internal PulldownButton(PulldownButtonData data) : base(data)
-        {
-        }
+        internal PulldownButton(PulldownButtonData data) : base(data) { }
 
         public PushButton AddPushButton(PushButtonData buttonData)
         {
@@ -139,9 +120,7 @@ namespace Autodesk.Revit.UI
 
     public class SplitButton : PulldownButton
     {
-        internal SplitButton(SplitButtonData data) : base(data)
-        {
-        }
+        internal SplitButton(SplitButtonData data) : base(data) { }
     }
 
     /// <summary>A panel of an add-in's ribbon tab.</summary>
@@ -185,21 +164,12 @@ namespace Autodesk.Revit.UI
 
     #region Dockable panes
     /// <summary>Where a dockable pane sits.</summary>
-    public enum DockPosition
-    {
-        Tabbed,
-        Floating,
-        Left,
-        Right
-    }
+    public enum DockPosition { Tabbed, Floating, Left, Right }
 
     /// <summary>Identifies a dockable pane by a GUID.</summary>
     public class DockablePaneId
     {
-        public DockablePaneId(Guid value)
-        {
-            Guid = value;
-        }
+        public DockablePaneId(Guid value) { Guid = value; }
 
         public Guid Guid { get; }
 
@@ -286,18 +256,9 @@ namespace Autodesk.Revit.UI
     #endregion
 
     #region Task dialog
-    public enum TaskDialogCommandLinkId
-    {
-        CommandLink1 = 1001,
-        CommandLink2 = 1002
-    }
+    public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002 }
 
-    public enum TaskDialogResult
-    {
-        Close = 8,
-        CommandLink1 = 1001,
-        CommandLink2 = 1002
-    }
+    public enum TaskDialogResult { Close = 8, CommandLink1 = 1001, CommandLink2 = 1002 }
 
     /// <summary>Revit's message dialog. Here it writes its text to the console and is closed.</summary>
     public class TaskDialog
@@ -306,10 +267,7 @@ namespace Autodesk.Revit.UI
 
         private readonly string _title;
 
-        public TaskDialog(string title)
-        {
-            _title = title;
-        }
+        public TaskDialog(string title) { _title = title; }
 
         public string MainContent { get; set; }
 

@@ -10,10 +10,7 @@ using Autodesk.Revit.DB.Events;
 namespace Autodesk.Revit.UI.Selection
 {
     /// <summary>What a pick may select.</summary>
-    public enum ObjectType
-    {
-        Element = 1
-    }
+    public enum ObjectType { Element = 1 }
 
     /// <summary>Decides which elements and references a pick accepts.</summary>
     public interface ISelectionFilter
@@ -28,10 +25,7 @@ namespace Autodesk.Revit.UI.Selection
         private readonly UIDocument _uiDocument;
         private readonly List<ElementId> _elementIds = new List<ElementId>();
 
-        internal Selection(UIDocument uiDocument)
-        {
-            _uiDocument = uiDocument;
-        }
+        internal Selection(UIDocument uiDocument) { _uiDocument = uiDocument; }
 
         /// <summary>References the "user" will pick, in order. PickObjects takes all of them.</summary>
         public Queue<Reference> PendingReferences { get; } = new Queue<Reference>();
@@ -96,9 +90,7 @@ namespace Autodesk.Revit.UI.Selection
 namespace Autodesk.Revit.UI.Events
 {
     /// <summary>Raised when Revit is idle.</summary>
-    public class IdlingEventArgs : RevitAPIEventArgs
-    {
-    }
+    public class IdlingEventArgs : RevitAPIEventArgs { }
 
     /// <summary>Raised after a view became active.</summary>
     public class ViewActivatedEventArgs : RevitAPIEventArgs
@@ -114,7 +106,5 @@ namespace Autodesk.Revit.UI.Events
     }
 
     /// <summary>Raised before a bound command runs.</summary>
-    public class BeforeExecutedEventArgs : RevitAPIEventArgs
-    {
-    }
+    public class BeforeExecutedEventArgs : RevitAPIEventArgs { }
 }

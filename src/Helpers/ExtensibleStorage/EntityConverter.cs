@@ -54,7 +54,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers.ExtensibleStorage
                     Type itemType = propertyType.GetGenericArguments()[0];
                     if (IsRevitEntity(itemType))
                     {
-                        value = ((IEnumerable)value).Cast<IRevitEntity>().Select(Convert).ToList();
+                        value = ((IEnumerable)value).Cast<IRevitEntity>().Select(e => Convert(e)).ToList();
                         itemType = typeof(Entity);
                     }
                     SetListWrapper.MakeGenericMethod(itemType).Invoke(null, new[] { entity, field, value });

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using Calrerel.Stratus.Works.Revit.Excel;
 using Calrerel.Stratus.Works.Revit.Logging;
 using Calrerel.Stratus.Works.Revit.Models;
-using Calrerel.Stratus.Works.Revit.Progress;
 
 namespace Calrerel.Stratus.Works.Revit.Schedules.Feeder
 {

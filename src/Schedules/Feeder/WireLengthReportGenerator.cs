@@ -32,7 +32,7 @@ namespace Calrerel.Stratus.Works.Revit.Schedules.Feeder
                 runCounter++;
                 List<WireLengthReportItem> equipmentConnectorReportItems = new List<WireLengthReportItem>();
 
-                foreach (var feederInfo in equipmentConnector.RevitSourceInformation)
+                foreach (var feederInfo in equipmentConnector.RevitSourceInformation.OfType<SourceInformationConnector>())
                 {
                     // fromName and toName stay the raw names for the wire makeup lookup, while
                     // fromId and toId may become junction box element ids for matching.

@@ -20,14 +20,14 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.ViewModels
             GlobalSettings = new GlobalSettings();
             // Needs WorksApplication.UIControlledApplication to be set before this view model is
             // built.
-            RevitDependentSettings = new RevitDependentSettings(Application.WorksApplication.UIControlledApplication);
+            RevitDependentSettings = new RevitDependentSettings(WorksApplication.UIControlledApplication);
             LocalSettings = new LocalSettings();
 
             MethodResult<LocalSettings> result = LocalSettingsExtension.Load(LocalSettings, LocalFilePaths.WorksLocalSettingsFile);
 
             // On any other status the freshly built defaults are kept, so a missing or unreadable
             // file never leaves LocalSettings null.
-            if (result.Status == Enums.SuccessLevelType.Success)
+            if (result.Status == Enums.MethodResultStatus.Success)
             {
                 LocalSettings = result.Value;
             }

@@ -1,7 +1,6 @@
 using Calrerel.Stratus.Works.Revit.Application;
 using Calrerel.Stratus.Works.Revit.EventArguments;
 using Calrerel.Stratus.Works.Revit.Models;
-using Calrerel.Stratus.Works.Revit.UserInterface.Controls;
 using Syncfusion.UI.Xaml.Diagram;
 using Syncfusion.UI.Xaml.Diagram.Controls;
 using Syncfusion.UI.Xaml.Diagram.Layout;

@@ -376,7 +376,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
             var devicePositionNumber = button.Name.Replace("boxPosition1Button", "").Replace("boxPosition2Button", "");
 
             DeviceSelector deviceSelectorDialog = new DeviceSelector(devicePositionNumber, button.Content.ToString());
-            deviceSelectorDialog.SetOwnerToApplicationWindow();
+            WindowOwnerHelper.SetOwnerToApplicationWindow(deviceSelectorDialog);
             deviceSelectorDialog.ShowDialog();
 
             // Only a non-empty DeviceID counts as a completed pick. Closing the selector any other
@@ -530,7 +530,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
         {
             CatalogDialog catalogDialog = new CatalogDialog();
 
-            catalogDialog.SetOwnerToApplicationWindow();
+            WindowOwnerHelper.SetOwnerToApplicationWindow(catalogDialog);
 
             catalogDialog.ShowDialog();
         }

@@ -1,4 +1,3 @@
-using Calrerel.Common;
 using Calrerel.Stratus.Works.Revit.Models;
 using System.Windows;
 

@@ -1,6 +1,4 @@
 using Autodesk.Revit.UI;
-using Calrerel.Common;
-using Calrerel.Stratus.Works.Revit.DAO.Services;
 using Calrerel.Stratus.Works.Revit.Helpers;
 using System;
 using System.Collections;

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Calrerel.Stratus.Works.Helpers;
 using Calrerel.Stratus.Works.Revit.Models;
 using System;
 using System.Windows.Data;

@@ -2,7 +2,6 @@ using Autodesk.Revit.DB;
 using Calrerel.Common.UI;
 using Calrerel.Stratus.Works.Revit.Application;
 using Calrerel.Stratus.Works.Revit.Constants;
-using Calrerel.Stratus.Works.Revit.DAO.Enum;
 using Calrerel.Stratus.Works.Revit.Data;
 using Calrerel.Stratus.Works.Revit.Extensions;
 using Calrerel.Stratus.Works.Revit.Helpers;

@@ -156,7 +156,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull
 
                 // Passing changedPartIds limits the graphs to the changed parts. Null returns
                 // every system graph in the document.
-                List<Calrerel.Stratus.Works.Revit.Models.SystemGraph> systemGraphs = Calrerel.Stratus.Works.Revit.Helpers.SystemGraphHelper.GetSystemGraphs(_document, Calrerel.Stratus.Works.Revit.Application.LogManager.Logger, new Calrerel.Stratus.Works.Revit.Models.SystemGraphConfiguration(null, null, null, null, new Calrerel.Stratus.Works.Revit.Models.WireWorksConduitConnectableFactory(Calrerel.Stratus.Works.Revit.Helpers.ConduitHelper.Instance)), changedPartIds);
+                List<Calrerel.Stratus.Works.Revit.Models.SystemGraph> systemGraphs = Calrerel.Stratus.Works.Revit.Helpers.SystemGraphHelper.GetSystemGraphs(_document, Calrerel.Stratus.Works.Revit.Application.LogManager.Logger, new Calrerel.Stratus.Works.Revit.Models.SystemGraphConfiguration(null, null, null, null, new Calrerel.Stratus.Works.Revit.Models.WireWorksConduitConnectableFactory(Calrerel.Stratus.Works.Revit.Helpers.ConduitHelper.Instance, null, false)), changedPartIds);
 
                 // The progress dialog is shown only for full updates, so document-change updates
                 // stay silent.

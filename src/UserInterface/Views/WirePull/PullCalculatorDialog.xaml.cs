@@ -10,7 +10,6 @@ using Calrerel.Stratus.Works.Revit.Enums;
 using Calrerel.Stratus.Works.Revit.Helpers;
 using Calrerel.Stratus.Works.Revit.Models;
 using Calrerel.Stratus.Works.Revit.Reporting;
-using Calrerel.Stratus.Works.Revit.Reporting.Interfaces;
 using Calrerel.Stratus.Works.Revit.Reporting.Processors;
 using Syncfusion.UI.Xaml.Diagram;
 using Syncfusion.UI.Xaml.Grid;
@@ -22,7 +21,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Calrerel.Stratus.Works.Revit.UserInterface.Tools.Connector;
 
 
 namespace Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Autodesk.Revit.DB;
-using Calrerel.Electrical.WPF.Styles.ComboBoxes;
 using Calrerel.Electrical.WPF.Styles.WindowControl.Calrerel;
 using Calrerel.Stratus.Works.Revit.Application;
 using Calrerel.Stratus.Works.Revit.Constants;

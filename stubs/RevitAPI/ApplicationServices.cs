@@ -1,0 +1,174 @@
+// Stand-in for Autodesk Revit's RevitAPI.dll (Autodesk.Revit.ApplicationServices, Autodesk.Revit.DB.Events, Attributes, Exceptions): a plain stand-in written from the add-in's calls, not the real assembly.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
+
+[assembly: InternalsVisibleTo("RevitAPIUI")]
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    /// <summary>The Revit session: shared parameter file, failure definitions, and the document events.</summary>
+    public class Application
+    {
+        private static readonly FailureDefinitionRegistry Registry = new FailureDefinitionRegistry();
+        private static readonly Dictionary<string, DefinitionFile> SharedParameterFiles = new Dictionary<string, DefinitionFile>(StringComparer.OrdinalIgnoreCase);
+        internal static readonly Application Session = new Application();
+
+        public Application() { }
+
+        public Creation.Application Create { get; } = new Creation.Application();
+        public string SharedParametersFilename { get; set; } = "";
+        public string Username { get; set; } = Environment.UserName;
+        public string VersionNumber => "2023";
+        public AddInId ActiveAddInId { get; internal set; } = new AddInId(Guid.Empty);
+
+        public static FailureDefinitionRegistry GetFailureDefinitionRegistry() => Registry;
+
+        /// <summary>The definitions of the current shared parameter file (kept in memory per file), or null when the file does not exist.</summary>
+        public DefinitionFile OpenSharedParameterFile()
+        {
+            if (string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename)) return null;
+            string key = Path.GetFullPath(SharedParametersFilename);
+            if (!SharedParameterFiles.TryGetValue(key, out DefinitionFile file)) SharedParameterFiles[key] = file = new DefinitionFile(key);
+            return file;
+        }
+    }
+
+    public class ControlledApplication
+    {
+        public ControlledApplication() { }
+        public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
+        public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
+        public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
+        public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
+        public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
+        public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
+        public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
+        public event EventHandler<DocumentSynchronizingWithCentralEventArgs> DocumentSynchronizingWithCentral;
+
+        /// <summary>Raises the event to its subscribers, as Revit does.</summary>
+        internal void Raise(RevitAPIEventArgs e)
+        {
+            switch (e)
+            {
+                case DocumentChangedEventArgs a: DocumentChanged?.Invoke(this, a); break;
+                case DocumentClosedEventArgs a: DocumentClosed?.Invoke(this, a); break;
+                case DocumentClosingEventArgs a: DocumentClosing?.Invoke(this, a); break;
+                case DocumentCreatedEventArgs a: DocumentCreated?.Invoke(this, a); break;
+                case DocumentOpenedEventArgs a: DocumentOpened?.Invoke(this, a); break;
+                case DocumentSavedAsEventArgs a: DocumentSavedAs?.Invoke(this, a); break;
+                case DocumentSavingAsEventArgs a: DocumentSavingAs?.Invoke(this, a); break;
+                case DocumentSynchronizingWithCentralEventArgs a: DocumentSynchronizingWithCentral?.Invoke(this, a); break;
+            }
+        }
+    }
+}
+
+namespace Autodesk.Revit.DB.Events
+{
+    public enum UndoOperation { TransactionCommitted, TransactionUndone, TransactionRedone, TransactionRolledBack, TransactionGroupRolledBack }
+
+    public class RevitAPIEventArgs : EventArgs
+    {
+        public RevitAPIEventArgs() { }
+    }
+
+    public class DocumentEventArgs : RevitAPIEventArgs
+    {
+        public DocumentEventArgs(Document document) { Document = document; }
+        public Document Document { get; }
+    }
+
+    public class DocumentCreatedEventArgs : DocumentEventArgs { public DocumentCreatedEventArgs(Document document) : base(document) { } }
+    public class DocumentOpenedEventArgs : DocumentEventArgs { public DocumentOpenedEventArgs(Document document) : base(document) { } }
+    public class DocumentSavingEventArgs : DocumentEventArgs { public DocumentSavingEventArgs(Document document) : base(document) { } }
+    public class DocumentSavedAsEventArgs : DocumentEventArgs { public DocumentSavedAsEventArgs(Document document) : base(document) { } }
+    public class DocumentSynchronizingWithCentralEventArgs : DocumentEventArgs { public DocumentSynchronizingWithCentralEventArgs(Document document) : base(document) { } }
+
+    public class DocumentSavingAsEventArgs : DocumentEventArgs
+    {
+        public DocumentSavingAsEventArgs(Document document, string pathName) : base(document) { PathName = pathName; }
+        public string PathName { get; }
+    }
+
+    public class DocumentClosingEventArgs : DocumentEventArgs
+    {
+        public DocumentClosingEventArgs(Document document, int documentId) : base(document) { DocumentId = documentId; }
+        public int DocumentId { get; }
+    }
+
+    public class DocumentClosedEventArgs : RevitAPIEventArgs
+    {
+        public DocumentClosedEventArgs(int documentId) { DocumentId = documentId; }
+        public int DocumentId { get; }
+    }
+
+    public class DocumentChangedEventArgs : RevitAPIEventArgs
+    {
+        private readonly Document document;
+        private readonly ICollection<ElementId> added, deleted, modified;
+        private readonly IList<string> transactionNames;
+
+        public DocumentChangedEventArgs(Document document, UndoOperation operation, IList<string> transactionNames,
+                                        ICollection<ElementId> added, ICollection<ElementId> deleted, ICollection<ElementId> modified)
+        {
+            this.document = document; Operation = operation; this.transactionNames = transactionNames;
+            this.added = added; this.deleted = deleted; this.modified = modified;
+        }
+
+        public UndoOperation Operation { get; }
+        public Document GetDocument() => document;
+        public IList<string> GetTransactionNames() => transactionNames.ToList();
+        public ICollection<ElementId> GetAddedElementIds() => added.ToList();
+        public ICollection<ElementId> GetDeletedElementIds() => deleted.ToList();
+        public ICollection<ElementId> GetModifiedElementIds() => modified.ToList();
+    }
+}
+
+namespace Autodesk.Revit.Attributes
+{
+    public enum TransactionMode { Manual = 1, ReadOnly = 2 }
+    public enum RegenerationOption { Manual = 1 }
+    public enum JournalingMode { UsingCommandData = 0, NoCommandData = 1 }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class TransactionAttribute : Attribute
+    {
+        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
+        public TransactionMode Mode { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class RegenerationAttribute : Attribute
+    {
+        public RegenerationAttribute(RegenerationOption option) { Option = option; }
+        public RegenerationOption Option { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class JournalingAttribute : Attribute
+    {
+        public JournalingAttribute(JournalingMode mode) { Mode = mode; }
+        public JournalingMode Mode { get; }
+    }
+}
+
+namespace Autodesk.Revit.Exceptions
+{
+    /// <summary>Thrown when the user cancels an interactive operation (Esc).</summary>
+    public class OperationCanceledException : System.ApplicationException
+    {
+        public OperationCanceledException() : base("The user aborted the pick operation.") { }
+        public OperationCanceledException(string message) : base(message) { }
+    }
+
+    public class InvalidObjectException : System.ApplicationException
+    {
+        public InvalidObjectException() : base("The referenced object is not valid.") { }
+        public InvalidObjectException(string message) : base(message) { }
+    }
+}
