@@ -39,6 +39,14 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         #region Document and element access
 
         /// <summary>
+        /// True when the conduit's type is drawn with fittings (bends and couplings as families).
+        /// </summary>
+        public static bool IsWithFitting(this Conduit conduit)
+        {
+            return (conduit.Document.GetElement(conduit.GetTypeId()) as ConduitType)?.IsWithFitting == true;
+        }
+
+        /// <summary>
         /// "Imperial" when the project formats lengths in feet or inches (the text carries ' or "),
         /// else "Metric". On success the value is also stored as GlobalSettings.ProjStandard, which
         /// is why most commands call this without reading the result.

@@ -30,7 +30,7 @@ namespace Autodesk.Revit.DB
     public enum FailureResolutionType { Invalid, Default, DeleteElements }
     public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
     public enum ModelUpdatesStatus { CurrentWithCentral, NotYetInCentral, DeletedInCentral, UpdatedInCentral }
-    public enum PartType { Undefined, Elbow, Union, TapPerpendicular, Sleeve, Tee, Cross, Transition }
+    public enum PartType { Undefined = 0, Elbow = 5, TapPerpendicular = 7, Union = 13, Sleeve = 21 }
     public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16, Equal = 64 }
     public enum StorageType { None, Integer, Double, String, ElementId }
     public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
