@@ -8,6 +8,7 @@ using Calrerel.Stratus.Works.Revit.Schedules.Feeder;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
+using Record = Calrerel.Stratus.Works.Revit.Schedules.Feeder.Record;
 using Cell = DocumentFormat.OpenXml.Spreadsheet.Cell;
 using Row = DocumentFormat.OpenXml.Spreadsheet.Row;
 using Workbook = DocumentFormat.OpenXml.Spreadsheet.Workbook;
@@ -94,9 +95,9 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             Assert.Equal(2, records.Count);
             Assert.Equal(new[] { "F-1", "S[Feeders]R[3]" }, records.Select(x => x.RunID));
             Assert.Equal(new[] { "MDP>LP-1", "MDP>LP-2" }, records.Select(x => x.EquipmentOrigin + ">" + x.EquipmentDestination));
-            Assert.Equal(new[] { CarrierType.Conduit, CarrierType.CableTray }, records.Select(x => x.CarrierType));
+            Assert.Equal(new[] { CarrierType.Conduit, CarrierType.CableTray }, records.Select(x => x.CarrierType).ToArray());
             Assert.Equal(1.5, records[0].CarrierSize);
-            Assert.Equal(new[] { 1, 2 }, records.Select(x => x.FeederSets));
+            Assert.Equal(new[] { 1, 2 }, records.Select(x => x.FeederSets).ToArray());
             Assert.Equal(new[] { "4 1/0 AWG Copper THHN", "3 4/0 AWG Copper XHHW" },
                 records.Select(x => x.WireQuantity + " " + x.WireSizeLabel + " " + x.WireType + " " + x.WireInsulation));
         }

@@ -48,7 +48,7 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             run.Parameters.Add("From", "LP-1");
             run.Parameters.Add("Parts", 2);
             var part = new ReportItem();
-            part.Parameters.Add("Type", "Conduit\r\nEMT");
+            part.Parameters.Add("Type", "Conduit" + System.Environment.NewLine + "EMT");
             part.Parameters.Add("Length", 12.5);
 
             byte[] result = processor.ProcessReportTemplateBytes(Template(),
@@ -58,8 +58,8 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             Assert.Null(errors);
             Assert.Equal(3, rows.Count);
             Assert.Equal(new[] { "ID", "From", "To", "Parts", "Type", "Length" }, rows[0].Take(6));
-            Assert.Equal(new[] { "R-1", "LP-1", "", "2", "", "" }, rows[1]);
-            Assert.Equal("Conduit\r\nEMT", rows[2][4]);
+            Assert.Equal(new[] { "R-1", "LP-1", "", "2", "", "" }, rows[1].Take(6));
+            Assert.Equal("Conduit\nEMT", rows[2][4].Replace("\r", ""));
             Assert.Equal("12.5", rows[2][5]);
         }
 

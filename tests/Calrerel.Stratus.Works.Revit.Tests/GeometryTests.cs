@@ -1,0 +1,52 @@
+using Autodesk.Revit.DB;
+using Calrerel.Stratus.Works.Revit.Extensions;
+using Calrerel.Stratus.Works.Revit.Helpers;
+using Xunit;
+
+namespace Calrerel.Stratus.Works.Revit.Tests
+{
+    /// <summary>The XYZ rules behind hanger tier lines and seismic brace sorting (XYZExtensions, GeometryHelper).</summary>
+    public class GeometryTests
+    {
+        [Fact]
+        public void TwoRodTierLineSpansAcrossTheRunInPlan()
+        {
+            // As HangerAttachment draws a two-rod tier: half the span either side of the centre.
+            XYZ direction = new XYZ(1, 1, 0).Normalize();
+            XYZ location = new XYZ(10, 5, 8);
+            XYZ across = direction.PerpVector(XYZ.BasisZ);
+
+            Line tier = (location - across * 1.0).CreateLineBounded(location + across * 1.0);
+
+            Assert.Equal(2.0, tier.Length, 9);
+            Assert.True(tier.Direction.IsPerpendicularTo(direction, 1e-9));
+            Assert.True(tier.Direction.IsPerpendicularTo(XYZ.BasisZ, 1e-9));
+            Assert.True(((tier.GetEndPoint(0) + tier.GetEndPoint(1)) / 2).IsAlmostEqualTo(location));
+        }
+
+        [Fact]
+        public void TierLineShorterThanAThirtySecondIsNullOrATinyRiser()
+        {
+            XYZ start = new XYZ(1, 2, 3);
+            XYZ end = start + XYZ.BasisX * 0.001;
+
+            Assert.Null(start.CreateLineBounded(end, true));
+            Line tiny = start.CreateLineBounded(end);
+            Assert.True(tiny.GetEndPoint(0).IsAlmostEqualTo(start));
+            Assert.True(tiny.Direction.IsAlmostEqualTo(XYZ.BasisZ));
+            Assert.Equal(1.0 / 384, tiny.Length, 9);
+        }
+
+        [Fact]
+        public void BraceIsLongitudinalEitherWayAlongTheRunAndTransverseAcrossIt()
+        {
+            // SeismicSupport.SetHangerAttachment: parallel at 0.0001, else perpendicular at 0.01, else splayed.
+            XYZ run = new XYZ(3, 0, 0);
+
+            Assert.True(new XYZ(-7, 0, 0).IsParallelTo(run, 0.0001));
+            Assert.False(new XYZ(1, 0.01, 0).IsParallelTo(run, 0.0001));
+            Assert.True(new XYZ(0.005, 1, 0).IsPerpendicularTo(run.Normalize(), 0.01));
+            Assert.False(new XYZ(1, 1, 0).Normalize().IsPerpendicularTo(run.Normalize(), 0.01));
+        }
+    }
+}
