@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Calrerel.Stratus.Works.Revit.Application;
 using Calrerel.Stratus.Works.Revit.Enums;
 using Calrerel.Stratus.Works.Revit.Helpers;
-using Calrerel.Stratus.Works.Revit.Interfaces;
 using Calrerel.Stratus.Works.Revit.Models;
 using Calrerel.Stratus.Works.Revit.ParameterDefinitions;
 using Calrerel.Stratus.Works.Revit.Services;
@@ -47,8 +47,18 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             }
             new Parameter(first, WirePullDefinition.WirePullStartParameterName, StorageType.Integer).Set(1);
 
-            List<SystemGraph> systemGraphs = SystemGraphHelper.GetSystemGraphs(document, LogManager.Logger, new SystemGraphConfiguration(null, null, null, null, new WireWorksConduitConnectableFactory(ConduitHelper.Instance, null, false)));
+            // Under Mono any read of WorksApplication throws (it can't load), so two reads of its settings are kept off:
+            // a junction-id map (here empty) makes the factory skip its run-id check, and the anchor's From/To,
+            // which ConduitPullResults and the run description read, are preset in their cache as empty.
+            var factory = new WireWorksConduitConnectableFactory(ConduitHelper.Instance, new Dictionary<Document, List<ElementId>>(), false);
+            List<SystemGraph> systemGraphs = SystemGraphHelper.GetSystemGraphs(document, LogManager.Logger, new SystemGraphConfiguration(null, null, null, null, factory));
             SystemGraph systemGraph = Assert.Single(systemGraphs);
+            var anchor = (WireWorksConduitConnectable)systemGraph.SystemNode.AnchorConnectable;
+            Assert.Same(first, anchor.Element);
+            foreach (string field in new[] { "_from", "_to" })
+            {
+                typeof(WireWorksConduitConnectable).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(anchor, string.Empty);
+            }
             var results = new ConduitPullResults(systemGraph) { RunID = string.Empty };
             var settings = new ConduitPullSettings
             {
@@ -56,7 +66,7 @@ namespace Calrerel.Stratus.Works.Revit.Tests
                 MaximumTotalBendAngle = maximumTotalBendAngle,
                 UseReelResistanceMultiplier = true,
                 ReelResistanceMultiplier = 25,
-                ConduitInsideDiameter = ((IConduit)systemGraph.SystemNode.AnchorConnectable).DiameterInside,
+                ConduitInsideDiameter = anchor.DiameterInside,
                 MaximumPullLength = 100
             };
             foreach (var (wire, quantity) in wires)

@@ -203,7 +203,6 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull
         /// </summary>
         private void ButtonCancelClick(object sender, RoutedEventArgs e)
         {
-            // No button in the XAML wires up this handler.
             DialogResult = false;
             Close();
         }
