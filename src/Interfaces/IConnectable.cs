@@ -5,9 +5,10 @@ using Point = Calrerel.Stratus.Works.Revit.Geometry.Point;
 namespace Calrerel.Stratus.Works.Revit.Interfaces
 {
     /// <summary>
-    /// A routed element of a system graph; ConnectableBase implements it.
+    /// A routed element of a system graph; ConnectableBase implements it. Comparable, so a
+    /// SystemGraph can keep its parts in a SortedSet.
     /// </summary>
-    public interface IConnectable
+    public interface IConnectable : System.IComparable<IConnectable>
     {
         string UniqueId { get; }
 

@@ -51,7 +51,7 @@ namespace Calrerel.Stratus.Works.Revit.Tests
         [Fact]
         public void SavedMapIsRestoredByColumnIndexWhenTheConfigurationIsEdited()
         {
-            string path = TestWorkbook.Create("Feeders", new object[] { "ID", "From", "To", "Sets", "Insulation" });
+            string path = TestWorkbook.Create("Feeders", new object[] { "ID", "From", "To", "Sets", "Insulation", "Status" }, new object[] { "F-1", "MDP", "LP-1", 1, "THHN", "" });
             var first = Configurator(path);
             first.CurrentWorksheetName = "Feeders";
             WorksheetMap saved = first.BuildWorksheetMap();

@@ -47,9 +47,10 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             }
             new Parameter(first, WirePullDefinition.WirePullStartParameterName, StorageType.Integer).Set(1);
 
-            // Under Mono any read of WorksApplication throws (it can't load), so two reads of its settings are kept off:
-            // a junction-id map (here empty) makes the factory skip its run-id check, and the anchor's From/To,
-            // which ConduitPullResults and the run description read, are preset in their cache as empty.
+            // WorksApplication can't load under Mono, so each read of its settings throws TypeLoadException; two are kept
+            // off the path. A junction-id map (here empty) makes the factory skip its run-id check. The anchor's From/To,
+            // read by ConduitPullResults and the run description, are preset in their cache as empty (the first
+            // compile that meets WorksApplication throws even off the path, so one read is made and its throw caught).
             var factory = new WireWorksConduitConnectableFactory(ConduitHelper.Instance, new Dictionary<Document, List<ElementId>>(), false);
             List<SystemGraph> systemGraphs = SystemGraphHelper.GetSystemGraphs(document, LogManager.Logger, new SystemGraphConfiguration(null, null, null, null, factory));
             SystemGraph systemGraph = Assert.Single(systemGraphs);
@@ -59,6 +60,7 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             {
                 typeof(WireWorksConduitConnectable).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(anchor, string.Empty);
             }
+            try { _ = anchor.From; } catch (TypeLoadException) { }
             var results = new ConduitPullResults(systemGraph) { RunID = string.Empty };
             var settings = new ConduitPullSettings
             {
@@ -85,12 +87,12 @@ namespace Calrerel.Stratus.Works.Revit.Tests
         {
             ConduitPullResults results = Pull(270, (Wire("THHN 1/0", 0.4, 0.2, 1000, 500), 3));
 
-            // Three 0.4" wires in 1.049": ratio 2.62 ≥ 2.5, so Triangular; w = 1/√(1 − (0.4/0.649)²) = 1.269869.
+            // Three 0.4" wires in 1.049": ratio 2.62 ≥ 2.5, so Triangular; w = 1/√(1 − (0.4/0.649)²) = 1.269864.
             // Reel: 3 × 25 × 0.2 = 15 lbs. Straight: T += W·L·w·μ with W = 0.6 lb/ft, μ = 0.35.
-            // T1 = 15 + 0.6 × 19 × 1.269869 × 0.35 = 20.066781; bend: T2 = T1 · e^(w·μ·π/2) = 40.238520;
-            // T3 = T2 + 0.6 × 29 × 1.269869 × 0.35 = 47.972130.
-            // Sidewall at the bend: w·T2 / (2·Rm), Rm = 1 − 1.315/24 + (1.315 − 1.049)/24 = 0.956292 ft → 26.716663 lbs/ft.
-            const double TensionAfterBend = 40.238520, Tension = 47.972130, Sidewall = 26.716663;
+            // T1 = 15 + 0.6 × 19 × 1.269864 × 0.35 = 20.066758; bend: T2 = T1 · e^(w·μ·π/2) = 40.334570;
+            // T3 = T2 + 0.6 × 29 × 1.269864 × 0.35 = 48.068043.
+            // Sidewall at the bend: w·T2 / (2·Rm), Rm = 1 − 1.315/24 + (1.315 − 1.049)/24 = 0.956292 ft → 26.780233 lbs/ft.
+            const double TensionAfterBend = 40.334570, Tension = 48.068043, Sidewall = 26.780233;
             Assert.Equal(WireConfigurationType.Triangular, results.WireConfiguration);
             Assert.Equal(new[] { "Straight", "Elbow", "Straight" }, results.Rows.Select(r => r.Type));
             Assert.Equal(TensionAfterBend, results.Rows[1].TensionEnd, 5);

@@ -8,6 +8,11 @@ using Calrerel.Stratus.Works.Revit.ParameterDefinitions;
 using Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull;
 using Xunit;
 
+// The code under test keeps process-wide state (WireDatabase.GlobalWireDatabases, which several
+// test classes fill and reset, and ParameterHelper's project parameter cache), so classes run one
+// at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Calrerel.Stratus.Works.Revit.Tests
 {
     /// <summary>
