@@ -54,6 +54,26 @@ namespace Calrerel.Stratus.Works.Revit.Tests
         }
 
         [Fact]
+        public void ProjectParameterOfTheSameNameIsPassedOverUnlessAskedFor()
+        {
+            // ConduitConnectable reads "Offset" and the size parameters with wantProjectParameter false.
+            var document = new Document();
+            var conduit = new Element(document, BuiltInCategory.OST_Conduit);
+            var project = new Parameter(conduit, "Offset", StorageType.Double);
+            project.Set(2.0);
+            new Parameter(conduit, "Offset", StorageType.Double, SpecTypeId.Length).Set(1.0);
+            CategorySet categories = document.Application.Create.NewCategorySet();
+            categories.Insert(conduit.Category);
+            document.ParameterBindings.Insert(project.Definition, document.Application.Create.NewInstanceBinding(categories), BuiltInParameterGroup.PG_DATA);
+            ParameterHelper.ClearProjectParameterIdsCache();
+
+            Assert.Equal(1.0, ParameterHelper.LookupParameter(conduit, "Offset", false).AsDouble());
+            Assert.Same(project, ParameterHelper.LookupParameter(conduit, "Offset", true));
+            Assert.Null(ParameterHelper.LookupParameter(conduit, "Run ID", false));
+            ParameterHelper.ClearProjectParameterIdsCache();
+        }
+
+        [Fact]
         public void TextWritesFollowTheStorageTypeAndUnparsableTextChangesNothing()
         {
             var element = new Element(new Document());

@@ -17,10 +17,8 @@ namespace Calrerel.Stratus.Works.Revit.Tests
 {
     /// <summary>
     /// The conduit's "Wire GTP" text read into wires (Wire.GetWiresFromWireParameterValue and the
-    /// wire dialog's constructor), against the shipped Works database. WireDatabase.GlobalWireDatabases
-    /// is process-wide, so every test that fills or resets it belongs in this collection.
+    /// wire dialog's constructor), against the shipped Works database.
     /// </summary>
-    [Collection("WireDatabase.GlobalWireDatabases")]
     public class WireParameterTests
     {
         private static string Describe(IWire w) => $"{w.Quantity} {w.Database} {w.ID} {w.Material} {w.Gauge} {w.Insulation} {w.ReelTension} {w.WireType}";
