@@ -100,7 +100,7 @@ namespace Autodesk.Windows
     /// <summary>Data of ComponentManager.UIElementActivated.</summary>
     public class UIElementActivatedEventArgs : EventArgs
     {
-        public UIElementActivatedEventArgs(RibbonItem item) { Item = item; }
+        internal UIElementActivatedEventArgs(RibbonItem item) { Item = item; }
 
         /// <summary>The activated item; may be null.</summary>
         public RibbonItem Item { get; }

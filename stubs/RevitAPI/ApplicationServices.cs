@@ -18,7 +18,7 @@ namespace Autodesk.Revit.ApplicationServices
         private static readonly Dictionary<string, DefinitionFile> SharedParameterFiles = new Dictionary<string, DefinitionFile>(StringComparer.OrdinalIgnoreCase);
         internal static readonly Application Session = new Application();
 
-        public Application() { }
+        internal Application() { }
 
         public Creation.Application Create { get; } = new Creation.Application();
         public string SharedParametersFilename { get; set; } = "";
@@ -40,7 +40,7 @@ namespace Autodesk.Revit.ApplicationServices
 
     public class ControlledApplication
     {
-        public ControlledApplication() { }
+        internal ControlledApplication() { }
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
         public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
@@ -70,40 +70,40 @@ namespace Autodesk.Revit.ApplicationServices
 
 namespace Autodesk.Revit.DB.Events
 {
-    public enum UndoOperation { TransactionCommitted, TransactionUndone, TransactionRedone, TransactionRolledBack, TransactionGroupRolledBack }
+    public enum UndoOperation { TransactionCommitted, TransactionRedone = 2 }
 
     public class RevitAPIEventArgs : EventArgs
     {
-        public RevitAPIEventArgs() { }
+        internal RevitAPIEventArgs() { }
     }
 
     public class DocumentEventArgs : RevitAPIEventArgs
     {
-        public DocumentEventArgs(Document document) { Document = document; }
+        internal DocumentEventArgs(Document document) { Document = document; }
         public Document Document { get; }
     }
 
-    public class DocumentCreatedEventArgs : DocumentEventArgs { public DocumentCreatedEventArgs(Document document) : base(document) { } }
-    public class DocumentOpenedEventArgs : DocumentEventArgs { public DocumentOpenedEventArgs(Document document) : base(document) { } }
-    public class DocumentSavingEventArgs : DocumentEventArgs { public DocumentSavingEventArgs(Document document) : base(document) { } }
-    public class DocumentSavedAsEventArgs : DocumentEventArgs { public DocumentSavedAsEventArgs(Document document) : base(document) { } }
-    public class DocumentSynchronizingWithCentralEventArgs : DocumentEventArgs { public DocumentSynchronizingWithCentralEventArgs(Document document) : base(document) { } }
+    public class DocumentCreatedEventArgs : DocumentEventArgs { internal DocumentCreatedEventArgs(Document document) : base(document) { } }
+    public class DocumentOpenedEventArgs : DocumentEventArgs { internal DocumentOpenedEventArgs(Document document) : base(document) { } }
+    public class DocumentSavingEventArgs : DocumentEventArgs { internal DocumentSavingEventArgs(Document document) : base(document) { } }
+    public class DocumentSavedAsEventArgs : DocumentEventArgs { internal DocumentSavedAsEventArgs(Document document) : base(document) { } }
+    public class DocumentSynchronizingWithCentralEventArgs : DocumentEventArgs { internal DocumentSynchronizingWithCentralEventArgs(Document document) : base(document) { } }
 
     public class DocumentSavingAsEventArgs : DocumentEventArgs
     {
-        public DocumentSavingAsEventArgs(Document document, string pathName) : base(document) { PathName = pathName; }
+        internal DocumentSavingAsEventArgs(Document document, string pathName) : base(document) { PathName = pathName; }
         public string PathName { get; }
     }
 
     public class DocumentClosingEventArgs : DocumentEventArgs
     {
-        public DocumentClosingEventArgs(Document document, int documentId) : base(document) { DocumentId = documentId; }
+        internal DocumentClosingEventArgs(Document document, int documentId) : base(document) { DocumentId = documentId; }
         public int DocumentId { get; }
     }
 
     public class DocumentClosedEventArgs : RevitAPIEventArgs
     {
-        public DocumentClosedEventArgs(int documentId) { DocumentId = documentId; }
+        internal DocumentClosedEventArgs(int documentId) { DocumentId = documentId; }
         public int DocumentId { get; }
     }
 
@@ -113,7 +113,7 @@ namespace Autodesk.Revit.DB.Events
         private readonly ICollection<ElementId> added, deleted, modified;
         private readonly IList<string> transactionNames;
 
-        public DocumentChangedEventArgs(Document document, UndoOperation operation, IList<string> transactionNames,
+        internal DocumentChangedEventArgs(Document document, UndoOperation operation, IList<string> transactionNames,
                                         ICollection<ElementId> added, ICollection<ElementId> deleted, ICollection<ElementId> modified)
         {
             this.document = document; Operation = operation; this.transactionNames = transactionNames;
@@ -131,29 +131,26 @@ namespace Autodesk.Revit.DB.Events
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Manual = 1, ReadOnly = 2 }
+    public enum TransactionMode { Manual = 1 }
     public enum RegenerationOption { Manual = 1 }
-    public enum JournalingMode { UsingCommandData = 0, NoCommandData = 1 }
+    public enum JournalingMode { NoCommandData = 1 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class RegenerationAttribute : Attribute
     {
-        public RegenerationAttribute(RegenerationOption option) { Option = option; }
-        public RegenerationOption Option { get; }
+        public RegenerationAttribute(RegenerationOption option) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class JournalingAttribute : Attribute
     {
-        public JournalingAttribute(JournalingMode mode) { Mode = mode; }
-        public JournalingMode Mode { get; }
+        public JournalingAttribute(JournalingMode mode) { }
     }
 }
 
@@ -162,13 +159,11 @@ namespace Autodesk.Revit.Exceptions
     /// <summary>Thrown when the user cancels an interactive operation (Esc).</summary>
     public class OperationCanceledException : System.ApplicationException
     {
-        public OperationCanceledException() : base("The user aborted the pick operation.") { }
-        public OperationCanceledException(string message) : base(message) { }
+        internal OperationCanceledException(string message) : base(message) { }
     }
 
     public class InvalidObjectException : System.ApplicationException
     {
-        public InvalidObjectException() : base("The referenced object is not valid.") { }
-        public InvalidObjectException(string message) : base(message) { }
+        private InvalidObjectException() { }
     }
 }

@@ -80,8 +80,6 @@ namespace Autodesk.Revit.DB
             return new ParameterFilterElement(document, name, categories, elementFilter);
         }
 
-        public ICollection<ElementId> GetCategories() => categories.ToList();
-        public ElementFilter GetElementFilter() => filter;
     }
 
     public class SharedParameterApplicableRule : FilterRule

@@ -47,7 +47,7 @@ namespace Autodesk.Revit.DB
         public bool ViewSpecific => false;
 
         public ElementId GetTypeId() => typeId;
-        public void ChangeTypeId(ElementId typeId) { ElementId old = this.typeId; this.typeId = typeId; Document.Record(() => this.typeId = old); }
+        internal void ChangeTypeId(ElementId typeId) { ElementId old = this.typeId; this.typeId = typeId; Document.Record(() => this.typeId = old); }
 
         internal virtual IEnumerable<Connector> OwnConnectors() => Enumerable.Empty<Connector>();
         internal virtual bool DependsOn(Element element) => false;
@@ -72,7 +72,6 @@ namespace Autodesk.Revit.DB
             => AllParameters().FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == parameterId);
 
         public static ChangeType GetChangeTypeGeometry() => new ChangeType(null);
-        public static ChangeType GetChangeTypeParameter(ElementId parameterId) => new ChangeType(parameterId);
         public static ChangeType GetChangeTypeParameter(Parameter parameter) => new ChangeType(parameter.Id);
         #endregion
 
@@ -123,7 +122,7 @@ namespace Autodesk.Revit.DB
 
     public class ElementType : Element
     {
-        public ElementType(Document document, string name, BuiltInCategory category = BuiltInCategory.INVALID) : base(document, category)
+        internal ElementType(Document document, string name, BuiltInCategory category = BuiltInCategory.INVALID) : base(document, category)
         {
             Name = name;
             new Parameter(this, BuiltInParameter.ALL_MODEL_TYPE_COMMENTS, StorageType.String);
@@ -150,22 +149,20 @@ namespace Autodesk.Revit.DB
 
     public class Level : Element
     {
-        public Level(Document document, string name, double elevation) : base(document) { Name = name; ProjectElevation = elevation; Elevation = elevation; }
-        public static Level Create(Document document, double elevation) => new Level(document, "Level " + (document.Elements.OfType<Level>().Count() + 1), elevation);
-        public double Elevation { get; set; }
+        public Level(Document document, string name, double elevation) : base(document) { Name = name; ProjectElevation = elevation; }
         public double ProjectElevation { get; }
     }
 
     public class View : Element
     {
-        public View(Document document, string name, ViewType viewType) : base(document) { Name = name; ViewType = viewType; }
+        internal View(Document document, string name, ViewType viewType) : base(document) { Name = name; ViewType = viewType; }
         public ViewType ViewType { get; }
         public Level GenLevel { get; set; }
     }
 
     public class View3D : View
     {
-        public View3D(Document document, string name) : base(document, name, ViewType.ThreeD) { }
+        internal View3D(Document document, string name) : base(document, name, ViewType.ThreeD) { }
         public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
         {
             if (!(document.GetElement(viewFamilyTypeId) is ViewFamilyType t) || t.ViewFamily != ViewFamily.ThreeDimensional)
@@ -178,12 +175,12 @@ namespace Autodesk.Revit.DB
 
     public class ViewSchedule : View
     {
-        public ViewSchedule(Document document, string name) : base(document, name, ViewType.Schedule) { }
+        internal ViewSchedule(Document document, string name) : base(document, name, ViewType.Schedule) { }
     }
 
     public class ViewFamilyType : ElementType
     {
-        public ViewFamilyType(Document document, string name, ViewFamily viewFamily) : base(document, name) { ViewFamily = viewFamily; }
+        internal ViewFamilyType(Document document, string name, ViewFamily viewFamily) : base(document, name) { ViewFamily = viewFamily; }
         public ViewFamily ViewFamily { get; }
     }
 
@@ -222,7 +219,7 @@ namespace Autodesk.Revit.DB
     public abstract class Instance : Element
     {
         internal Transform Placement = Transform.Identity;
-        protected Instance(Document document, BuiltInCategory category) : base(document, category) { Location = new LocationPoint(this); }
+        internal Instance(Document document, BuiltInCategory category) : base(document, category) { Location = new LocationPoint(this); }
         public Transform GetTransform() => Placement;
         public Transform GetTotalTransform() => Placement;
     }
@@ -257,14 +254,14 @@ namespace Autodesk.Revit.DB
     public class RevitLinkInstance : Instance
     {
         private readonly Document linkDocument;
-        public RevitLinkInstance(Document document, Document linkDocument) : base(document, BuiltInCategory.OST_RvtLinks) { this.linkDocument = linkDocument; Name = linkDocument.Title; }
+        internal RevitLinkInstance(Document document, Document linkDocument) : base(document, BuiltInCategory.OST_RvtLinks) { this.linkDocument = linkDocument; Name = linkDocument.Title; }
         public Document GetLinkDocument() => linkDocument;
     }
 
     public class AssemblyInstance : Element
     {
         private readonly List<ElementId> memberIds;
-        public AssemblyInstance(Document document, string name, ICollection<ElementId> memberIds) : base(document, BuiltInCategory.OST_Assemblies)
+        internal AssemblyInstance(Document document, string name, ICollection<ElementId> memberIds) : base(document, BuiltInCategory.OST_Assemblies)
         {
             Name = name;
             this.memberIds = memberIds.ToList();
@@ -275,7 +272,7 @@ namespace Autodesk.Revit.DB
 
     public class SpatialElement : Element
     {
-        public SpatialElement(Document document, BuiltInCategory category, string name, string number) : base(document, category) { Name = name; Number = number; }
+        internal SpatialElement(Document document, BuiltInCategory category, string name, string number) : base(document, category) { Name = name; Number = number; }
         public string Number { get; set; }
     }
 
@@ -283,7 +280,7 @@ namespace Autodesk.Revit.DB
     public abstract class Location
     {
         internal readonly Element Owner;
-        protected Location(Element owner) { Owner = owner; }
+        internal Location(Element owner) { Owner = owner; }
         internal abstract void Apply(Transform transform);
 
         public bool Move(XYZ translation) { Apply(Transform.CreateTranslation(translation)); return true; }
@@ -334,7 +331,7 @@ namespace Autodesk.Revit.DB
     #region Parameters
     public abstract class Definition
     {
-        protected Definition(string name, ForgeTypeId dataType) { Name = name; DataType = dataType ?? new ForgeTypeId(); }
+        internal Definition(string name, ForgeTypeId dataType) { Name = name; DataType = dataType ?? new ForgeTypeId(); }
         public string Name { get; }
         internal ForgeTypeId DataType { get; }
         public ForgeTypeId GetDataType() => DataType;
@@ -352,7 +349,7 @@ namespace Autodesk.Revit.DB
             Id = new ElementId(builtIn != BuiltInParameter.INVALID ? (int)builtIn : System.Threading.Interlocked.Increment(ref nextId));
         }
 
-        public BuiltInParameter BuiltInParameter { get; }
+        internal BuiltInParameter BuiltInParameter { get; }
         public ElementId Id { get; }
         internal Guid SharedGuid { get; }
 
@@ -373,21 +370,15 @@ namespace Autodesk.Revit.DB
         internal ExternalDefinition(ExternalDefinitionCreationOptions options) : base(options.Name, options.Type)
         {
             GUID = options.GUID == Guid.Empty ? Guid.NewGuid() : options.GUID;
-            Description = options.Description ?? "";
-            Visible = options.Visible;
-            UserModifiable = options.UserModifiable;
         }
-        public Guid GUID { get; }
-        public string Description { get; }
-        public bool Visible { get; }
-        public bool UserModifiable { get; }
+        internal Guid GUID { get; }
     }
 
     public class ExternalDefinitionCreationOptions
     {
         public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType) { Name = name; Type = dataType; }
-        public string Name { get; set; }
-        public ForgeTypeId Type { get; set; }
+        internal string Name { get; }
+        internal ForgeTypeId Type { get; }
         public Guid GUID { get; set; }
         public string Description { get; set; }
         public bool UserModifiable { get; set; } = true;
@@ -417,7 +408,7 @@ namespace Autodesk.Revit.DB
             : this(element, ProjectDefinition(name, dataType ?? DefaultType(storageType)), storageType) { }
 
         /// <summary>Adds a parameter of the definition to the element (shared when the definition is external).</summary>
-        public Parameter(Element element, Definition definition) : this(element, InternalDefinition.Of(definition), StorageFor(definition.GetDataType())) { }
+        internal Parameter(Element element, Definition definition) : this(element, InternalDefinition.Of(definition), StorageFor(definition.GetDataType())) { }
 
         internal Parameter(Element element, BuiltInParameter builtIn, StorageType storageType)
             : this(element, new InternalDefinition(BuiltInNames[builtIn].Name, BuiltInNames[builtIn].Type, builtIn), storageType) { }
@@ -444,7 +435,7 @@ namespace Autodesk.Revit.DB
         private static StorageType StorageFor(ForgeTypeId type)
             => type == SpecTypeId.String.Text ? StorageType.String : type == SpecTypeId.Boolean.YesNo ? StorageType.Integer : StorageType.Double;
 
-        public Element Element { get; }
+        internal Element Element { get; }
         public Definition Definition { get; }
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; set; }
@@ -499,28 +490,20 @@ namespace Autodesk.Revit.DB
     public class ParameterSet : IEnumerable
     {
         private readonly List<Parameter> items;
-        public ParameterSet() { items = new List<Parameter>(); }
         internal ParameterSet(IEnumerable<Parameter> parameters) { items = parameters.ToList(); }
         public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public bool Insert(Parameter item) { if (items.Contains(item)) return false; items.Add(item); return true; }
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
-    public class ElementSet : IEnumerable
+    public class ElementSet
     {
-        private readonly List<Element> items = new List<Element>();
-        public ElementSet() { }
-        public int Size => items.Count;
-        public bool Insert(Element item) { if (items.Contains(item)) return false; items.Add(item); return true; }
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
+        internal ElementSet() { }
     }
 
     public class CategorySet : IEnumerable
     {
         private readonly List<Category> items = new List<Category>();
         internal CategorySet() { }
-        public int Size => items.Count;
         public bool Insert(Category item) { if (item == null || Contains(item)) return false; items.Add(item); return true; }
         public bool Contains(Category item) => item != null && items.Any(c => c.Id == item.Id);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
@@ -543,7 +526,6 @@ namespace Autodesk.Revit.DB
     {
         internal readonly List<KeyValuePair<Definition, ElementBinding>> Bindings = new List<KeyValuePair<Definition, ElementBinding>>();
         internal BindingMap() { }
-        public int Size => Bindings.Count;
         private int IndexOf(Definition key) => key == null ? -1 : Bindings.FindIndex(b => b.Key == InternalDefinition.Of(key));
 
         public bool Insert(Definition key, Binding item, BuiltInParameterGroup parameterGroup)
@@ -591,11 +573,11 @@ namespace Autodesk.Revit.DB
         public DefinitionGroups Groups { get; } = new DefinitionGroups();
     }
 
-    public class DefinitionGroups : IEnumerable<DefinitionGroup>
+    public class DefinitionGroups
     {
         private readonly List<DefinitionGroup> groups = new List<DefinitionGroup>();
         internal DefinitionGroups() { }
-        public DefinitionGroup get_Item(string name) => groups.FirstOrDefault(g => g.Name == name);
+        internal DefinitionGroup get_Item(string name) => groups.FirstOrDefault(g => g.Name == name);
         public DefinitionGroup Create(string name)
         {
             if (get_Item(name) != null) throw new ArgumentException("The group already exists.", nameof(name));
@@ -603,22 +585,20 @@ namespace Autodesk.Revit.DB
             groups.Add(g);
             return g;
         }
-        public IEnumerator<DefinitionGroup> GetEnumerator() => groups.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class DefinitionGroup
     {
         internal DefinitionGroup(string name) { Name = name; }
-        public string Name { get; }
+        internal string Name { get; }
         public Definitions Definitions { get; } = new Definitions();
     }
 
-    public class Definitions : IEnumerable<Definition>
+    public class Definitions
     {
         private readonly List<Definition> items = new List<Definition>();
         internal Definitions() { }
-        public Definition get_Item(string name) => items.FirstOrDefault(d => d.Name == name);
+        internal Definition get_Item(string name) => items.FirstOrDefault(d => d.Name == name);
         public Definition Create(ExternalDefinitionCreationOptions options)
         {
             if (get_Item(options.Name) != null) throw new ArgumentException("A definition of that name exists.", nameof(options));
@@ -626,8 +606,6 @@ namespace Autodesk.Revit.DB
             items.Add(d);
             return d;
         }
-        public IEnumerator<Definition> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
     #endregion
 
@@ -668,10 +646,10 @@ namespace Autodesk.Revit.DB
     public class Rectangle
     {
         public Rectangle(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public int Left { get; }
-        public int Top { get; }
-        public int Right { get; }
-        public int Bottom { get; }
+        internal int Left { get; }
+        internal int Top { get; }
+        internal int Right { get; }
+        internal int Bottom { get; }
     }
 }
 
@@ -681,7 +659,7 @@ namespace Autodesk.Revit.DB.Architecture
     {
         private readonly Outline extent;
         /// <summary>A room occupying the box between the two corners.</summary>
-        public Room(Document document, string name, string number, XYZ min, XYZ max) : base(document, BuiltInCategory.OST_Rooms, name, number) { extent = new Outline(min, max); }
+        internal Room(Document document, string name, string number, XYZ min, XYZ max) : base(document, BuiltInCategory.OST_Rooms, name, number) { extent = new Outline(min, max); }
         public bool IsPointInRoom(XYZ point) => point.X >= extent.MinimumPoint.X && point.X <= extent.MaximumPoint.X && point.Y >= extent.MinimumPoint.Y
                                                 && point.Y <= extent.MaximumPoint.Y && point.Z >= extent.MinimumPoint.Z && point.Z <= extent.MaximumPoint.Z;
     }
@@ -691,6 +669,6 @@ namespace Autodesk.Revit.DB.Mechanical
 {
     public class Space : SpatialElement
     {
-        public Space(Document document, string name, string number) : base(document, BuiltInCategory.INVALID, name, number) { }
+        internal Space(Document document, string name, string number) : base(document, BuiltInCategory.INVALID, name, number) { }
     }
 }

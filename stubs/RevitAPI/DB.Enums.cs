@@ -19,27 +19,27 @@ namespace Autodesk.Revit.DB
         CONDUIT_STANDARD_TYPE_PARAM = -1140200, RBS_CALCULATED_SIZE = -1114262,
     }
 
-    public enum BuiltInParameterGroup { INVALID = -1, PG_DATA = -5000100, PG_ELECTRICAL = -5000120 }
-    public enum CategoryType { Invalid, Model, Annotation, Internal, AnalyticalModel }
-    public enum ChangePriority { Annotations = 0, DetailComponents, Views, FloorsRoofsStructuralWalls, GridsLevelsReferencePlanes, MEPAccessoriesFittingsSegmentsWires, MEPFixtures, MEPSystems, Rooms, RoomsSpacesZones, Structure, MassingAndSite }
+    public enum BuiltInParameterGroup { PG_DATA = -5000100, PG_ELECTRICAL = -5000120 }
+    public enum CategoryType { Model = 1 }
+    public enum ChangePriority { Annotations = 0 }
     public enum CheckoutStatus { OwnedByCurrentUser, OwnedByOtherUser, NotOwned }
-    public enum ConnectorDomainType { Undefined, Hvac, Electrical, Piping, CableTrayConduit, StructuralAnalytical }
-    public enum ConnectorProfileType { Invalid = -1, Round, Rectangular, Oval }
-    public enum ConnectorType { Invalid = 0, End = 1, Curve = 2, Physical = 3, Logical = 4, Reference = 8, AnyEnd = 129 }
-    public enum FailureProcessingResult { Continue, ProceedWithRollBack, ProceedWithCommit, WaitForUserInput }
-    public enum FailureResolutionType { Invalid, Default, DeleteElements }
-    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+    public enum ConnectorDomainType { Hvac = 1, Piping = 3, CableTrayConduit = 4 }
+    public enum ConnectorProfileType { Round, Rectangular, Oval }
+    public enum ConnectorType { End = 1, Curve = 2, Logical = 4 }
+    public enum FailureProcessingResult { Continue, ProceedWithRollBack }
+    public enum FailureResolutionType { DeleteElements = 2 }
+    public enum FailureSeverity { Warning = 1 }
     public enum ModelUpdatesStatus { CurrentWithCentral, NotYetInCentral, DeletedInCentral, UpdatedInCentral }
     public enum PartType { Undefined = 0, Elbow = 5, TapPerpendicular = 7, Union = 13, Sleeve = 21 }
     public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16, Equal = 64 }
-    public enum StorageType { None, Integer, Double, String, ElementId }
-    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
-    public enum ViewFamily { Invalid, ThreeDimensional, FloorPlan, CeilingPlan, Elevation, Section }
-    public enum ViewType { Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, Section, AreaPlan, EngineeringPlan }
+    public enum StorageType { Integer = 1, Double, String, ElementId }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
+    public enum ViewDetailLevel { Fine = 3 }
+    public enum ViewFamily { ThreeDimensional = 1 }
+    public enum ViewType { FloorPlan = 1, CeilingPlan, Elevation, ThreeD, Schedule, Section = 7, AreaPlan, EngineeringPlan }
 }
 
 namespace Autodesk.Revit.DB.Structure
 {
-    public enum StructuralType { NonStructural, Beam, Brace, Column, Footing }
+    public enum StructuralType { NonStructural }
 }

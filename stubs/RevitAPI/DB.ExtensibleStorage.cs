@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-    public enum AccessLevel { Public = 1, Vendor = 2, Application = 3 }
+    public enum AccessLevel { Public = 1, Vendor = 2 }
 
     internal enum ContainerKind { Simple, Array, Map }
 
@@ -16,12 +16,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         {
             FieldName = b.Name; Kind = b.Kind; ValueType = b.ValueType; KeyType = b.KeyType; SubSchemaGUID = b.SubSchemaGuid; Documentation = b.Documentation; Schema = schema;
         }
-        public string FieldName { get; }
-        public Type ValueType { get; }
-        public Type KeyType { get; }
-        public Guid SubSchemaGUID { get; }
-        public string Documentation { get; }
-        public Schema Schema { get; }
+        internal string FieldName { get; }
+        internal Type ValueType { get; }
+        internal Type KeyType { get; }
+        internal Guid SubSchemaGUID { get; }
+        internal string Documentation { get; }
+        internal Schema Schema { get; }
         internal ContainerKind Kind { get; }
     }
 
@@ -106,15 +106,15 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             GUID = guid; SchemaName = name; VendorId = vendorId; ReadAccessLevel = read; WriteAccessLevel = write;
         }
 
-        public Guid GUID { get; }
-        public string SchemaName { get; }
-        public string VendorId { get; }
-        public AccessLevel ReadAccessLevel { get; }
-        public AccessLevel WriteAccessLevel { get; }
+        internal Guid GUID { get; }
+        internal string SchemaName { get; }
+        internal string VendorId { get; }
+        internal AccessLevel ReadAccessLevel { get; }
+        internal AccessLevel WriteAccessLevel { get; }
 
         public static Schema Lookup(Guid guid) { lock (Registry) return Registry.TryGetValue(guid, out Schema s) ? s : null; }
         public Field GetField(string fieldName) => Fields.FirstOrDefault(f => f.FieldName == fieldName);
-        public IList<Field> ListFields() => Fields.ToList();
+        internal IList<Field> ListFields() => Fields.ToList();
     }
 
     public class Entity
@@ -122,11 +122,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
         /// <summary>An invalid entity, as returned for an element holding none of the schema.</summary>
-        public Entity() { }
+        internal Entity() { }
         public Entity(Schema schema) { Schema = schema ?? throw new ArgumentNullException(nameof(schema)); }
         internal Entity(Entity other) { Schema = other.Schema; foreach (var v in other.values) values[v.Key] = v.Value; }
 
-        public Schema Schema { get; }
+        internal Schema Schema { get; }
         public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
         public bool IsValid() => Schema != null;
 

@@ -23,7 +23,7 @@ namespace Autodesk.Revit.DB
         public XYZ Add(XYZ source) => new XYZ(X + source.X, Y + source.Y, Z + source.Z);
         public XYZ Subtract(XYZ source) => new XYZ(X - source.X, Y - source.Y, Z - source.Z);
         public XYZ Multiply(double value) => new XYZ(X * value, Y * value, Z * value);
-        public XYZ Divide(double value) => new XYZ(X / value, Y / value, Z / value);
+        internal XYZ Divide(double value) => new XYZ(X / value, Y / value, Z / value);
         public XYZ Negate() => new XYZ(-X, -Y, -Z);
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
         public double DistanceTo(XYZ source) => Subtract(source).GetLength();
@@ -63,10 +63,10 @@ namespace Autodesk.Revit.DB
 
     public class UV
     {
-        public UV() { }
+        internal UV() { }
         public UV(double u, double v) { U = u; V = v; }
-        public double U { get; }
-        public double V { get; }
+        internal double U { get; }
+        internal double V { get; }
         public double DistanceTo(UV source) => Math.Sqrt((U - source.U) * (U - source.U) + (V - source.V) * (V - source.V));
         public static UV operator +(UV a, UV b) => new UV(a.U + b.U, a.V + b.V);
         public override string ToString() => $"({U:0.000000000}, {V:0.000000000})";
@@ -75,13 +75,13 @@ namespace Autodesk.Revit.DB
     public class Transform
     {
         internal Transform(XYZ origin, XYZ x, XYZ y, XYZ z) { Origin = origin; BasisX = x; BasisY = y; BasisZ = z; }
-        public static Transform Identity => new Transform(XYZ.Zero, XYZ.BasisX, XYZ.UnitY, XYZ.BasisZ);
+        internal static Transform Identity => new Transform(XYZ.Zero, XYZ.BasisX, XYZ.UnitY, XYZ.BasisZ);
         public XYZ Origin { get; set; }
         public XYZ BasisX { get; set; }
         public XYZ BasisY { get; set; }
         public XYZ BasisZ { get; set; }
 
-        public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
+        internal XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
         public XYZ OfPoint(XYZ point) => Origin + OfVector(point);
 
         public Transform Inverse
@@ -109,7 +109,7 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>This transform applied after <paramref name="right"/>.</summary>
-        public Transform Multiply(Transform right) => new Transform(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
+        internal Transform Multiply(Transform right) => new Transform(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
 
         internal static Transform CreateTranslation(XYZ v) => new Transform(v, XYZ.BasisX, XYZ.UnitY, XYZ.BasisZ);
     }
@@ -135,7 +135,7 @@ namespace Autodesk.Revit.DB
 
     public class BoundingBoxXYZ
     {
-        public BoundingBoxXYZ() { Min = XYZ.Zero; Max = XYZ.Zero; }
+        internal BoundingBoxXYZ() { Min = XYZ.Zero; Max = XYZ.Zero; }
         public XYZ Min { get; set; }
         public XYZ Max { get; set; }
     }
@@ -209,9 +209,9 @@ namespace Autodesk.Revit.DB
     public class IntersectionResultArray : IEnumerable
     {
         internal readonly List<IntersectionResult> Items = new List<IntersectionResult>();
+        internal IntersectionResultArray() { }
         public IntersectionResult this[int index] => Items[index];
-        public int Size => Items.Count;
-        public bool IsEmpty => Items.Count == 0;
+        internal int Size => Items.Count;
         public IEnumerator GetEnumerator() => Items.GetEnumerator();
     }
 
@@ -348,8 +348,8 @@ namespace Autodesk.Revit.DB
             Center = center; Radius = radius; this.xDir = xDir; this.yDir = yDir; StartParameter = 0; EndParameter = endAngle;
         }
 
-        public XYZ Center { get; }
-        public double Radius { get; }
+        internal XYZ Center { get; }
+        internal double Radius { get; }
         public XYZ Normal => xDir.CrossProduct(yDir).Normalize();
         public override double Length => Radius * (EndParameter - StartParameter);
 

@@ -29,7 +29,7 @@ namespace Autodesk.Revit.DB
 
         public Element Owner { get; }
         public int Id { get; }
-        public ConnectorDomainType Domain { get; }
+        internal ConnectorDomainType Domain { get; }
         public ConnectorType ConnectorType => ConnectorType.End;
         public ConnectorProfileType Shape => ConnectorProfileType.Round;
         public Transform CoordinateSystem => frame();
@@ -38,7 +38,6 @@ namespace Autodesk.Revit.DB
         public bool IsValidObject => Owner.IsValidObject;
         public bool IsConnected => Refs.Count > 0;
         public ConnectorSet AllRefs => new ConnectorSet(Refs);
-        public ConnectorManager ConnectorManager => Owner is MEPCurve m ? m.ConnectorManager : (Owner as FamilyInstance)?.MEPModel.ConnectorManager;
 
         public bool IsConnectedTo(Connector connector) => Refs.Contains(connector);
 
@@ -69,11 +68,8 @@ namespace Autodesk.Revit.DB
     public class ConnectorSet : IEnumerable
     {
         private readonly List<Connector> items;
-        public ConnectorSet() { items = new List<Connector>(); }
         internal ConnectorSet(IEnumerable<Connector> connectors) { items = connectors.OrderBy(c => c.Owner.Id).ThenBy(c => c.Id).ToList(); }
         public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public bool Insert(Connector item) { if (items.Contains(item)) return false; items.Add(item); return true; }
         public IEnumerator GetEnumerator() => items.GetEnumerator();
         public ConnectorSetIterator ForwardIterator() => new ConnectorSetIterator(items.ToList());
     }
@@ -163,7 +159,7 @@ namespace Autodesk.Revit.DB
 
     public class FabricationDimensionDefinition
     {
-        public FabricationDimensionDefinition(string name) { Name = name; }
+        internal FabricationDimensionDefinition(string name) { Name = name; }
         public string Name { get; }
     }
 
@@ -174,7 +170,7 @@ namespace Autodesk.Revit.DB
         private readonly string kind;
 
         /// <summary><paramref name="kind"/> is "Straight", "Tap" or "Hanger".</summary>
-        public FabricationPart(Document document, BuiltInCategory category, ConnectorDomainType domainType, string kind, double weight) : base(document, category)
+        internal FabricationPart(Document document, BuiltInCategory category, ConnectorDomainType domainType, string kind, double weight) : base(document, category)
         {
             DomainType = domainType; this.kind = kind; Weight = weight;
             ConnectorManager = new ConnectorManager(this);
@@ -188,7 +184,6 @@ namespace Autodesk.Revit.DB
         public bool IsAHanger() => kind == "Hanger";
         public IList<FabricationDimensionDefinition> GetDimensions() => Dimensions.Keys.ToList();
         public double GetDimensionValue(FabricationDimensionDefinition dim) => Dimensions.TryGetValue(dim, out double v) ? v : 0;
-        public void SetDimensionValue(FabricationDimensionDefinition dim, double value) => Dimensions[dim] = value;
         internal override IEnumerable<Connector> OwnConnectors() => ConnectorManager.List;
     }
 }
@@ -301,22 +296,16 @@ namespace Autodesk.Revit.DB.Electrical
     {
         public ConduitSize(double nominalDiameter, double innerDiameter, double outerDiameter, double bendRadius, bool usedInSizeLists, bool usedInSizing)
         {
-            NominalDiameter = nominalDiameter; InnerDiameter = innerDiameter; OuterDiameter = outerDiameter; BendRadius = bendRadius;
-            UsedInSizeLists = usedInSizeLists; UsedInSizing = usedInSizing;
+            NominalDiameter = nominalDiameter; BendRadius = bendRadius;
         }
         public double NominalDiameter { get; }
-        public double InnerDiameter { get; }
-        public double OuterDiameter { get; }
-        public double BendRadius { get; }
-        public bool UsedInSizeLists { get; }
-        public bool UsedInSizing { get; }
+        internal double BendRadius { get; }
     }
 
     public class ConduitSizes : IEnumerable<ConduitSize>
     {
         internal readonly List<ConduitSize> Items = new List<ConduitSize>();
         internal ConduitSizes() { }
-        public int Count => Items.Count;
         public IEnumerator<ConduitSize> GetEnumerator() => Items.OrderBy(s => s.NominalDiameter).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -354,12 +343,12 @@ namespace Autodesk.Revit.DB.Electrical
 
     public class CableTray : MEPCurve
     {
-        public CableTray(Document document, XYZ startPoint, XYZ endPoint) : base(document, BuiltInCategory.INVALID, Line.CreateBound(startPoint, endPoint), ConnectorDomainType.CableTrayConduit) { }
+        internal CableTray(Document document, XYZ startPoint, XYZ endPoint) : base(document, BuiltInCategory.INVALID, Line.CreateBound(startPoint, endPoint), ConnectorDomainType.CableTrayConduit) { }
     }
 
     public class ElectricalSystem : Element
     {
-        public ElectricalSystem(Document document, string name) : base(document) { Name = name; }
+        internal ElectricalSystem(Document document, string name) : base(document) { Name = name; }
     }
 }
 
@@ -367,7 +356,7 @@ namespace Autodesk.Revit.DB.Mechanical
 {
     public class Duct : MEPCurve
     {
-        public Duct(Document document, XYZ startPoint, XYZ endPoint) : base(document, BuiltInCategory.INVALID, Line.CreateBound(startPoint, endPoint), ConnectorDomainType.Hvac) { }
+        internal Duct(Document document, XYZ startPoint, XYZ endPoint) : base(document, BuiltInCategory.INVALID, Line.CreateBound(startPoint, endPoint), ConnectorDomainType.Hvac) { }
     }
 
     public class MechanicalFitting : MEPModel
@@ -381,11 +370,11 @@ namespace Autodesk.Revit.DB.Plumbing
 {
     public class Pipe : MEPCurve
     {
-        public Pipe(Document document, XYZ startPoint, XYZ endPoint) : base(document, BuiltInCategory.INVALID, Line.CreateBound(startPoint, endPoint), ConnectorDomainType.Piping) { }
+        internal Pipe(Document document, XYZ startPoint, XYZ endPoint) : base(document, BuiltInCategory.INVALID, Line.CreateBound(startPoint, endPoint), ConnectorDomainType.Piping) { }
     }
 
     public class FlexPipe : MEPCurve
     {
-        public FlexPipe(Document document, XYZ startPoint, XYZ endPoint) : base(document, BuiltInCategory.OST_FlexPipeCurves, Line.CreateBound(startPoint, endPoint), ConnectorDomainType.Piping) { }
+        internal FlexPipe(Document document, XYZ startPoint, XYZ endPoint) : base(document, BuiltInCategory.OST_FlexPipeCurves, Line.CreateBound(startPoint, endPoint), ConnectorDomainType.Piping) { }
     }
 }

@@ -16,7 +16,7 @@ namespace Autodesk.Revit.DB
         public Transaction(Document document) : this(document, "") { }
         public Transaction(Document document, string name) { this.document = document; Name = name; }
 
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
         public bool HasStarted() => status == TransactionStatus.Started;
 
         public TransactionStatus Start(string name) { Name = name; return Start(); }
@@ -64,8 +64,7 @@ namespace Autodesk.Revit.DB
         private TransactionStatus status = TransactionStatus.Uninitialized;
 
         public TransactionGroup(Document document, string name) { this.document = document; Name = name; }
-        public string Name { get; }
-        public bool HasStarted() => status == TransactionStatus.Started;
+        internal string Name { get; }
 
         public TransactionStatus Start()
         {
@@ -85,7 +84,6 @@ namespace Autodesk.Revit.DB
             return status = keep ? TransactionStatus.Committed : TransactionStatus.RolledBack;
         }
 
-        public TransactionStatus Commit() => End(true);
         public TransactionStatus Assimilate() => End(true);
         public TransactionStatus RollBack() => End(false);
         public void Dispose() { if (status == TransactionStatus.Started && document.OpenTransaction == null) RollBack(); }
@@ -115,7 +113,7 @@ namespace Autodesk.Revit.DB
     public class FailureDefinitionId
     {
         public FailureDefinitionId(Guid guid) { Guid = guid; }
-        public Guid Guid { get; }
+        internal Guid Guid { get; }
         public override bool Equals(object obj) => obj is FailureDefinitionId f && f.Guid == Guid;
         public override int GetHashCode() => Guid.GetHashCode();
     }
@@ -124,7 +122,7 @@ namespace Autodesk.Revit.DB
     {
         internal readonly List<ElementId> Failing = new List<ElementId>();
         public FailureMessage(FailureDefinitionId id) { Id = id; }
-        public FailureDefinitionId Id { get; }
+        internal FailureDefinitionId Id { get; }
         public FailureMessage SetFailingElements(ICollection<ElementId> idsToMark) { Failing.Clear(); Failing.AddRange(idsToMark); return this; }
     }
 
@@ -132,7 +130,7 @@ namespace Autodesk.Revit.DB
 
     public class DeleteElements : FailureResolution
     {
-        public DeleteElements(Document document, ICollection<ElementId> ids) { }
+        internal DeleteElements(Document document, ICollection<ElementId> ids) { }
     }
 
     public class FailureDefinition
@@ -181,8 +179,8 @@ namespace Autodesk.Revit.DB
     #region Updaters
     public class AddInId
     {
-        public AddInId(Guid val) { Guid = val; }
-        public Guid Guid { get; }
+        internal AddInId(Guid val) { Guid = val; }
+        internal Guid Guid { get; }
         public override bool Equals(object obj) => obj is AddInId a && a.Guid == Guid;
         public override int GetHashCode() => Guid.GetHashCode();
     }
@@ -190,8 +188,8 @@ namespace Autodesk.Revit.DB
     public class UpdaterId
     {
         public UpdaterId(AddInId addInId, Guid guid) { AddInId = addInId; Guid = guid; }
-        public AddInId AddInId { get; }
-        public Guid Guid { get; }
+        internal AddInId AddInId { get; }
+        internal Guid Guid { get; }
         public override bool Equals(object obj) => obj is UpdaterId u && u.Guid == Guid && Equals(u.AddInId, AddInId);
         public override int GetHashCode() => Guid.GetHashCode();
     }
@@ -209,7 +207,7 @@ namespace Autodesk.Revit.DB
     {
         private readonly Document document;
         private readonly ICollection<ElementId> modified;
-        public UpdaterData(Document document, ICollection<ElementId> modifiedElementIds) { this.document = document; modified = modifiedElementIds; }
+        internal UpdaterData(Document document, ICollection<ElementId> modifiedElementIds) { this.document = document; modified = modifiedElementIds; }
         public Document GetDocument() => document;
         public ICollection<ElementId> GetModifiedElementIds() => modified.ToList();
     }

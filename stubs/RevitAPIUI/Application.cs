@@ -28,7 +28,7 @@ namespace Autodesk.Revit.UI
     /// <summary>What Revit hands an external command.</summary>
     public class ExternalCommandData
     {
-        public ExternalCommandData(UIApplication application) { Application = application; }
+        internal ExternalCommandData(UIApplication application) { Application = application; }
 
         public UIApplication Application { get; }
     }
@@ -92,7 +92,7 @@ namespace Autodesk.Revit.UI
     {
         private readonly List<ElementId> _shownElements = new List<ElementId>();
 
-        public UIDocument(Document document)
+        internal UIDocument(Document document)
         {
             Document = document ?? throw new ArgumentNullException(nameof(document));
             Selection = new Selection.Selection(this);
@@ -144,7 +144,7 @@ namespace Autodesk.Revit.UI
     /// <summary>A view window; it keeps its last zoom.</summary>
     public class UIView
     {
-        public UIView(ElementId viewId) { ViewId = viewId; }
+        internal UIView(ElementId viewId) { ViewId = viewId; }
 
         public ElementId ViewId { get; }
 
@@ -171,7 +171,7 @@ namespace Autodesk.Revit.UI
         private readonly List<RibbonPanel> _panels = new List<RibbonPanel>();
         private readonly Dictionary<RevitCommandId, AddInCommandBinding> _bindings = new Dictionary<RevitCommandId, AddInCommandBinding>();
 
-        public UIControlledApplication(ControlledApplication controlledApplication, AddInId activeAddInId)
+        internal UIControlledApplication(ControlledApplication controlledApplication, AddInId activeAddInId)
         {
             ControlledApplication = controlledApplication;
             ActiveAddInId = activeAddInId;
@@ -223,7 +223,7 @@ namespace Autodesk.Revit.UI
     {
         private RevitCommandId(string name) { Name = name; }
 
-        public string Name { get; }
+        internal string Name { get; }
 
         /// <summary>Returns the id for a command name; null when the name is empty.</summary>
         public static RevitCommandId LookupCommandId(string name)
@@ -241,7 +241,7 @@ namespace Autodesk.Revit.UI
     {
         internal AddInCommandBinding(RevitCommandId revitCommandId) { RevitCommandId = revitCommandId; }
 
-        public RevitCommandId RevitCommandId { get; }
+        internal RevitCommandId RevitCommandId { get; }
 
         public event EventHandler<BeforeExecutedEventArgs> BeforeExecuted;
     }

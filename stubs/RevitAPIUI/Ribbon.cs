@@ -171,7 +171,7 @@ namespace Autodesk.Revit.UI
     {
         public DockablePaneId(Guid value) { Guid = value; }
 
-        public Guid Guid { get; }
+        internal Guid Guid { get; }
 
         public override bool Equals(object obj) => obj is DockablePaneId other && other.Guid == Guid;
 

@@ -95,7 +95,7 @@ namespace Autodesk.Revit.UI.Events
     /// <summary>Raised after a view became active.</summary>
     public class ViewActivatedEventArgs : RevitAPIEventArgs
     {
-        public ViewActivatedEventArgs(Document document, View currentActiveView)
+        internal ViewActivatedEventArgs(Document document, View currentActiveView)
         {
             Document = document;
             CurrentActiveView = currentActiveView;

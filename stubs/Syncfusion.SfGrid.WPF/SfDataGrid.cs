@@ -104,7 +104,7 @@ namespace Syncfusion.UI.Xaml.ScrollAxis
             ColumnIndex = columnIndex;
         }
 
-        public int RowIndex { get; }
-        public int ColumnIndex { get; }
+        internal int RowIndex { get; }
+        internal int ColumnIndex { get; }
     }
 }

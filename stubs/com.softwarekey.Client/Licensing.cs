@@ -75,14 +75,14 @@ namespace com.softwarekey.Client.Licensing
     /// <summary>One identifier of this system, such as a network card address; equal when type and value match.</summary>
     public class SystemIdentifier
     {
-        public SystemIdentifier(string type, string value)
+        internal SystemIdentifier(string type, string value)
         {
             Type = type;
             Value = value;
         }
 
         public string Type { get; }
-        public string Value { get; }
+        internal string Value { get; }
 
         public override bool Equals(object obj) => obj is SystemIdentifier other && other.Type == Type && other.Value == Value;
         public override int GetHashCode() => (Type + "|" + Value).GetHashCode();
