@@ -145,22 +145,20 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
         }
 
         /// <summary>
-        /// Makes each export template known: it is extracted into the Reporting folder when missing
-        /// (as CommandSetup does, never overwriting), gets a configuration with its default
+        /// Makes each export template known: CommandSetup's extraction puts it into the Reporting
+        /// folder when missing (never overwriting), and it gets a configuration with its default
         /// mappings, and is listed as an insert, panel schedule or switchboard schedule. Entries
         /// that already exist by name are left as they are.
         /// </summary>
         private static void AddTemplateConfigurations(RevitDependentSettings settings, IList<ExcelExportConfiguration> configurations)
         {
             string resourceFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ApplicationData.COMPANYNAME, ApplicationData.APPNAME, "Reporting");
-            Directory.CreateDirectory(resourceFolder);
+            CommandSetup.ExtractPanelExportTemplates();
 
             foreach (var template in PanelExportTemplates)
             {
                 string name = Path.GetFileNameWithoutExtension(template.FileName);
                 string path = Path.Combine(resourceFolder, template.FileName);
-                if (!File.Exists(path))
-                    File.WriteAllBytes(path, EmbeddedResource.GetReportBytes(template.FileName));
 
                 if (!configurations.Any(c => c.Name == name))
                 {

@@ -115,7 +115,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
         }
 
         // Method to create and extract file from embedded resource
-        private void ExtractPanelExportTemplates()
+        internal static void ExtractPanelExportTemplates()
         {
             // Get resource folder path and create folder if it does not exist
             string resourceFolder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), ApplicationData.COMPANYNAME, ApplicationData.APPNAME, "Reporting");
