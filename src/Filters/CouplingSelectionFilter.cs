@@ -19,7 +19,7 @@ namespace Calrerel.Stratus.Works.Revit.Filters
             // The part type is read before the category check, so it runs for every element
             // offered. Only conduit fittings of part type Sleeve pass.
             int PartType = element.GetPartType();          
-            return element.Category != null && PartType == (int)Autodesk.Revit.DB.PartType.Sleeve && element.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting;
+            return element.Category != null && PartType == (int)Works.PartType.Sleeve && element.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting;
         }
 
         public bool AllowReference(Reference refer, XYZ point)

@@ -144,7 +144,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             {
                 return (int)fitting.PartType;
             }
-            return (int)PartType.Undefined;
+            return (int)Autodesk.Revit.DB.PartType.Undefined;
         }
 
         /// <summary>

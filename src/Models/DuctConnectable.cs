@@ -198,7 +198,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                             MechanicalFitting mechanicalFitting = (mepModel.MEPModel as MechanicalFitting);
                             if (mechanicalFitting != null)
                             {
-                                if (mechanicalFitting.PartType.Equals(PartType.TapPerpendicular))
+                                if (mechanicalFitting.PartType.Equals(Autodesk.Revit.DB.PartType.TapPerpendicular))
                                 {
                                     IsTap = true;
                                 }

@@ -122,7 +122,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
 
         private bool CheckForElbowType(Element element)
         {
-            return element is not Conduit && element.GetPartType() != (int)Autodesk.Revit.DB.PartType.Elbow && element.GetPartType() != (int)Autodesk.Revit.DB.PartType.Sleeve;
+            return element is not Conduit && element.GetPartType() != (int)Works.PartType.Elbow && element.GetPartType() != (int)Works.PartType.Sleeve;
         }
 
         #endregion

@@ -30,7 +30,7 @@ namespace Autodesk.Revit.DB
     public enum FailureResolutionType { DeleteElements = 2 }
     public enum FailureSeverity { Warning = 1 }
     public enum ModelUpdatesStatus { CurrentWithCentral, NotYetInCentral, DeletedInCentral, UpdatedInCentral }
-    public enum PartType { Undefined = 0, Elbow = 5, TapPerpendicular = 7, Union = 13, Sleeve = 21 }
+    public enum PartType { Undefined = 0, Elbow = 5, TapPerpendicular = 7, Union = 13 }
     public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16, Equal = 64 }
     public enum StorageType { Integer = 1, Double, String, ElementId }
     public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
