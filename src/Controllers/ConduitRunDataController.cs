@@ -1439,7 +1439,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                                 if (columnName == row[i].ToString())
                                 {
                                     excelColumn = excelData.Columns[i];
-                                    headerRow = r;
+                                    headerRow = r + 1;
                                     break;
                                 }
                             }
@@ -1664,7 +1664,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                                 if (columnName.ToLower() == row[i].ToString().ToLower())
                                 {
                                     excelColumn = excelData.Columns[i];
-                                    headerRow = r;
+                                    headerRow = r + 1;
                                     break;
                                 }
                             }

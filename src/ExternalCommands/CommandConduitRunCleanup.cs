@@ -132,7 +132,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                             document,
                             document.ActiveView.Id)
                         .OfClass(typeof(Autodesk.Revit.DB.FamilyInstance))
-                        .OfCategory(BuiltInCategory.OST_Conduit)
+                        .OfCategory(BuiltInCategory.OST_ConduitFitting)
                         .Where(x => selection.Contains(x.Id))
                         .ToList();
                     conduitRunList = GetConduitRunListFromConduitList(document, conduitList);
@@ -148,7 +148,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                             document,
                             document.ActiveView.Id)
                         .OfClass(typeof(Autodesk.Revit.DB.FamilyInstance))
-                        .OfCategory(BuiltInCategory.OST_Conduit)
+                        .OfCategory(BuiltInCategory.OST_ConduitFitting)
                         .ToList();
                     conduitRunList = GetConduitRunListFromConduitList(document, conduitList);
                 }
@@ -161,7 +161,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                     conduitFittingList = new FilteredElementCollector(
                             document)
                         .OfClass(typeof(Autodesk.Revit.DB.FamilyInstance))
-                        .OfCategory(BuiltInCategory.OST_Conduit)
+                        .OfCategory(BuiltInCategory.OST_ConduitFitting)
                         .ToList();
                     conduitRunList = new FilteredElementCollector(
                             document)
@@ -188,7 +188,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                     conduitFittingList = new FilteredElementCollector(
                             document)
                         .OfClass(typeof(Autodesk.Revit.DB.FamilyInstance))
-                        .OfCategory(BuiltInCategory.OST_Conduit)
+                        .OfCategory(BuiltInCategory.OST_ConduitFitting)
                         .ToList();
                     conduitRunList = new FilteredElementCollector(
                             document)
@@ -280,7 +280,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                             }
                             else if (element is Autodesk.Revit.DB.FamilyInstance)
                             {
-                                if (element.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Conduit)
+                                if (element.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting)
                                 {
                                     Parameter typeParam = ParameterHelper.LookupParameter(element, "Bend or Fitting");
                                     if (typeParam == null || typeParam.AsValueString() == "Bend")
@@ -469,7 +469,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                                             .ToList());
                                     foreach (Element fitting in new FilteredElementCollector(doc)
                                         .OfClass(typeof(Autodesk.Revit.DB.FamilyInstance))
-                                        .OfCategory(BuiltInCategory.OST_Conduit)
+                                        .OfCategory(BuiltInCategory.OST_ConduitFitting)
                                         .Where(x => ElementIdToRunIdsCache.GetConduitRunIds(x).Contains(runId))
                                         .ToList())
                                     {
@@ -942,7 +942,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                 // Get all fittings that belong to this run...
                 foreach (var element in new FilteredElementCollector(doc)
                             .OfClass(typeof(Autodesk.Revit.DB.FamilyInstance))
-                            .OfCategory(BuiltInCategory.OST_Conduit)
+                            .OfCategory(BuiltInCategory.OST_ConduitFitting)
                             .Where(x => ElementIdToRunIdsCache.GetConduitRunIds(x).Contains(conduitRun.Id)))
                 {
                     FamilyInstance familyInstance = element as FamilyInstance;

@@ -243,11 +243,11 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
 
                         if (perp < 0 && negate.AngleOnPlaneTo(sideSpacingVector, zAxis) > Math.PI)
                         {
-                            _ = negate.Negate();
+                            negate = negate.Negate();
                         }
                         else if (perp > 0 && negate.AngleOnPlaneTo(sideSpacingVector, zAxis) < Math.PI)
                         {
-                            _ = negate.Negate();
+                            negate = negate.Negate();
                         }
 
                         //override this for the grounding conductors, etc

@@ -90,8 +90,8 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         }
 
         /// <summary>
-        /// The named parameter on the element, else on its type. When the name finds nothing (or is
-        /// null) the element's built-in parameter is returned, if one is given.
+        /// The named parameter on the element. Only when no name is given is the element's built-in
+        /// parameter returned, if one is given.
         /// </summary>
         public static Parameter GetParam(Element element, string name, BuiltInParameter builtInParameter = BuiltInParameter.INVALID)
         {
@@ -99,34 +99,21 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             {
                 return null;
             }
-            Parameter parameter = null;
             if (!string.IsNullOrEmpty(name))
             {
-                parameter = element.LookupParameter(name);
-                if (parameter == null && element.Document != null)
-                {
-                    parameter = element.Document.GetElement(element.GetTypeId())?.LookupParameter(name);
-                }
+                return element.LookupParameter(name);
             }
-            if (parameter == null && builtInParameter != BuiltInParameter.INVALID)
-            {
-                parameter = element.get_Parameter(builtInParameter);
-            }
-            return parameter;
+            return builtInParameter != BuiltInParameter.INVALID ? element.get_Parameter(builtInParameter) : null;
         }
 
         /// <summary>
         /// The value as Revit displays it; empty when the parameter is missing. updateable is true
-        /// only for a writable instance parameter (a type value is shared, so it is not).
+        /// only for a writable parameter.
         /// </summary>
         public static string GetParamValue(Element element, string name, out bool updateable)
         {
             var parameter = string.IsNullOrEmpty(name) ? null : element?.LookupParameter(name);
             updateable = parameter != null && !parameter.IsReadOnly;
-            if (parameter == null)
-            {
-                parameter = GetParam(element, name);
-            }
             if (parameter == null || !parameter.HasValue)
             {
                 return string.Empty;

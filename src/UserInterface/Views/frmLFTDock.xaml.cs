@@ -1404,14 +1404,14 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
         }
 
         /// <summary>
-        /// Replaces SelectedRuns with every run whose grouping value equals the text of a CheckBox
-        /// found beside the clicked button. With no such CheckBox, SelectedRuns is left empty.
+        /// Replaces SelectedRuns with every run whose grouping value equals the group's name in the
+        /// NameTextBlock beside the clicked button. With no such TextBlock, SelectedRuns is left empty.
         /// </summary>
         private void AddHeaderRunsToSelection(object sender)
         {
             var button = sender as Button;
 
-            CheckBox selectedCheckBox = null;
+            TextBlock nameTextBlock = null;
 
             var propName = ((PropertyGroupDescription)((CollectionViewSource)(Resources["ConduitRuns"])).GroupDescriptions[0]).PropertyName;
 
@@ -1427,19 +1427,19 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
                     for (int j = 0; j < VisualTreeHelper.GetChildrenCount(grid); j++)
                     {
                         var child = VisualTreeHelper.GetChild(grid, j);
-                        if (child is CheckBox)
+                        if (child is TextBlock textBlock && textBlock.Name == "NameTextBlock")
                         {
-                            selectedCheckBox = child as CheckBox;
+                            nameTextBlock = textBlock;
                         }
                     }
                 }
             }
-            if (selectedCheckBox == null) { return; }
+            if (nameTextBlock == null) { return; }
 
             string val2 = null;
             try
             {
-                val2 = (selectedCheckBox.Content as TextBlock).Text;
+                val2 = nameTextBlock.Text;
             }
             catch 
             {
