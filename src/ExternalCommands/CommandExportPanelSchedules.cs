@@ -122,8 +122,9 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
             string folder = string.IsNullOrEmpty(doc.PathName) ? Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) : Path.GetDirectoryName(doc.PathName);
             ExportPanelSchedules window = new ExportPanelSchedules(panelData, configurations.Select(c => c.Name), settings.PanelInserts,
                 settings.PanelSchedules, settings.SwitchboardSchedules, folder);
-            // The window's Export button only closes it; its rows are read here.
-            window.ShowDialog();
+            // Only the window's Export button closes it with a true result; its rows are read here.
+            if (window.ShowDialog() != true)
+                return;
 
             int exported = 0;
             foreach (PanelExportData row in window.exportData.Where(x => x.Export))

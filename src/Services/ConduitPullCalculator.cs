@@ -169,8 +169,8 @@ namespace Calrerel.Stratus.Works.Revit.Services
                             break;
                     }
 
-                    // Like MaxTension, this is the latest elbow's value, not a running peak.
-                    _ConduitPullResults.MaxSidewallPressure = newRow.SidewallPressure;
+                    // The largest elbow's value so far.
+                    _ConduitPullResults.MaxSidewallPressure = Math.Max(_ConduitPullResults.MaxSidewallPressure, newRow.SidewallPressure);
                 }
                 else
                 {

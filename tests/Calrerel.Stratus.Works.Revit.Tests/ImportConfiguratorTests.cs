@@ -49,6 +49,21 @@ namespace Calrerel.Stratus.Works.Revit.Tests
         }
 
         [Fact]
+        public void NameMatchDoesNotTakeAColumnAnAliasClaimed()
+        {
+            string path = TestWorkbook.Create("Feeders", new object[] { "ID", "From", "To", "Sets", "Conduit Size" }, new object[] { "F-1", "MDP", "LP-1", 1, "1\"" });
+            var configurator = Configurator(path);
+            configurator.CurrentWorksheetName = "Feeders";
+
+            WorksheetMap map = configurator.BuildWorksheetMap();
+            File.Delete(path);
+
+            // "Status" is within four edits of "Sets", which the Feeder Sets alias took first.
+            Assert.Equal("3:Sets:", Column(map.FeederSetsMapping));
+            Assert.Null(map.StatusMapping.Target);
+        }
+
+        [Fact]
         public void SavedMapIsRestoredByColumnIndexWhenTheConfigurationIsEdited()
         {
             string path = TestWorkbook.Create("Feeders", new object[] { "ID", "From", "To", "Sets", "Insulation", "Status" }, new object[] { "F-1", "MDP", "LP-1", 1, "THHN", "" });

@@ -35,6 +35,26 @@ namespace Calrerel.Stratus.Works.Revit.Tests
         }
 
         [Fact]
+        public void SecondWireOfOneMaterialGaugeAndInsulationKeepsItsId()
+        {
+            WireDatabase.AddWireWorksDefaultDatabaseToGlobalDatabases();
+            WireDatabase works = WireDatabase.GlobalWireDatabases.Single(d => d.Name == "Works");
+            WireRecord first = works.GetRecordById("XHHW-CU-12");
+            var second = new WireRecord { Database = "Works", ID = "XHHW-CU-12-B", Material = first.Material, Gauge = first.Gauge, Insulation = first.Insulation };
+            works.WireRecords.Add(second);
+            try
+            {
+                IWire wire = Assert.Single(Wire.GetWiresFromWireParameterValue("1;Works;XHHW-CU-12-B;0;Wire"));
+
+                Assert.Equal("1 Works XHHW-CU-12-B Copper 12 AWG XHHW 0 Wire", Describe(wire));
+            }
+            finally
+            {
+                works.WireRecords.Remove(second);
+            }
+        }
+
+        [Fact]
         public void MalformedLinesVanishAndAnEmptyDatabaseMeansWorks()
         {
             WireDatabase.AddWireWorksDefaultDatabaseToGlobalDatabases();

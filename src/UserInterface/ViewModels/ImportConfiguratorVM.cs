@@ -448,6 +448,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.ViewModels
                 TryMapColumnAlias(columnHeaders, mappingList, "Wire Quantity", "Wire Qty");
                 TryMapColumnAlias(columnHeaders, mappingList, "Installation Type", "Installation");
 
+                List<ColumnHeader> claimedColumns = mappingList.Select(x => x.Target).Where(x => x != null).ToList();
                 foreach (Mapping i in mappingList)
                 {
                     string mappingLabel = i.MappingLabel.ToUpper();
@@ -464,9 +465,9 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.ViewModels
                     int minDistance = stringDistances.OrderBy(x => x.Key).First().Key;
                     int MAX_LEVENSHTEIN_DISTANCE = 5;
                     // Any header within 0 to 4 edits of the label is accepted, but only for
-                    // mappings that have no target yet. Alias matches and restored targets are
-                    // therefore never overwritten.
-                    if (minDistance < MAX_LEVENSHTEIN_DISTANCE && i.Target == null)
+                    // mappings that have no target yet and only for a column that no alias match
+                    // or restored target holds. Those are therefore never overwritten.
+                    if (minDistance < MAX_LEVENSHTEIN_DISTANCE && i.Target == null && !claimedColumns.Any(x => x.HeaderText == stringDistances[minDistance]))
                     {
                         i.Target = columnHeaders
                             .FirstOrDefault(x => x.HeaderText == stringDistances[minDistance]);

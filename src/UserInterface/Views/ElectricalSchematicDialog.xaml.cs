@@ -419,7 +419,21 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
                 WorksApplication.SettingsViewModel.RevitDependentSettings.SPlacePartName = _SelectedNode.Name;
                 WorksApplication.SettingsViewModel.RevitDependentSettings.InPlacePart = true;
 
-                uiapp.ActiveUIDocument.PromptForFamilyInstancePlacement(symbol);
+                int instancesBefore = new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).Count();
+                try
+                {
+                    uiapp.ActiveUIDocument.PromptForFamilyInstancePlacement(symbol);
+                }
+                finally
+                {
+                    // With nothing placed the request is cleared, so the next equipment the
+                    // schematic update sees keeps its own name.
+                    if (new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).Count() == instancesBefore)
+                    {
+                        WorksApplication.SettingsViewModel.RevitDependentSettings.InPlacePart = false;
+                        WorksApplication.SettingsViewModel.RevitDependentSettings.SPlacePartName = "";
+                    }
+                }
             }
             catch (Autodesk.Revit.Exceptions.OperationCanceledException)
             {

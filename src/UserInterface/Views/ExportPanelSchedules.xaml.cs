@@ -102,8 +102,8 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
 
         private void exportButton_Click(object sender, RoutedEventArgs e)
         {
-            // Export only closes the window; the caller reads exportData afterwards.
-            this.Close();
+            // Export closes the window with a true result; the caller reads exportData afterwards.
+            DialogResult = true;
         }
 
         private void folderButton_Click(object sender, RoutedEventArgs e)

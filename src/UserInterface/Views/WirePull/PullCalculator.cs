@@ -406,6 +406,9 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull
                                             // inside the range stops the check.
                                             if (lowRange < jamRatio && jamRatio < highRange)
                                             {
+                                                results.TensionResult = "Jam Possible";
+                                                results.SidewallPressureResult = "Invalid";
+                                                results.TotalBendAngleResult = "Invalid";
                                                 SetAllNodesToResults(systemGraph.SystemNode, results);
 
                                                 Output += System.Environment.NewLine + "ERROR - WIRE JAM RATIO " + @"[" + jamRatio.ToString("F2") + @"] IS IN JAM RATIO RANGE " + @"[" + lowRange.ToString("F2") + " - " + highRange.ToString("F2") + @"] IN CONDUIT FOR" + systemGraph.OutputTextShort() + System.Environment.NewLine;

@@ -328,11 +328,11 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull
                      Database = database
                   };
 
-                  wire.ID = id;
                   wire.QuantityString = quantity;
                   wire.Material = material;
                   wire.Gauge = gauge;
                   wire.Insulation = insulation;
+                  wire.ID = id;
                   wire.ReelTensionString = reelTension;
                   wire.WireType = wireType;
 
