@@ -26,13 +26,8 @@ namespace Calrerel.Stratus.Works.Revit.Excel
         {
             using (ZipArchive package = new ZipArchive(stream, ZipArchiveMode.Read, true))
             {
-                SharedStrings = new sst { si = new SharedString[0] };
-                ZipArchiveEntry sharedStringsEntry = package.GetEntry("xl/sharedStrings.xml");
-                if (sharedStringsEntry != null)
-                {
-                    using (Stream entryStream = sharedStringsEntry.Open())
-                        SharedStrings = (sst)new XmlSerializer(typeof(sst)).Deserialize(entryStream);
-                }
+                using (Stream entryStream = package.GetEntry("xl/sharedStrings.xml").Open())
+                    SharedStrings = (sst)new XmlSerializer(typeof(sst)).Deserialize(entryStream);
 
                 XmlSerializer worksheetSerializer = new XmlSerializer(typeof(worksheet));
                 IEnumerable<ZipArchiveEntry> sheetEntries = package.Entries
@@ -47,14 +42,6 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                     worksheet sheet;
                     using (Stream entryStream = entry.Open())
                         sheet = (worksheet)worksheetSerializer.Deserialize(entryStream);
-
-                    if (sheet.Rows == null)
-                        sheet.Rows = new Row[0];
-                    foreach (Row row in sheet.Rows)
-                    {
-                        if (row.FilledCells == null)
-                            row.FilledCells = new Cell[0];
-                    }
 
                     sheet.NumberOfColumns = worksheet.MaxColumnIndex + 1;
                     sheet.ExpandRows();

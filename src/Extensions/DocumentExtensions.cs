@@ -7,28 +7,28 @@ namespace Calrerel.Stratus.Works.Revit.Extensions
 {
     /// <summary>
     /// FilteredElementCollector wrappers on Document. A null or invalid view id collects from the
-    /// whole document. includeInstances and includeElementTypes narrow the result; with both true
-    /// (the default) the class and category filters alone decide.
+    /// whole document. includeInstances (and, among ids, includeElementTypes) narrow the result;
+    /// with both true (the default) the class and category filters alone decide.
     /// </summary>
     public static class DocumentExtensions
     {
         /// <summary>
         /// Elements of the given class, e.g. typeof(Conduit) or typeof(ConduitType).
         /// </summary>
-        public static IEnumerable<Element> GetElements(this Document document, Type type, ElementId viewId = null, bool includeInstances = true, bool includeElementTypes = true)
+        public static IEnumerable<Element> GetElements(this Document document, Type type, ElementId viewId = null, bool includeInstances = true)
         {
             var collector = CreateCollector(document, viewId);
             if (type != null)
             {
                 collector.OfClass(type);
             }
-            return Finish(collector, includeInstances, includeElementTypes);
+            return Finish(collector, includeInstances, true);
         }
 
         /// <summary>
         /// Elements of the category, optionally also of the class and passing the filter.
         /// </summary>
-        public static IEnumerable<Element> GetElements(this Document document, BuiltInCategory category, Type type, ElementFilter filter = null, ElementId viewId = null, bool includeInstances = true, bool includeElementTypes = true)
+        public static IEnumerable<Element> GetElements(this Document document, BuiltInCategory category, Type type, ElementFilter filter = null, ElementId viewId = null, bool includeInstances = true)
         {
             var collector = CreateCollector(document, viewId);
             if (type != null)
@@ -40,7 +40,7 @@ namespace Calrerel.Stratus.Works.Revit.Extensions
             {
                 collector.WherePasses(filter);
             }
-            return Finish(collector, includeInstances, includeElementTypes);
+            return Finish(collector, includeInstances, true);
         }
 
         /// <summary>

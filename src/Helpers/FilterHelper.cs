@@ -16,8 +16,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         public enum RuleFilterType
         {
             String,
-            Integer,
-            Double
+            Integer
         }
 
         /// <summary>
@@ -41,7 +40,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
 
         /// <summary>
         /// Makes a view filter over the given categories with one rule on the named project
-        /// parameter. The rule compares against sValue, iValue or dValue as ruleFilterType says.
+        /// parameter. The rule compares against sValue or iValue as ruleFilterType says.
         /// The parameter is looked up among the definitions bound to parameterCategory; returns
         /// false when it is not bound there, so no filter is made.
         /// </summary>
@@ -70,10 +69,6 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                             break;
                         case RuleFilterType.Integer:
                             rule = ParameterFilterRuleFactory.CreateEqualsRule(parameterId, iValue);
-                            break;
-                        case RuleFilterType.Double:
-                            // Revit compares doubles within a tolerance; a thousandth of a unit.
-                            rule = ParameterFilterRuleFactory.CreateEqualsRule(parameterId, dValue, 0.001);
                             break;
                     }
                     break;

@@ -588,23 +588,17 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         }
 
         /// <summary>
-        /// Reads metric text as millimetres: "254mm", "25.4 cm", "1.2m" or a bare number (mm).
-        /// Anything else throws a FormatException.
+        /// Reads millimetre text such as "254mm" or a bare number. Anything else throws a
+        /// FormatException.
         /// </summary>
         public static double MetricToDecimalMM(string length)
         {
-            var match = Regex.Match((length ?? string.Empty).Trim(), @"^(?<value>-?\d+(?:\.\d+)?)?\s*(?<unit>mm|cm|m)?$", RegexOptions.IgnoreCase);
-            if (!match.Success || !match.Groups["value"].Success)
+            var match = Regex.Match((length ?? string.Empty).Trim(), @"^(?<value>-?\d+(?:\.\d+)?)\s*(mm)?$", RegexOptions.IgnoreCase);
+            if (!match.Success)
             {
                 throw new FormatException("Not a metric length: " + length);
             }
-            double value = double.Parse(match.Groups["value"].Value, CultureInfo.InvariantCulture);
-            switch (match.Groups["unit"].Value.ToLowerInvariant())
-            {
-                case "cm": return value * 10;
-                case "m": return value * 1000;
-                default: return value;
-            }
+            return double.Parse(match.Groups["value"].Value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

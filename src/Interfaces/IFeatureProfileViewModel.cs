@@ -1,5 +1,3 @@
-using System;
-
 namespace Calrerel.Stratus.Works.Revit.Interfaces
 {
     /// <summary>
@@ -7,14 +5,5 @@ namespace Calrerel.Stratus.Works.Revit.Interfaces
     /// </summary>
     public interface IFeatureProfileViewModel
     {
-        event EventHandler<IFeatureProfileViewModel> NameChanged;
-
-        string Name { get; set; }
-        string TempName { get; set; }
-        bool IsEditable { get; set; }
-        bool IsRenameEnabled { get; set; }
-        bool IsInActive { get; set; }
-        bool IsSelected { get; set; }
-        bool IsDefault { get; set; }
     }
 }

@@ -1,5 +1,3 @@
-using Calrerel.Stratus.Works.Revit.Data.DTO;
-
 namespace Calrerel.Stratus.Works.Revit.Interfaces
 {
     /// <summary>
@@ -7,10 +5,8 @@ namespace Calrerel.Stratus.Works.Revit.Interfaces
     /// </summary>
     public interface IWireWorksProfile
     {
-        bool IsDefault { get; set; }
         bool IsInActive { get; set; }
         bool IsSelected { get; set; }
         string Name { get; set; }
-        SettingsDataDto SettingsDataDto { get; set; }
     }
 }

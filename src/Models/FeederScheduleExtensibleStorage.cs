@@ -24,25 +24,17 @@ namespace Calrerel.Stratus.Works.Revit.Models
         private static readonly string schemaName = "StratusWorksFeederScheduleExtensibleStorage";
 
         /// <summary>
-        /// Returns null when the document has no project information or no feeder schedule is
-        /// attached.
+        /// Returns null when no feeder schedule is attached.
         /// </summary>
         public static FeederSchedule GetFeederSchedule(Document document)
         {
-            ProjectInfo projectInfo = document.ProjectInformation;
-            if (projectInfo == null)
+            Entity ent = document.ProjectInformation.GetEntity(Schema);
+            if (!ent.IsValid())
             {
                 return null;
             }
 
-            Entity ent = projectInfo.GetEntity(Schema);
-            if (ent == null || !ent.IsValid() || ent.SchemaGUID != schemaID)
-            {
-                return null;
-            }
-
-            string json = ent.Get<string>(fieldName);
-            return string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<FeederSchedule>(json);
+            return JsonConvert.DeserializeObject<FeederSchedule>(ent.Get<string>(fieldName));
         }
 
         /// <summary>
@@ -52,11 +44,6 @@ namespace Calrerel.Stratus.Works.Revit.Models
         public static void SaveFeederSchedule(Document document, FeederSchedule feederSchedule)
         {
             ProjectInfo projectInfo = document.ProjectInformation;
-            if (projectInfo == null)
-            {
-                return;
-            }
-
             Transaction transaction = document.IsModifiable ? null : new Transaction(document, "Save Feeder Schedule");
             try
             {

@@ -17,11 +17,11 @@ namespace Autodesk.Windows
     using Autodesk.Private.Windows;
 
     /// <summary>Size of a ribbon item.</summary>
-    public enum RibbonItemSize { Standard, Large }
+    public enum RibbonItemSize { Large = 1 }
 
     /// <summary>How a ribbon item may shrink or grow.</summary>
     [Flags]
-    public enum RibbonItemResizeStyles { None = 0, ResizeWidth = 1 }
+    public enum RibbonItemResizeStyles { ResizeWidth = 1 }
 
     /// <summary>Entry point to the host's ribbon.</summary>
     public static class ComponentManager

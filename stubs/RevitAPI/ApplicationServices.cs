@@ -33,7 +33,7 @@ namespace Autodesk.Revit.ApplicationServices
         {
             if (string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename)) return null;
             string key = Path.GetFullPath(SharedParametersFilename);
-            if (!SharedParameterFiles.TryGetValue(key, out DefinitionFile file)) SharedParameterFiles[key] = file = new DefinitionFile(key);
+            if (!SharedParameterFiles.TryGetValue(key, out DefinitionFile file)) SharedParameterFiles[key] = file = new DefinitionFile();
             return file;
         }
     }
@@ -49,22 +49,6 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
         public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
         public event EventHandler<DocumentSynchronizingWithCentralEventArgs> DocumentSynchronizingWithCentral;
-
-        /// <summary>Raises the event to its subscribers, as Revit does.</summary>
-        internal void Raise(RevitAPIEventArgs e)
-        {
-            switch (e)
-            {
-                case DocumentChangedEventArgs a: DocumentChanged?.Invoke(this, a); break;
-                case DocumentClosedEventArgs a: DocumentClosed?.Invoke(this, a); break;
-                case DocumentClosingEventArgs a: DocumentClosing?.Invoke(this, a); break;
-                case DocumentCreatedEventArgs a: DocumentCreated?.Invoke(this, a); break;
-                case DocumentOpenedEventArgs a: DocumentOpened?.Invoke(this, a); break;
-                case DocumentSavedAsEventArgs a: DocumentSavedAs?.Invoke(this, a); break;
-                case DocumentSavingAsEventArgs a: DocumentSavingAs?.Invoke(this, a); break;
-                case DocumentSynchronizingWithCentralEventArgs a: DocumentSynchronizingWithCentral?.Invoke(this, a); break;
-            }
-        }
     }
 }
 

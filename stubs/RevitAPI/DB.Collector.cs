@@ -59,25 +59,20 @@ namespace Autodesk.Revit.DB
         public static FilterRule CreateEqualsRule(ElementId parameter, string value, bool caseSensitive)
             => new ParameterValueRule(parameter, p => string.Equals(p.AsString(), value, caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase));
         public static FilterRule CreateEqualsRule(ElementId parameter, int value) => new ParameterValueRule(parameter, p => p.StorageType == StorageType.Integer && p.AsInteger() == value);
-        public static FilterRule CreateEqualsRule(ElementId parameter, double value, double epsilon)
-            => new ParameterValueRule(parameter, p => p.StorageType == StorageType.Double && Math.Abs(p.AsDouble() - value) <= epsilon);
     }
 
     /// <summary>A named view filter: categories and an element filter.</summary>
     public class ParameterFilterElement : Element
     {
-        private readonly List<ElementId> categories;
-        private readonly ElementFilter filter;
-
-        private ParameterFilterElement(Document document, string name, ICollection<ElementId> categories, ElementFilter filter) : base(document)
+        private ParameterFilterElement(Document document, string name) : base(document)
         {
-            Name = name; this.categories = categories.ToList(); this.filter = filter;
+            Name = name;
         }
 
         public static ParameterFilterElement Create(Document document, string name, ICollection<ElementId> categories, ElementFilter elementFilter)
         {
             if (document.Elements.OfType<ParameterFilterElement>().Any(f => f.IsValidObject && f.Name == name)) throw new ArgumentException("The filter name is in use.", nameof(name));
-            return new ParameterFilterElement(document, name, categories, elementFilter);
+            return new ParameterFilterElement(document, name);
         }
 
     }

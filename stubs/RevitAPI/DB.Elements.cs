@@ -12,8 +12,7 @@ namespace Autodesk.Revit.DB
 {
     public class ChangeType
     {
-        internal ChangeType(ElementId parameterId) { ParameterId = parameterId; }
-        internal ElementId ParameterId { get; }
+        internal ChangeType() { }
     }
 
     public class Element : IDisposable
@@ -71,8 +70,8 @@ namespace Autodesk.Revit.DB
         public Parameter get_Parameter(BuiltInParameter parameterId)
             => AllParameters().FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == parameterId);
 
-        public static ChangeType GetChangeTypeGeometry() => new ChangeType(null);
-        public static ChangeType GetChangeTypeParameter(Parameter parameter) => new ChangeType(parameter.Id);
+        public static ChangeType GetChangeTypeGeometry() => new ChangeType();
+        public static ChangeType GetChangeTypeParameter(Parameter parameter) => new ChangeType();
         #endregion
 
         #region Extensible storage
@@ -568,8 +567,7 @@ namespace Autodesk.Revit.DB
     /// <summary>A shared parameter file: groups of external definitions, kept in memory per file name.</summary>
     public class DefinitionFile
     {
-        internal DefinitionFile(string filename) { Filename = filename; }
-        internal string Filename { get; }
+        internal DefinitionFile() { }
         public DefinitionGroups Groups { get; } = new DefinitionGroups();
     }
 
@@ -645,11 +643,7 @@ namespace Autodesk.Revit.DB
 
     public class Rectangle
     {
-        public Rectangle(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        internal int Left { get; }
-        internal int Top { get; }
-        internal int Right { get; }
-        internal int Bottom { get; }
+        public Rectangle(int left, int top, int right, int bottom) { }
     }
 }
 

@@ -26,7 +26,7 @@ namespace Autodesk.Revit.DB
     public enum ConnectorDomainType { Hvac = 1, Piping = 3, CableTrayConduit = 4 }
     public enum ConnectorProfileType { Round, Rectangular, Oval }
     public enum ConnectorType { End = 1, Curve = 2, Logical = 4 }
-    public enum FailureProcessingResult { Continue, ProceedWithRollBack }
+    public enum FailureProcessingResult { Continue }
     public enum FailureResolutionType { DeleteElements = 2 }
     public enum FailureSeverity { Warning = 1 }
     public enum ModelUpdatesStatus { CurrentWithCentral, NotYetInCentral, DeletedInCentral, UpdatedInCentral }

@@ -14,13 +14,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         internal Field(FieldBuilder b, Schema schema)
         {
-            FieldName = b.Name; Kind = b.Kind; ValueType = b.ValueType; KeyType = b.KeyType; SubSchemaGUID = b.SubSchemaGuid; Documentation = b.Documentation; Schema = schema;
+            FieldName = b.Name; Kind = b.Kind; ValueType = b.ValueType; KeyType = b.KeyType; SubSchemaGUID = b.SubSchemaGuid; Schema = schema;
         }
         internal string FieldName { get; }
         internal Type ValueType { get; }
         internal Type KeyType { get; }
         internal Guid SubSchemaGUID { get; }
-        internal string Documentation { get; }
         internal Schema Schema { get; }
         internal ContainerKind Kind { get; }
     }
@@ -33,9 +32,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal Type KeyType { get; }
         internal Type ValueType { get; }
         internal Guid SubSchemaGuid { get; private set; }
-        internal string Documentation { get; private set; } = "";
 
-        public FieldBuilder SetDocumentation(string documentation) { Documentation = documentation ?? ""; return this; }
+        public FieldBuilder SetDocumentation(string documentation) { return this; }
         public FieldBuilder SetSubSchemaGUID(Guid guid)
         {
             if (ValueType != typeof(Entity)) throw new InvalidOperationException("Only Entity fields have a sub-schema.");
@@ -89,7 +87,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
                 if (existing.ListFields().Select(f => f.FieldName).SequenceEqual(fields.Select(f => f.Name))) return existing;
                 throw new InvalidOperationException("A different schema with this GUID exists.");
             }
-            var schema = new Schema(guid, name, vendorId, read, write);
+            var schema = new Schema(guid);
             schema.Fields.AddRange(fields.Select(f => new Field(f, schema)));
             Schema.Registry[guid] = schema;
             return schema;
@@ -101,16 +99,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal static readonly Dictionary<Guid, Schema> Registry = new Dictionary<Guid, Schema>();
         internal readonly List<Field> Fields = new List<Field>();
 
-        internal Schema(Guid guid, string name, string vendorId, AccessLevel read, AccessLevel write)
+        internal Schema(Guid guid)
         {
-            GUID = guid; SchemaName = name; VendorId = vendorId; ReadAccessLevel = read; WriteAccessLevel = write;
+            GUID = guid;
         }
 
         internal Guid GUID { get; }
-        internal string SchemaName { get; }
-        internal string VendorId { get; }
-        internal AccessLevel ReadAccessLevel { get; }
-        internal AccessLevel WriteAccessLevel { get; }
 
         public static Schema Lookup(Guid guid) { lock (Registry) return Registry.TryGetValue(guid, out Schema s) ? s : null; }
         public Field GetField(string fieldName) => Fields.FirstOrDefault(f => f.FieldName == fieldName);

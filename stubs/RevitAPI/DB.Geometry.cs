@@ -63,7 +63,6 @@ namespace Autodesk.Revit.DB
 
     public class UV
     {
-        internal UV() { }
         public UV(double u, double v) { U = u; V = v; }
         internal double U { get; }
         internal double V { get; }

@@ -31,12 +31,11 @@ namespace Autodesk.Revit.DB
             return status = TransactionStatus.Started;
         }
 
-        /// <summary>Lets the failures preprocessor look at the changes, then keeps them (or rolls them back if it says so).</summary>
+        /// <summary>Lets the failures preprocessor look at the changes, then keeps them.</summary>
         public TransactionStatus Commit()
         {
             if (status != TransactionStatus.Started) throw new InvalidOperationException("The transaction has not been started.");
-            FailureProcessingResult result = options.Preprocessor?.PreprocessFailures(new FailuresAccessor(document)) ?? FailureProcessingResult.Continue;
-            if (result == FailureProcessingResult.ProceedWithRollBack) return RollBack();
+            options.Preprocessor?.PreprocessFailures(new FailuresAccessor());
             document.OpenTransaction = null;
             if (document.OpenGroup == null) document.Journal.Clear();
             return status = TransactionStatus.Committed;
@@ -63,8 +62,7 @@ namespace Autodesk.Revit.DB
         private int journalStart;
         private TransactionStatus status = TransactionStatus.Uninitialized;
 
-        public TransactionGroup(Document document, string name) { this.document = document; Name = name; }
-        internal string Name { get; }
+        public TransactionGroup(Document document, string name) { this.document = document; }
 
         public TransactionStatus Start()
         {
@@ -104,10 +102,8 @@ namespace Autodesk.Revit.DB
 
     public class FailuresAccessor
     {
-        internal readonly List<FailureMessage> Messages = new List<FailureMessage>();
-        internal FailuresAccessor(Document document) { Document = document; }
-        internal Document Document { get; }
-        public void PostFailure(FailureMessage message) => Messages.Add(message);
+        internal FailuresAccessor() { }
+        public void PostFailure(FailureMessage message) { }
     }
 
     public class FailureDefinitionId
@@ -120,10 +116,8 @@ namespace Autodesk.Revit.DB
 
     public class FailureMessage
     {
-        internal readonly List<ElementId> Failing = new List<ElementId>();
-        public FailureMessage(FailureDefinitionId id) { Id = id; }
-        internal FailureDefinitionId Id { get; }
-        public FailureMessage SetFailingElements(ICollection<ElementId> idsToMark) { Failing.Clear(); Failing.AddRange(idsToMark); return this; }
+        public FailureMessage(FailureDefinitionId id) { }
+        public FailureMessage SetFailingElements(ICollection<ElementId> idsToMark) { return this; }
     }
 
     public abstract class FailureResolution { }
@@ -136,18 +130,14 @@ namespace Autodesk.Revit.DB
     public class FailureDefinition
     {
         private readonly Dictionary<FailureResolutionType, (string Caption, Type Class)> resolutions = new Dictionary<FailureResolutionType, (string, Type)>();
-        private FailureDefinition(FailureDefinitionId id, FailureSeverity severity, string message) { Id = id; Severity = severity; Message = message; }
-        internal FailureDefinitionId Id { get; }
-        internal FailureSeverity Severity { get; }
-        internal string Message { get; }
-        internal FailureResolutionType DefaultResolution { get; private set; }
+        private FailureDefinition() { }
 
         /// <summary>Registers the definition; an id can be defined once per session.</summary>
         public static FailureDefinition CreateFailureDefinition(FailureDefinitionId id, FailureSeverity severity, string messageString)
         {
             var registry = ApplicationServices.Application.GetFailureDefinitionRegistry();
             if (registry.FindFailureDefinition(id) != null) throw new ArgumentException("The failure definition id is already used.", nameof(id));
-            var d = new FailureDefinition(id, severity, messageString);
+            var d = new FailureDefinition();
             registry.Definitions[id] = d;
             return d;
         }
@@ -157,14 +147,12 @@ namespace Autodesk.Revit.DB
         public void SetDefaultResolutionType(FailureResolutionType type)
         {
             if (!resolutions.ContainsKey(type)) throw new ArgumentException("The resolution type was not added.", nameof(type));
-            DefaultResolution = type;
         }
     }
 
     public class FailureDefinitionAccessor
     {
-        internal FailureDefinitionAccessor(FailureDefinition definition) { Definition = definition; }
-        internal FailureDefinition Definition { get; }
+        internal FailureDefinitionAccessor() { }
     }
 
     public class FailureDefinitionRegistry
@@ -172,7 +160,7 @@ namespace Autodesk.Revit.DB
         internal readonly Dictionary<FailureDefinitionId, FailureDefinition> Definitions = new Dictionary<FailureDefinitionId, FailureDefinition>();
         internal FailureDefinitionRegistry() { }
         public FailureDefinitionAccessor FindFailureDefinition(FailureDefinitionId id)
-            => Definitions.TryGetValue(id, out FailureDefinition d) ? new FailureDefinitionAccessor(d) : null;
+            => Definitions.ContainsKey(id) ? new FailureDefinitionAccessor() : null;
     }
     #endregion
 
@@ -212,11 +200,10 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetModifiedElementIds() => modified.ToList();
     }
 
-    /// <summary>The session's updaters, each registered for some documents, with the triggers added for them.</summary>
+    /// <summary>The session's updaters, each registered for some documents.</summary>
     public class UpdaterRegistry
     {
         private static readonly Dictionary<UpdaterId, (IUpdater Updater, HashSet<Document> Documents)> Updaters = new Dictionary<UpdaterId, (IUpdater, HashSet<Document>)>();
-        private static readonly Dictionary<UpdaterId, List<(ElementFilter Filter, ChangeType Change)>> Triggers = new Dictionary<UpdaterId, List<(ElementFilter, ChangeType)>>();
 
         private UpdaterRegistry() { }
 
@@ -232,7 +219,7 @@ namespace Autodesk.Revit.DB
         {
             if (!IsUpdaterRegistered(id, document)) throw new ArgumentException("The updater is not registered for the document.", nameof(id));
             Updaters[id].Documents.Remove(document);
-            if (Updaters[id].Documents.Count == 0) { Updaters.Remove(id); Triggers.Remove(id); }
+            if (Updaters[id].Documents.Count == 0) Updaters.Remove(id);
         }
 
         public static bool IsUpdaterRegistered(UpdaterId id) => Updaters.ContainsKey(id);
@@ -241,14 +228,11 @@ namespace Autodesk.Revit.DB
         public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change)
         {
             if (!IsUpdaterRegistered(id)) throw new ArgumentException("The updater is not registered.", nameof(id));
-            if (!Triggers.TryGetValue(id, out var list)) Triggers[id] = list = new List<(ElementFilter, ChangeType)>();
-            list.Add((filter, change));
         }
 
         public static void RemoveAllTriggers(UpdaterId id)
         {
             if (!IsUpdaterRegistered(id)) throw new ArgumentException("The updater is not registered.", nameof(id));
-            Triggers.Remove(id);
         }
     }
     #endregion

@@ -42,8 +42,6 @@ namespace Autodesk.Revit.UI
         private static readonly Dictionary<Autodesk.Revit.ApplicationServices.Application, UIDocument> ActiveDocuments =
             new Dictionary<Autodesk.Revit.ApplicationServices.Application, UIDocument>();
 
-        private readonly List<RevitCommandId> _postedCommands = new List<RevitCommandId>();
-
         private readonly Autodesk.Revit.ApplicationServices.Application _application;
 
         public UIApplication(Autodesk.Revit.ApplicationServices.Application application) { _application = application; }
@@ -76,7 +74,6 @@ namespace Autodesk.Revit.UI
         public void PostCommand(RevitCommandId commandId)
         {
             if (commandId == null) throw new ArgumentNullException(nameof(commandId));
-            _postedCommands.Add(commandId);
         }
 
         /// <summary>Returns the pane registered under the id; throws if there is none.</summary>
@@ -90,12 +87,10 @@ namespace Autodesk.Revit.UI
     /// <summary>A document as shown in the user interface.</summary>
     public class UIDocument
     {
-        private readonly List<ElementId> _shownElements = new List<ElementId>();
-
         internal UIDocument(Document document)
         {
             Document = document ?? throw new ArgumentNullException(nameof(document));
-            Selection = new Selection.Selection(this);
+            Selection = new Selection.Selection();
         }
 
         public Document Document { get; }
@@ -118,19 +113,12 @@ namespace Autodesk.Revit.UI
         public void ShowElements(ICollection<ElementId> elementIds)
         {
             if (elementIds == null) throw new ArgumentNullException(nameof(elementIds));
-            _shownElements.Clear();
-            _shownElements.AddRange(elementIds);
         }
 
-        /// <summary>
-        /// Places one instance of the symbol at each point queued on Selection.PendingPoints, then
-        /// ends as the user's Esc does, with OperationCanceledException.
-        /// </summary>
+        /// <summary>No user places anything here: it ends as the user's Esc does, with OperationCanceledException.</summary>
         public void PromptForFamilyInstancePlacement(FamilySymbol familySymbol)
         {
             if (familySymbol == null) throw new ArgumentNullException(nameof(familySymbol));
-            while (Selection.PendingPoints.Count > 0)
-                Document.Create.NewFamilyInstance(Selection.PendingPoints.Dequeue(), familySymbol, null, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
             throw new Autodesk.Revit.Exceptions.OperationCanceledException("The user ended the placement.");
         }
 
@@ -141,26 +129,22 @@ namespace Autodesk.Revit.UI
         public void UpdateAllOpenViews() { }
     }
 
-    /// <summary>A view window; it keeps its last zoom.</summary>
+    /// <summary>A view window; nothing is drawn, so zooming changes nothing.</summary>
     public class UIView
     {
         internal UIView(ElementId viewId) { ViewId = viewId; }
 
         public ElementId ViewId { get; }
 
-        private double _zoomFactor = 1.0;
-        private XYZ[] _zoomRectangle;
-
         public void Zoom(double zoomFactor)
         {
             if (zoomFactor <= 0) throw new ArgumentOutOfRangeException(nameof(zoomFactor));
-            _zoomFactor *= zoomFactor;
         }
 
         public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2)
         {
-            _zoomRectangle = new[] { viewCorner1 ?? throw new ArgumentNullException(nameof(viewCorner1)),
-                                    viewCorner2 ?? throw new ArgumentNullException(nameof(viewCorner2)) };
+            if (viewCorner1 == null) throw new ArgumentNullException(nameof(viewCorner1));
+            if (viewCorner2 == null) throw new ArgumentNullException(nameof(viewCorner2));
         }
     }
 
@@ -207,14 +191,14 @@ namespace Autodesk.Revit.UI
         {
             if (id == null) throw new ArgumentNullException(nameof(id));
             if (provider == null) throw new ArgumentNullException(nameof(provider));
-            DockablePane.Register(id, title, provider);
+            DockablePane.Register(id, provider);
         }
 
         public AddInCommandBinding CreateAddInCommandBinding(RevitCommandId revitCommandId)
         {
             if (revitCommandId == null) throw new ArgumentNullException(nameof(revitCommandId));
             if (_bindings.ContainsKey(revitCommandId)) throw new ArgumentException("Command " + revitCommandId.Name + " is already bound.");
-            return _bindings[revitCommandId] = new AddInCommandBinding(revitCommandId);
+            return _bindings[revitCommandId] = new AddInCommandBinding();
         }
     }
 
@@ -239,9 +223,7 @@ namespace Autodesk.Revit.UI
     /// <summary>Hooks an add-in onto a built-in command.</summary>
     public class AddInCommandBinding
     {
-        internal AddInCommandBinding(RevitCommandId revitCommandId) { RevitCommandId = revitCommandId; }
-
-        internal RevitCommandId RevitCommandId { get; }
+        internal AddInCommandBinding() { }
 
         public event EventHandler<BeforeExecutedEventArgs> BeforeExecuted;
     }
@@ -259,21 +241,16 @@ namespace Autodesk.Revit.UI
     /// <summary>An event a modeless window raises so that its handler runs in API context.</summary>
     public class ExternalEvent
     {
-        private readonly IExternalEventHandler _handler;
-
-        private ExternalEvent(IExternalEventHandler handler) { _handler = handler; }
-
-        /// <summary>True once raised, until Revit calls the handler.</summary>
-        public bool IsPending { get; private set; }
+        private ExternalEvent() { }
 
         public static ExternalEvent Create(IExternalEventHandler handler)
         {
-            return new ExternalEvent(handler ?? throw new ArgumentNullException(nameof(handler)));
+            if (handler == null) throw new ArgumentNullException(nameof(handler));
+            return new ExternalEvent();
         }
 
         public ExternalEventRequest Raise()
         {
-            IsPending = true;
             return ExternalEventRequest.Accepted;
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for Autodesk's RevitAPIUI.dll (Revit's user-interface API).
-// This is NOT the real assembly: ribbon, dockable-pane and dialog objects hold what they are
-// given; nothing is drawn. TaskDialog writes to the console.
+// This is NOT the real assembly: ribbon, dockable-pane and dialog objects keep only what they
+// check; nothing is drawn. TaskDialog writes to the console.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -16,13 +16,8 @@ namespace Autodesk.Revit.UI
     /// <summary>The help (F1) target of a ribbon item.</summary>
     public class ContextualHelp
     {
-        private readonly ContextualHelpType _helpType;
-        private readonly string _helpPath;
-
         public ContextualHelp(ContextualHelpType contextualHelpType, string helpPath)
         {
-            _helpType = contextualHelpType;
-            _helpPath = helpPath;
         }
     }
 
@@ -41,21 +36,14 @@ namespace Autodesk.Revit.UI
     /// <summary>Description of a button.</summary>
     public abstract class ButtonData : RibbonItemData
     {
-        private readonly string _text;
-
-        protected ButtonData(string name, string text) : base(name) { _text = text; }
+        protected ButtonData(string name, string text) : base(name) { }
     }
 
     /// <summary>A button that runs an IExternalCommand class of an assembly.</summary>
     public class PushButtonData : ButtonData
     {
-        private readonly string _assemblyName;
-        private readonly string _className;
-
         public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
         {
-            _assemblyName = assemblyName;
-            _className = className;
         }
     }
 
@@ -75,7 +63,6 @@ namespace Autodesk.Revit.UI
     public abstract class RibbonItem
     {
         private readonly RibbonItemData _data;
-        private ContextualHelp _contextualHelp;
 
         protected RibbonItem(RibbonItemData data) { _data = data; }
 
@@ -84,7 +71,7 @@ namespace Autodesk.Revit.UI
 
         public void SetContextualHelp(ContextualHelp contextualHelp)
         {
-            _contextualHelp = contextualHelp ?? throw new ArgumentNullException(nameof(contextualHelp));
+            if (contextualHelp == null) throw new ArgumentNullException(nameof(contextualHelp));
         }
     }
 
@@ -127,7 +114,6 @@ namespace Autodesk.Revit.UI
     public class RibbonPanel
     {
         private readonly List<RibbonItem> _items = new List<RibbonItem>();
-        private int _separators;
 
         internal RibbonPanel(string tabName, string name)
         {
@@ -157,7 +143,6 @@ namespace Autodesk.Revit.UI
 
         public void AddSeparator()
         {
-            _separators++;
         }
     }
     #endregion
@@ -190,15 +175,13 @@ namespace Autodesk.Revit.UI
     /// <summary>Where and how a pane first appears.</summary>
     public class DockablePaneState
     {
-        private Rectangle _floatingRectangle;
-
         public DockPosition DockPosition { get; set; }
         public DockablePaneId TabBehind { get; set; }
         public int MinimumWidth { get; set; }
 
         public void SetFloatingRectangle(Rectangle rect)
         {
-            _floatingRectangle = rect ?? throw new ArgumentNullException(nameof(rect));
+            if (rect == null) throw new ArgumentNullException(nameof(rect));
         }
     }
 
@@ -220,28 +203,18 @@ namespace Autodesk.Revit.UI
     {
         private static readonly Dictionary<DockablePaneId, DockablePane> Registered = new Dictionary<DockablePaneId, DockablePane>();
 
-        private readonly DockablePaneId _id;
-        private readonly string _title;
-        private readonly DockablePaneProviderData _data;
-        private bool _shown;
+        private DockablePane() { }
 
-        private DockablePane(DockablePaneId id, string title, DockablePaneProviderData data)
-        {
-            _id = id;
-            _title = title;
-            _data = data;
-        }
+        public void Show() { }
 
-        public void Show() => _shown = true;
-
-        internal static void Register(DockablePaneId id, string title, IDockablePaneProvider provider)
+        internal static void Register(DockablePaneId id, IDockablePaneProvider provider)
         {
             lock (Registered)
             {
                 if (Registered.ContainsKey(id)) throw new ArgumentException("A dockable pane is already registered with id " + id.Guid + ".", nameof(id));
                 var data = new DockablePaneProviderData();
                 provider.SetupDockablePane(data);
-                Registered[id] = new DockablePane(id, title, data);
+                Registered[id] = new DockablePane();
             }
         }
 

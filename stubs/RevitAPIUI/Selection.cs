@@ -1,6 +1,6 @@
 // Stand-in for Autodesk's RevitAPIUI.dll (Revit's user-interface API).
-// This is NOT the real assembly. Interactive picks answer from queues a caller may fill
-// beforehand; with nothing queued they throw OperationCanceledException, as Revit does on Esc.
+// This is NOT the real assembly. No user picks anything here: interactive picks throw
+// OperationCanceledException, as Revit does on Esc.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,16 +22,9 @@ namespace Autodesk.Revit.UI.Selection
     /// <summary>The selection of a UIDocument, and its interactive picks.</summary>
     public class Selection
     {
-        private readonly UIDocument _uiDocument;
         private readonly List<ElementId> _elementIds = new List<ElementId>();
 
-        internal Selection(UIDocument uiDocument) { _uiDocument = uiDocument; }
-
-        /// <summary>References the "user" will pick, in order. PickObjects takes all of them.</summary>
-        public Queue<Reference> PendingReferences { get; } = new Queue<Reference>();
-
-        /// <summary>Points the "user" will click, in order.</summary>
-        public Queue<XYZ> PendingPoints { get; } = new Queue<XYZ>();
+        internal Selection() { }
 
         public ICollection<ElementId> GetElementIds()
         {
@@ -45,44 +38,19 @@ namespace Autodesk.Revit.UI.Selection
             _elementIds.AddRange(elementIds.Distinct());
         }
 
-        /// <summary>The next queued reference the filter accepts; rejected ones are skipped.</summary>
         public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
         {
-            while (PendingReferences.Count > 0)
-            {
-                Reference reference = PendingReferences.Dequeue();
-                if (Allows(selectionFilter, reference)) return reference;
-            }
             throw new Autodesk.Revit.Exceptions.OperationCanceledException("The user aborted the pick operation.");
         }
 
-        /// <summary>Every queued reference the filter accepts.</summary>
         public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
         {
-            if (PendingReferences.Count == 0)
-                throw new Autodesk.Revit.Exceptions.OperationCanceledException("The user aborted the pick operation.");
-
-            var picked = new List<Reference>();
-            while (PendingReferences.Count > 0)
-            {
-                Reference reference = PendingReferences.Dequeue();
-                if (Allows(selectionFilter, reference)) picked.Add(reference);
-            }
-            return picked;
+            throw new Autodesk.Revit.Exceptions.OperationCanceledException("The user aborted the pick operation.");
         }
 
         public XYZ PickPoint(string statusPrompt)
         {
-            if (PendingPoints.Count == 0)
-                throw new Autodesk.Revit.Exceptions.OperationCanceledException("The user aborted the pick operation.");
-            return PendingPoints.Dequeue();
-        }
-
-        private bool Allows(ISelectionFilter filter, Reference reference)
-        {
-            if (filter == null) return true;
-            Element element = _uiDocument.Document.GetElement(reference.ElementId);
-            return element != null && filter.AllowElement(element) && filter.AllowReference(reference, reference.GlobalPoint);
+            throw new Autodesk.Revit.Exceptions.OperationCanceledException("The user aborted the pick operation.");
         }
     }
 }

@@ -52,8 +52,6 @@ namespace SpreadsheetGear
 
     internal sealed class Workbook : IWorkbook
     {
-        internal Workbook(SpreadsheetDocument document) => Document = document;
-
-        internal SpreadsheetDocument Document { get; }
+        internal Workbook(SpreadsheetDocument document) { }
     }
 }

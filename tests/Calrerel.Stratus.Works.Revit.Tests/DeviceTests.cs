@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Autodesk.Revit.DB;
+using System.Reflection;
 using Calrerel.Stratus.Works.Revit.Data;
-using Calrerel.Stratus.Works.Revit.Helpers;
+using Calrerel.Stratus.Works.Revit.Enums;
+using Calrerel.Stratus.Works.Revit.Models;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -11,7 +12,7 @@ using Xunit;
 
 namespace Calrerel.Stratus.Works.Revit.Tests
 {
-    /// <summary>The in-wall device helpers: catalogue sheets read by ExcelHelper, family types found by FamilyHelper.</summary>
+    /// <summary>The in-wall device catalogue read from its workbook (DeviceComponentCatalog).</summary>
     public class DeviceTests
     {
         /// <summary>An xlsx with one sheet per entry, each given as rows of cell values.</summary>
@@ -51,37 +52,25 @@ namespace Calrerel.Stratus.Works.Revit.Tests
         }
 
         [Fact]
-        public void ExcelHelperListsSheetsAndExportsRowsKeyedByHeader()
+        public void CatalogueLoadsEachComponentSheetAndSkipsOtherSheets()
         {
-            EmbeddedResource resource = MakeWorkbook(
-                ("Box", new[] { new object[] { "Part Number", "Cost" }, new object[] { "B-1", 12.5 }, new object[] { "B-2", 3.0 } }),
+            // The catalogue workbooks are hidden resources of the maker's data assemblies; this one
+            // is put in EmbeddedResource's cache under the name the catalogue asks for.
+            var cache = (Dictionary<string, EmbeddedResource>)typeof(EmbeddedResource).GetField("CachedResources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            cache["Calrerel.Electrical.Data.Catalogs.Test.xlsx"] = MakeWorkbook(
+                ("Box", new[] { new object[] { "Part Number", "Family", "Cost" }, new object[] { "B-1", "Back Box", 12.5 }, new object[] { "", "Back Box", 1.0 }, new object[] { "B-2", "Back Box", 3.0 } }),
+                ("Notes", new[] { new object[] { "Part Number" }, new object[] { "N-1" } }),
                 ("Cover", new[] { new object[] { "Part Number" }, new object[] { "C-1" } }));
+            var catalog = new DeviceComponentCatalog { Name = "Test" };
 
-            Assert.Equal(new[] { "Box", "Cover" }, ExcelHelper.GetWorksheetNames(resource));
+            catalog.LoadFromResources();
 
-            var rows = ExcelHelper.ExportSheetByName(resource, "Box");
-            Assert.Equal(2, rows.Count);
-            var row = rows.Find(x => ((IDictionary<string, object>)x)["Part Number"].ToString().Equals("B-1"));
-            Assert.Equal(new[] { "Part Number", "Cost" }, row.Select(x => x.Key));
-            Assert.Equal(12.5, ((IDictionary<string, object>)row)["Cost"]);
-            Assert.Empty(ExcelHelper.ExportSheetByName(resource, "Bracket"));
-        }
-
-        [Fact]
-        public void FamilyHelperFindsATypeByFamilyAndNameAndReportsAMissingOne()
-        {
-            Document document = new Document();
-            FamilySymbol symbol = new FamilySymbol(new Family(document, "Receptacle", BuiltInCategory.OST_ElectricalFixtures), "Default");
-
-            Assert.Same(symbol, FamilyHelper.GetFamilyType(document, BuiltInCategory.OST_ElectricalFixtures, "Receptacle", "Default"));
-            Assert.True(FamilyHelper.DoesFamilyTypeExist(document, BuiltInCategory.OST_ElectricalFixtures, "Receptacle", "Default"));
-            Assert.Same(symbol, FamilyHelper.GetDefaultFamilyType(document, "Receptacle"));
-            Assert.Same(symbol, FamilyHelper.Activate(document, "Receptacle", "Default"));
-            Assert.True(symbol.IsActive);
-
-            Assert.Null(FamilyHelper.GetFamilyType(document, BuiltInCategory.OST_ElectricalFixtures, "Receptacle", "Duplex"));
-            Assert.False(FamilyHelper.DoesFamilyTypeExist(document, BuiltInCategory.OST_ElectricalFixtures, "Cover", "Default"));
-            Assert.Null(FamilyHelper.Activate(document, "Cover", "Default"));
+            Assert.Equal(new[] { "Box", "Cover" }, catalog.Sheets.Select(x => x.Name));
+            DeviceComponentSheet box = catalog.GetDeviceComponentSheetNamed("Box");
+            Assert.Equal(DeviceComponentType.Box, box.ComponentType);
+            Assert.Equal(new[] { "B-1 Back Box 12.5", "B-2 Back Box 3" }, box.Components.Select(x => $"{x.Name} {x.Family} {x.Cost}"));
+            Assert.Same(box, box.Components[0].Sheet);
+            Assert.Equal("C-1", catalog.GetDeviceComponentSheetNamed("Cover").Components.Single().Name);
         }
     }
 }

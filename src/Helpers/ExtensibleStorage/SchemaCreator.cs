@@ -28,12 +28,9 @@ namespace Calrerel.Stratus.Works.Revit.Helpers.ExtensibleStorage
 
             SchemaBuilder schemaBuilder = new SchemaBuilder(schemaAttribute.GUID);
             schemaBuilder.SetSchemaName(schemaAttribute.SchemaName);
-            schemaBuilder.SetReadAccessLevel(schemaAttribute.ReadAccessLevel);
-            schemaBuilder.SetWriteAccessLevel(schemaAttribute.WriteAccessLevel);
-            if (!string.IsNullOrEmpty(schemaAttribute.VendorId))
-            {
-                schemaBuilder.SetVendorId(schemaAttribute.VendorId);
-            }
+            schemaBuilder.SetReadAccessLevel(AccessLevel.Public);
+            schemaBuilder.SetWriteAccessLevel(AccessLevel.Public);
+            schemaBuilder.SetVendorId("CALREREL");
 
             foreach (PropertyInfo propertyInfo in GetFieldProperties(type))
             {

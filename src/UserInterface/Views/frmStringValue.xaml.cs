@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 
 namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
@@ -34,7 +33,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
                 switch (_key)
                 {
                     case "sheetpath": return WorksApplication.SettingsViewModel.GlobalSettings.SheetMapPath;
-                    default: throw new ArgumentException("Unknown setting " + _key + ".");
+                    default: return string.Empty;
                 }
             }
             private set
@@ -42,7 +41,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
                 switch (_key)
                 {
                     case "sheetpath": WorksApplication.SettingsViewModel.GlobalSettings.SheetMapPath = value; break;
-                    default: throw new ArgumentException("Unknown setting " + _key + ".");
+                    default: break;
                 }
             }
         }

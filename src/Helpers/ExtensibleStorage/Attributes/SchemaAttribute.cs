@@ -1,5 +1,4 @@
 using System;
-using Autodesk.Revit.DB.ExtensibleStorage;
 
 namespace Calrerel.Stratus.Works.Revit.Helpers.ExtensibleStorage.Attributes
 {
@@ -10,16 +9,10 @@ namespace Calrerel.Stratus.Works.Revit.Helpers.ExtensibleStorage.Attributes
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)]
     public class SchemaAttribute : Attribute
     {
-        /// <summary>
-        /// Read and write access default to Public, under the add-in's vendor id.
-        /// </summary>
         public SchemaAttribute(string guid, string name)
         {
             GUID = new Guid(guid);
             SchemaName = name;
-            ReadAccessLevel = AccessLevel.Public;
-            WriteAccessLevel = AccessLevel.Public;
-            VendorId = "CALREREL";
         }
 
         public Guid GUID { get; }
@@ -27,11 +20,5 @@ namespace Calrerel.Stratus.Works.Revit.Helpers.ExtensibleStorage.Attributes
         public string SchemaName { get; }
 
         public string Documentation { get; set; }
-
-        public AccessLevel ReadAccessLevel { get; set; }
-
-        public AccessLevel WriteAccessLevel { get; set; }
-
-        public string VendorId { get; set; }
     }
 }

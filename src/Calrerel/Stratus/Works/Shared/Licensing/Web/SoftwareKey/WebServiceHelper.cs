@@ -10,16 +10,6 @@ namespace Calrerel.Stratus.Works.Shared.Licensing.Web.SoftwareKey
     /// </summary>
     public class WebServiceHelper
     {
-        #region Declarations
-
-        /// <summary>
-        /// Proxy credentials entered in <see cref="ProxyCredentials"/>. Until then the proxy gets the
-        /// user's default credentials.
-        /// </summary>
-        private ICredentials _proxyCredentials;
-
-        #endregion
-
         #region Public Methods
 
         public XmlActivationService CreateXmlActivationServiceObject()
@@ -32,19 +22,6 @@ namespace Calrerel.Stratus.Works.Shared.Licensing.Web.SoftwareKey
             return new XmlLicenseFileService() { Proxy = this.GetProxy() };
         }
 
-        /// <summary>
-        /// Asks for the credentials of a proxy that refuses the default ones. Service objects created
-        /// afterwards use them.
-        /// </summary>
-        public void PromptForProxyCredentials()
-        {
-            using (ProxyCredentials proxyCredentials = new ProxyCredentials())
-            {
-                proxyCredentials.ShowDialog();
-                this._proxyCredentials = proxyCredentials.Credentials;
-            }
-        }
-
         #endregion
 
         #region Private Methods
@@ -52,7 +29,7 @@ namespace Calrerel.Stratus.Works.Shared.Licensing.Web.SoftwareKey
         private IWebProxy GetProxy()
         {
             IWebProxy proxy = WebRequest.GetSystemWebProxy();
-            proxy.Credentials = this._proxyCredentials ?? CredentialCache.DefaultCredentials;
+            proxy.Credentials = CredentialCache.DefaultCredentials;
             return proxy;
         }
 
