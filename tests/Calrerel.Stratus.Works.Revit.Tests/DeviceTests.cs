@@ -5,9 +5,6 @@ using System.Reflection;
 using Calrerel.Stratus.Works.Revit.Data;
 using Calrerel.Stratus.Works.Revit.Enums;
 using Calrerel.Stratus.Works.Revit.Models;
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
 
 namespace Calrerel.Stratus.Works.Revit.Tests
@@ -15,39 +12,16 @@ namespace Calrerel.Stratus.Works.Revit.Tests
     /// <summary>The in-wall device catalogue read from its workbook (DeviceComponentCatalog).</summary>
     public class DeviceTests
     {
-        /// <summary>An xlsx with one sheet per entry, each given as rows of cell values.</summary>
         static EmbeddedResource MakeWorkbook(params (string Name, object[][] Rows)[] sheets)
         {
-            using (MemoryStream stream = new MemoryStream())
+            string path = TestWorkbook.Create(sheets);
+            try
             {
-                using (SpreadsheetDocument document = SpreadsheetDocument.Create(stream, SpreadsheetDocumentType.Workbook))
-                {
-                    WorkbookPart workbookPart = document.AddWorkbookPart();
-                    workbookPart.Workbook = new Workbook(new Sheets());
-                    uint sheetId = 1;
-                    foreach (var sheet in sheets)
-                    {
-                        WorksheetPart worksheetPart = workbookPart.AddNewPart<WorksheetPart>();
-                        SheetData sheetData = new SheetData();
-                        for (int r = 0; r < sheet.Rows.Length; r++)
-                        {
-                            Row row = new Row { RowIndex = (uint)r + 1 };
-                            for (int c = 0; c < sheet.Rows[r].Length; c++)
-                            {
-                                object value = sheet.Rows[r][c];
-                                Cell cell = value is double number
-                                    ? new Cell { CellValue = new CellValue(number) }
-                                    : new Cell { DataType = CellValues.InlineString, InlineString = new InlineString(new Text((string)value)) };
-                                cell.CellReference = (char)('A' + c) + (r + 1).ToString();
-                                row.Append(cell);
-                            }
-                            sheetData.Append(row);
-                        }
-                        worksheetPart.Worksheet = new Worksheet(sheetData);
-                        workbookPart.Workbook.Sheets.Append(new Sheet { Id = workbookPart.GetIdOfPart(worksheetPart), SheetId = sheetId++, Name = sheet.Name });
-                    }
-                }
-                return new EmbeddedResource(stream.ToArray(), "Catalog.xlsx");
+                return new EmbeddedResource(File.ReadAllBytes(path), "Catalog.xlsx");
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
 

@@ -18,7 +18,10 @@ namespace Calrerel.Stratus.Works.Revit.Tests
     /// <summary>Builds a one-sheet workbook: text as shared strings, numbers as numbers, null as no cell.</summary>
     internal static class TestWorkbook
     {
-        public static string Create(string sheetName, params object[][] rows)
+        public static string Create(string sheetName, params object[][] rows) => Create((sheetName, rows));
+
+        /// <summary>An xlsx with one sheet per entry, in order.</summary>
+        public static string Create(params (string Name, object[][] Rows)[] sheets)
         {
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx");
             using (var document = SpreadsheetDocument.Create(path, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
@@ -26,32 +29,37 @@ namespace Calrerel.Stratus.Works.Revit.Tests
                 var workbookPart = document.AddWorkbookPart();
                 var strings = workbookPart.AddNewPart<SharedStringTablePart>();
                 strings.SharedStringTable = new SharedStringTable();
-                var worksheetPart = workbookPart.AddNewPart<WorksheetPart>();
-                var sheetData = new SheetData();
-                for (int r = 0; r < rows.Length; r++)
+                workbookPart.Workbook = new Workbook(new Sheets());
+                uint sheetId = 1;
+                foreach (var (sheetName, rows) in sheets)
                 {
-                    var row = new Row { RowIndex = (uint)(r + 1) };
-                    for (int c = 0; c < rows[r].Length; c++)
+                    var worksheetPart = workbookPart.AddNewPart<WorksheetPart>();
+                    var sheetData = new SheetData();
+                    for (int r = 0; r < rows.Length; r++)
                     {
-                        object value = rows[r][c];
-                        if (value == null) continue;
-                        var cell = new Cell { CellReference = ExcelCellData.ConvertColumnNumberToColumnAlpha(c + 1) + (r + 1) };
-                        if (value is string text)
+                        var row = new Row { RowIndex = (uint)(r + 1) };
+                        for (int c = 0; c < rows[r].Length; c++)
                         {
-                            strings.SharedStringTable.AppendChild(new SharedStringItem(new Text(text)));
-                            cell.DataType = CellValues.SharedString;
-                            cell.CellValue = new CellValue((strings.SharedStringTable.ChildElements.Count - 1).ToString());
+                            object value = rows[r][c];
+                            if (value == null) continue;
+                            var cell = new Cell { CellReference = ExcelCellData.ConvertColumnNumberToColumnAlpha(c + 1) + (r + 1) };
+                            if (value is string text)
+                            {
+                                strings.SharedStringTable.AppendChild(new SharedStringItem(new Text(text)));
+                                cell.DataType = CellValues.SharedString;
+                                cell.CellValue = new CellValue((strings.SharedStringTable.ChildElements.Count - 1).ToString());
+                            }
+                            else
+                            {
+                                cell.CellValue = new CellValue(Convert.ToString(value, CultureInfo.InvariantCulture));
+                            }
+                            row.AppendChild(cell);
                         }
-                        else
-                        {
-                            cell.CellValue = new CellValue(Convert.ToString(value, CultureInfo.InvariantCulture));
-                        }
-                        row.AppendChild(cell);
+                        sheetData.AppendChild(row);
                     }
-                    sheetData.AppendChild(row);
+                    worksheetPart.Worksheet = new Worksheet(sheetData);
+                    workbookPart.Workbook.Sheets.AppendChild(new Sheet { Id = workbookPart.GetIdOfPart(worksheetPart), SheetId = sheetId++, Name = sheetName });
                 }
-                worksheetPart.Worksheet = new Worksheet(sheetData);
-                workbookPart.Workbook = new Workbook(new Sheets(new Sheet { Id = workbookPart.GetIdOfPart(worksheetPart), SheetId = 1, Name = sheetName }));
             }
             return path;
         }
