@@ -102,8 +102,8 @@ namespace Calrerel.Stratus.Works.Revit.Application
                     case 1: retVal = WireConfigurationType.Single; break;
                     case 2: retVal = WireConfigurationType.Triangular; break;
                     // Example: a 1.0 in conduit with a 0.45 in wire gives a ratio of 2.22, which
-                    // is below 2.5, so the result is Cradled.
-                    case 3: retVal = (ConduitInsideDiameter / largestWire.Diameter) < 2.5D ? WireConfigurationType.Cradled : WireConfigurationType.Triangular; break;
+                    // is below 2.5, so the result is Triangular.
+                    case 3: retVal = (ConduitInsideDiameter / largestWire.Diameter) < 2.5D ? WireConfigurationType.Triangular : WireConfigurationType.Cradled; break;
                     //4 wires are technically no longer cradled
                     case 4: retVal = (ConduitInsideDiameter / largestWire.Diameter) < 3.0D ? WireConfigurationType.Diamond : WireConfigurationType.Triangular; break;
                     // Five or more wires are not classified by geometry and fall to Complex.

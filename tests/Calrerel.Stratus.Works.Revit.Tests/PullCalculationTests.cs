@@ -87,13 +87,13 @@ namespace Calrerel.Stratus.Works.Revit.Tests
         {
             ConduitPullResults results = Pull(270, (Wire("THHN 1/0", 0.4, 0.2, 1000, 500), 3));
 
-            // Three 0.4" wires in 1.049": ratio 2.62 ≥ 2.5, so Triangular; w = 1/√(1 − (0.4/0.649)²) = 1.269864.
+            // Three 0.4" wires in 1.049": ratio 2.62 ≥ 2.5, so Cradled; w = 1 + 4/3 · (0.4/0.649)² = 1.506488.
             // Reel: 3 × 25 × 0.2 = 15 lbs. Straight: T += W·L·w·μ with W = 0.6 lb/ft, μ = 0.35.
-            // T1 = 15 + 0.6 × 19 × 1.269864 × 0.35 = 20.066758; bend: T2 = T1 · e^(w·μ·π/2) = 40.334570;
-            // T3 = T2 + 0.6 × 29 × 1.269864 × 0.35 = 48.068043.
-            // Sidewall at the bend: w·T2 / (2·Rm), Rm = 1 − 1.315/24 + (1.315 − 1.049)/24 = 0.956292 ft → 26.780233 lbs/ft.
-            const double TensionAfterBend = 40.334570, Tension = 48.068043, Sidewall = 26.780233;
-            Assert.Equal(WireConfigurationType.Triangular, results.WireConfiguration);
+            // T1 = 15 + 0.6 × 19 × 1.506488 × 0.35 = 21.010888; bend: T2 = T1 · e^(w·μ·π/2) = 48.099699;
+            // T3 = T2 + 0.6 × 29 × 1.506488 × 0.35 = 57.274212.
+            // Sidewall at the bend: (3w − 2)·T2 / (3·Rm), Rm = 1 − 1.315/24 + (1.315 − 1.049)/24 = 0.956292 ft → 42.241467 lbs/ft.
+            const double TensionAfterBend = 48.099699, Tension = 57.274212, Sidewall = 42.241467;
+            Assert.Equal(WireConfigurationType.Cradled, results.WireConfiguration);
             Assert.Equal(new[] { "Straight", "Elbow", "Straight" }, results.Rows.Select(r => r.Type));
             Assert.Equal(TensionAfterBend, results.Rows[1].TensionEnd, 5);
             Assert.Equal(Tension, results.MaxTension, 5);
