@@ -378,9 +378,10 @@ namespace Calrerel.Stratus.Works.Revit.Base
                     //check for double vertical - point vs z-axis - only need to test one point, since on same line
                     var dirVec = (cCurves[0].GetEndPoint(1) - cCurves[0].GetEndPoint(0)).Normalize();
 
-                    // The 1/32 inch tolerance applies to the unit direction vector. Only +Z is
-                    // tested, so a straight pointing down still gets a plane.
-                    if (!dirVec.IsAlmostEqualTo(XYZ.BasisZ, 0.0026041666666666665))
+                    // The 1/32 inch tolerance applies to the unit direction vector. Both +Z and
+                    // -Z are tested, so a vertical straight in either direction gets no plane.
+                    if (!dirVec.IsAlmostEqualTo(XYZ.BasisZ, 0.0026041666666666665) &&
+                        !dirVec.IsAlmostEqualTo(XYZ.BasisZ.Negate(), 0.0026041666666666665))
                     {
                         var cross = dirVec.CrossProduct(XYZ.BasisZ).Normalize();
                         // The plane spans the run direction and a horizontal perpendicular, so the
