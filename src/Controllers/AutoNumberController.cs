@@ -314,8 +314,8 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                         return;
                     }
 
-                    // Category IDs for conduits and conduit runs
-                    if (ele.Category.Id.IntegerValue != -2008132 && ele.Category.Id.IntegerValue != -2008128)
+                    // Category IDs for conduits and conduit fittings; only a conduit carries a RunId
+                    if (ele.Category.Id.IntegerValue != -2008132 && ele.Category.Id.IntegerValue != -2008128 || !(ele is ElectricalConduit))
                     {
                         // Means selected element is not a conduit
                         return;
@@ -436,7 +436,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                             // Replace with the parameter string value
                             prefix = prefix.Replace(
                                 "[" + paramName + "]",
-                                param.AsString());
+                                param.AsString() ?? param.AsValueString());
                         }
                     }
                 }
