@@ -59,7 +59,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                 catch (Autodesk.Revit.Exceptions.OperationCanceledException ex)
                 {
                     LogManager.Logger.Error(ex, "User escaped from command");
-                    return;
+                    break;
                 }
                 // PickObject either returns a reference or throws on cancel, so the null check
                 // below never skips.
@@ -234,19 +234,19 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                     placedTeeID.Clear();
                 }
 
-                if (!splitRun && previousPlacedTeeID2.Count == 0)
-                {
-                    foreach (ElementId teeId in placedTeeID)
-                    {
-                        previousPlacedTeeID2.Add(teeId, _mouseLocation);
-                    }
-                }
-
                 if (pickedObjects != null && pickedObjects.Any())
                 {
                     foreach (Reference pick in pickedObjects)
                     {
                         placedTeeID.Add(pick.ElementId);
+                    }
+                }
+
+                if (!splitRun && previousPlacedTeeID2.Count == 0)
+                {
+                    foreach (ElementId teeId in placedTeeID)
+                    {
+                        previousPlacedTeeID2.Add(teeId, _mouseLocation);
                     }
                 }
 
@@ -326,10 +326,19 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                                 ElementsToUpdate.Add(run.Id);
                         }
 
-                        if (selectedElement == null) return;
+                        if (selectedElement == null)
+                        {
+                            transaction1.RollBack();
+                            groupAll.RollBack();
+                            tGroup.Assimilate();
+                            return;
+                        }
                         if (selectedElement.Category.Id.IntegerValue != (int)BuiltInCategory.OST_Conduit && selectedElement.Category.Id.IntegerValue != (int)BuiltInCategory.OST_ConduitFitting)
                         {
                             //Wrong element picked.  Return and start again.
+                            transaction1.RollBack();
+                            groupAll.RollBack();
+                            tGroup.Assimilate();
                             return;
                         }
                         _remainderLength = 0;
@@ -469,6 +478,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                         _multiRemainderLength = WorksApplication.SettingsViewModel.LocalSettings.MaxLength - (minLengthFailSafe * (errorCount + 1));
                         if (_multiRemainderLength < WorksApplication.SettingsViewModel.LocalSettings.MinLength)
                         {
+                            _multiRemainderLength = 0;
                             break;
                         }
                         errorCount += 1;
@@ -1109,8 +1119,10 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
             Transaction transaction = new Transaction(doc, "Align Couplings");
             transaction.Start();
             LogManager.Logger.Info("Align Couplings Method Initiated.");
-            AlignCouplings(doc, placedCouplings, _mouseLocation);
-            transaction.Commit();
+            if (AlignCouplings(doc, placedCouplings, _mouseLocation))
+                transaction.Commit();
+            else
+                transaction.RollBack();
         }
 
         internal static void DecoupleRunCommand(UIApplication uiapp)
@@ -1579,6 +1591,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                     secondCurve = null;
 
                 //Set the original element/elements to their new curves.
+                var originalCurve = newLocation.Curve;
                 newLocation.Curve = mainCurve;
                 if (secondCurve != null)
                     newCurve.Curve = secondCurve;
@@ -1611,6 +1624,17 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
 
                 if (placedCoupling == null)
                 {
+                    newLocation.Curve = originalCurve;
+                    doc.Delete(newConduit.Id);
+                    doc.Regenerate();
+                    if (con1 != null)
+                    {
+                        ReconnectElement(doc, ele, con1);
+                    }
+                    if (con2 != null)
+                    {
+                        ReconnectElement(doc, ele, con2);
+                    }
                     return null;
                 }
                 if (secondCurve != null)
