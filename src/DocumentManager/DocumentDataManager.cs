@@ -288,9 +288,9 @@ namespace Calrerel.Stratus.Works.Revit.DocumentManager
             // Retrieve Document Data
             try
             {
-                // Reads the current document's data, which is not always the one passed in; null
-                // here ends up in the catch.
-                var data = CurrentDocumentData;
+                // Reads the passed document's data; null here ends up in the catch.
+                DocumentData data;
+                _documentDataMap.TryGetValue(documentKey, out data);
 
                 using (Transaction tran = new Transaction(document, $"{ApplicationData.APPNAME} Store Document Data"))
                 {
@@ -337,9 +337,10 @@ namespace Calrerel.Stratus.Works.Revit.DocumentManager
                     WriteSetupDocumentManager();
 
                     tran.Start();
-                    // The live settings from the view model replace the stored reference before
-                    // saving.
-                    data.GlobalSettings = WorksApplication.SettingsViewModel.GlobalSettings;
+                    // For the current document, the live settings from the view model replace the
+                    // stored reference before saving.
+                    if (documentKey == _currentDocumentKey)
+                        data.GlobalSettings = WorksApplication.SettingsViewModel.GlobalSettings;
                     data.GlobalSettings.Store(document);
                     data.ElectricalSchematic.Store();
                     data.PullCalculator.Store();
