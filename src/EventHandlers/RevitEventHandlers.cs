@@ -470,7 +470,7 @@ namespace Calrerel.Stratus.Works.Revit.EventHandlers
             }
 
             // Changes made by the DWF export are ignored
-            if (e != null && e.GetTransactionNames()[0].Equals("ExportDWF"))
+            if (e != null && e.GetTransactionNames().Count > 0 && e.GetTransactionNames()[0].Equals("ExportDWF"))
             {
                 return;
             }
