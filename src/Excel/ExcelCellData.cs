@@ -1,5 +1,6 @@
 using DocumentFormat.OpenXml.Spreadsheet;
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace Calrerel.Stratus.Works.Revit.Excel
@@ -166,8 +167,8 @@ namespace Calrerel.Stratus.Works.Revit.Excel
             return columnName;
         }
         /// <summary>
-        /// Returns null for a null cell or a reference lacking a row or column part. A cell without
-        /// a CellValue is still returned, with Data null.
+        /// Returns null for a null cell or a reference lacking a row or column part. A cell with
+        /// neither a CellValue nor an inline string is still returned, with Data null.
         /// </summary>
         internal static ExcelCellData CreateFromCell(string worksheetName, DocumentFormat.OpenXml.Spreadsheet.Cell cell, SharedStringManager sharedStringManager)
         {
@@ -203,22 +204,23 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                                 }
                                 break;
                             case CellValues.Date:
-                                // Parsed with the current culture as an OLE Automation date.
+                                // Parsed with the invariant culture as an OLE Automation date.
                                 // Unparsable text leaves Data null.
-                                if (double.TryParse(cell.CellValue.InnerText, out double isDateResult))
+                                if (double.TryParse(cell.CellValue.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out double isDateResult))
                                 {
                                     excelCellData.Data = DateTime.FromOADate(isDateResult);
                                 }
                                 break;
                             case CellValues.Number:
                                 // An integer is preferred, with double as the fallback. For
-                                // example, "42" gives int 42 and "42.5" gives a double. Both
-                                // parses use the current culture.
+                                // example, "42" gives int 42 and "42.5" gives a double. The
+                                // integer parse uses the current culture and the double parse
+                                // the invariant culture.
                                 if (int.TryParse(cell.CellValue.InnerText, out int isInt32Result))
                                 {
                                     excelCellData.Data = isInt32Result;
                                 }
-                                else if (double.TryParse(cell.CellValue.InnerText, out double isDoubleResult))
+                                else if (double.TryParse(cell.CellValue.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out double isDoubleResult))
                                 {
                                     excelCellData.Data = isDoubleResult;
                                 }
@@ -234,6 +236,10 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                                 break;
                         }
                     }
+                }
+                else if (cell.InlineString != null)
+                {
+                    excelCellData.Data = cell.InlineString.InnerText.Trim();
                 }
 
                 return excelCellData;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
@@ -414,7 +415,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                 // Set the Cell DataType to a number type even though we send XML data as a string with the decimal value. This will
                 // make sure items are stored as a number, but without our change here, the item would get formatted into a general number (i.e. 1.00E-03)
                 cell.DataType = CellValues.Number;
-                cell.CellValue = new CellValue(item.DataAsString);
+                cell.CellValue = new CellValue(((double)item.Data).ToString(CultureInfo.InvariantCulture));
             }
             else if ( item.Data is int )
             {

@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Calrerel.Stratus.Works.Revit.Excel;
 using Xunit;
+using OpenXml = DocumentFormat.OpenXml.Spreadsheet;
 
 namespace Calrerel.Stratus.Works.Revit.Tests
 {
@@ -31,6 +33,26 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             Assert.Equal(3, rows.Count);
             Assert.Equal(new object[] { "F-1", "MDP", 125.5, "Done" }, rows[1].Select(x => x.Data));
             Assert.Equal(new object[] { "F-2", "MDP", 40, "New" }, rows[2].Select(x => x.Data));
+        }
+
+        [Fact]
+        public void DecimalsAndInlineTextReadBackUnderACommaCulture()
+        {
+            string path = TestWorkbook.Create("Feeders", new object[] { "ID", "From", "Length" });
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                new ExcelDocumentWriter(null).WriteDataToWorkbook(path, new List<ExcelCellData> { new ExcelCellData { WorksheetName = "Feeders", RowIndex = 2, ColumnAlpha = "C", Data = 125.5 } });
+                Assert.Equal(125.5, new ExcelDocumentReader().ReadWorksheetData(path, "Feeders")[1].Single(x => x.ColumnAlpha == "C").Data);
+                var inline = new OpenXml.Cell { CellReference = "A2", DataType = OpenXml.CellValues.InlineString, InlineString = new OpenXml.InlineString(new OpenXml.Text("F-1")) };
+                Assert.Equal("F-1", ExcelCellData.CreateFromCell("Feeders", inline, null).Data);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                File.Delete(path);
+            }
         }
     }
 }
