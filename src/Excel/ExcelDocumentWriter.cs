@@ -140,16 +140,14 @@ namespace Calrerel.Stratus.Works.Revit.Excel
 
                 foreach ( var mergeCellSet in cellsToMerge )
                 {
-                    // Any existing merge that contains a reference as a substring counts as a
-                    // match, so "A1" also matches a range holding "A10".
-                    mergeCellSet.CellsToMerge.Reverse();
+                    // An existing merge counts as a match only when one of its ends equals a
+                    // reference exactly.
 
-                    // Reversal is in place, so First() is the original last reference and Last()
-                    // the original first, and calling this again on the same set flips the order
-                    // back.
-                    var startRange = currMergeCells?.Elements<MergeCell>().FirstOrDefault(x => x.Reference.Value.Contains(mergeCellSet.CellsToMerge.First()));
-                    var endRange = currMergeCells?.Elements<MergeCell>().FirstOrDefault(x => x.Reference.Value.Contains(mergeCellSet.CellsToMerge.Last()) && !x.Equals(startRange));
-                    var centerRange = mergeCellSet.CellsToMerge.Count == 3 && currMergeCells != null ? currMergeCells.Elements<MergeCell>().FirstOrDefault(x => x.Reference.Value.Contains(mergeCellSet.CellsToMerge[1])) : null;
+                    // The caller's list is read as given, so First() is the start reference and
+                    // Last() the end reference.
+                    var startRange = currMergeCells?.Elements<MergeCell>().FirstOrDefault(x => x.Reference.Value.Split(':').Contains(mergeCellSet.CellsToMerge.First()));
+                    var endRange = currMergeCells?.Elements<MergeCell>().FirstOrDefault(x => x.Reference.Value.Split(':').Contains(mergeCellSet.CellsToMerge.Last()) && !x.Equals(startRange));
+                    var centerRange = mergeCellSet.CellsToMerge.Count == 3 && currMergeCells != null ? currMergeCells.Elements<MergeCell>().FirstOrDefault(x => x.Reference.Value.Split(':').Contains(mergeCellSet.CellsToMerge[1])) : null;
 
                     // When both ends already sit inside existing merges, those merges are replaced
                     // by one spanning from the start of the first to the end of the second; the
@@ -187,9 +185,9 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                     // Checked MSDN and based on pattern in location of existing elements, this seems to be the correct order
                     var worksheet = worksheetPart.Worksheet;
 
-                    if ( worksheet.Elements<CustomSheetView>().Count() > 0 )
+                    if ( worksheet.Elements<CustomSheetViews>().Count() > 0 )
                     {
-                        worksheet.InsertAfter(prevMergeCells, worksheet.Elements<CustomSheetView>().First());
+                        worksheet.InsertAfter(prevMergeCells, worksheet.Elements<CustomSheetViews>().First());
                     }
                     else if ( worksheet.Elements<DataConsolidate>().Count() > 0 )
                     {

@@ -54,5 +54,21 @@ namespace Calrerel.Stratus.Works.Revit.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void NewMergeRunsFromItsFirstToItsLastReference()
+        {
+            string path = TestWorkbook.Create("Feeders", new object[] { "ID", "From", "Length" });
+            var merge = new ExcelDocumentWriter.ExcelMergeCellSet();
+            merge.CellsToMerge.AddRange(new[] { "A1", "C1" });
+
+            new ExcelDocumentWriter(null).WriteDataToWorkbook(path, new List<ExcelCellData> { new ExcelCellData { WorksheetName = "Feeders", RowIndex = 1, ColumnAlpha = "A", Data = "ID" } }, false, new List<ExcelDocumentWriter.ExcelMergeCellSet> { merge });
+            string reference;
+            using (var document = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(path, false))
+                reference = document.WorkbookPart.WorksheetParts.Single().Worksheet.GetFirstChild<OpenXml.MergeCells>().Elements<OpenXml.MergeCell>().Single().Reference.Value;
+            File.Delete(path);
+
+            Assert.Equal("A1:C1", reference);
+        }
     }
 }
