@@ -33,9 +33,10 @@ namespace Calrerel.Stratus.Works.Revit.Excel
             // Every ColumnIndex must be below NumberOfColumns, or the assignment throws
             // IndexOutOfRangeException. If two cells share an index, the later one wins.
             Cells = new Cell[NumberOfColumns];
-            foreach (Cell c in FilledCells)
-                Cells[c.ColumnIndex] = c;
-            // A second call on the same row throws, because foreach then runs over null.
+            if (FilledCells != null)
+                foreach (Cell c in FilledCells)
+                    Cells[c.ColumnIndex] = c;
+            // A second call on the same row leaves Cells all null, because FilledCells is then null.
             FilledCells = null;
         }
     }

@@ -27,7 +27,8 @@ namespace Calrerel.Stratus.Works.Revit.Excel
         public static int MaxColumnIndex;
 
         /// <summary>
-        /// Call once per instance. ExpandCells clears FilledCells, so a repeat call throws.
+        /// Call once per instance. ExpandCells clears FilledCells, so a repeat call leaves every
+        /// row's Cells all null.
         /// </summary>
         public void ExpandRows()
         {

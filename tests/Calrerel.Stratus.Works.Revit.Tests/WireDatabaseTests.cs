@@ -41,5 +41,18 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             Assert.Empty(new WireDatabase("New", path).WireRecords);
             File.Delete(path);
         }
+
+        [Fact]
+        public void RowWithoutCellsReadsAsEmptyCells()
+        {
+            string path = TestWorkbook.Create("Wires", new object[] { "ID" }, new object[0], new object[] { "W-1" });
+            Calrerel.Stratus.Works.Revit.Excel.worksheet sheet;
+            using (var stream = File.OpenRead(path))
+                sheet = Calrerel.Stratus.Works.Revit.Excel.Workbook.Worksheets(stream).Single();
+            File.Delete(path);
+
+            Assert.Equal(new string[] { null }, sheet.Rows[1].Cells.Select(c => c?.Text));
+            Assert.Equal("W-1", sheet.Rows[2].Cells[0].Text);
+        }
     }
 }
