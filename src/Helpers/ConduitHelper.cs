@@ -220,7 +220,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                 var conduitToAdd = new List<Element>();
                 var conduitFittingsToAdd = new List<Element>();
                 // Cast throws if the list holds anything other than Conduit. The shared catch
-                // below then swallows it and whatever value has been set so far is returned.
+                // below then logs it and the method returns false.
                 foreach (Conduit conduit in conduitList.Cast<Conduit>())
                 {
                     if (conduit.RunId == ElementId.InvalidElementId && conduit.IsValidObject)
@@ -298,8 +298,10 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                LogManager.Logger.Error(e, "There was an unexpected error in the create missing conduit runs function");
+                conduitTransactionsMade = false;
             }
 
             return conduitTransactionsMade;
