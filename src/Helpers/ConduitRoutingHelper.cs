@@ -429,6 +429,8 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             // only when that fails to pair every connector.
             if (!CompareConnectionsByParameters(pointSetsForComparison, out connectorDictionary, out connectionDictionary))
             {
+                connectionDictionary = new Dictionary<Element, Element>();
+                connectorDictionary = new Dictionary<Connector, Connector>();
                 for (int i = 1; i < pointSetsForComparison.Count; i++)
                 {
                     Dictionary<Element, Connector> connectorSetOne = (pointSetsForComparison)[i - 1];
@@ -505,10 +507,12 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                     }
                 }
             }
-            // Success means every connector was paired, which is half the total. For example, two
-            // sets of 3 give 6 / 2 = 3 pairs. Any shortfall returns false, and the caller then
+            // Success means every connector was paired. End sets pair once and inner sets twice,
+            // so the pairs are the total less half of the first and last sets. For example, two
+            // sets of 3 give 6 - 3 = 3 pairs. Any shortfall returns false, and the caller then
             // discards these results and tries again by position.
-            if (connectorDictionary.Count == connectionCount / 2)
+            double expectedPairs = connectionCount - ((pointSetsForComparison.FirstOrDefault()?.Count ?? 0) + (pointSetsForComparison.LastOrDefault()?.Count ?? 0)) / 2.0;
+            if (connectorDictionary.Count == expectedPairs)
             {
                 return true;
             }
@@ -688,7 +692,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         {
             foreach (KeyValuePair<Element, Element> elementConnectionPair in elementConnectionDictionary)
             {
-                if (!(elementConnectionPair.Key is Conduit) || !(elementConnectionPair.Value is Conduit))
+                if (elementConnectionPair.Key is Conduit && elementConnectionPair.Value is Conduit)
                 {
                     Conduit element1 = elementConnectionPair.Key as Conduit;
                     Conduit element2 = elementConnectionPair.Value as Conduit;
@@ -1496,10 +1500,10 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             {
                 case "Right - Up":
                 case "Left - Up":
-                    // The plan heading comes from atan(Y / X). The exact axis cases below replace
-                    // it, and because they are checked in order, an X of ±1 overrides the Y
-                    // result.
-                    increment = Math.Atan(drawDirection.Y / drawDirection.X);
+                    // The plan heading comes from atan2(Y, X), turned half a circle. The exact axis
+                    // cases below replace it, and because they are checked in order, an X of ±1
+                    // overrides the Y result.
+                    increment = Math.Atan2(drawDirection.Y, drawDirection.X) + Math.PI;
                     double incrementalAngle = Math.Atan(Math.Round(Math.Sin(angleInRadians), 6) / Math.Round(Math.Cos(angleInRadians), 6));
                     if (drawDirection.Y == 1)
                     {
@@ -1531,7 +1535,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                     return new XYZ(sourceLocation.X - offsetLength * incrementalDirectionXYZ.X, sourceLocation.Y - offsetLength * incrementalDirectionXYZ.Y, sourceLocation.Z - offsetLength * incrementalDirectionXYZ.Z);
                 case "Right - Down":
                 case "Left - Down":
-                    increment = Math.Atan(drawDirection.Y / drawDirection.X);
+                    increment = Math.Atan2(drawDirection.Y, drawDirection.X) + Math.PI;
                     incrementalAngle = Math.Atan(Math.Round(Math.Sin(angleInRadians), 6) / Math.Round(Math.Cos(angleInRadians), 6));
                     if (drawDirection.Y == 1)
                     {
@@ -1560,7 +1564,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                     return new XYZ(sourceLocation.X - offsetLength * incrementalDirectionXYZ.X, sourceLocation.Y - offsetLength * incrementalDirectionXYZ.Y, sourceLocation.Z - offsetLength * incrementalDirectionXYZ.Z);
                 case "Left":
                 case "Right":
-                    increment = Math.Atan(drawDirection.Y / drawDirection.X);
+                    increment = Math.Atan2(drawDirection.Y, drawDirection.X) + Math.PI;
                     incrementalAngle = Math.Atan(Math.Round(Math.Sin(angleInRadians), 6) / Math.Round(Math.Cos(angleInRadians), 6));
                     if (drawDirection.Y == 1)
                     {

@@ -48,5 +48,13 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             Assert.True(new XYZ(0.005, 1, 0).IsPerpendicularTo(run.Normalize(), 0.01));
             Assert.False(new XYZ(1, 1, 0).Normalize().IsPerpendicularTo(run.Normalize(), 0.01));
         }
+
+        [Fact]
+        public void OffsetBodyRunsForwardAlongADiagonalDrawDirection()
+        {
+            XYZ end = ConduitRoutingHelper.GetBodyEndPoint("Right", 0, true, true, false, false, 0, 0, 2, XYZ.Zero, new XYZ(0.6, 0.8, 0));
+
+            Assert.True(new XYZ(1.2, 1.6, 0).IsAlmostEqualTo(end, 1e-9));
+        }
     }
 }
