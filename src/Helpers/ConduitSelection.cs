@@ -208,11 +208,11 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                 {
                     if (nextTier.HighestVerticalClearance < currentTier.HighestVerticalClearance)
                     {
-                        // The larger clearance is used, plus half of each tier's largest diameter.
-                        // For example, elevation 10, clearance 0.5 and diameters 0.2 and 0.4 give
-                        // a new elevation of 10 - (0.5 + 0.1 + 0.2) = 9.2.
-                        double newElevation = currentTier.Elevation - (currentTier.HighestVerticalClearance + (currentTier.MaxTradeSize * 0.5) + (nextTier.MaxTradeSize * 0.5));
-                        double elevationChange = nextTier.Elevation - newElevation;
+                        // The larger clearance is kept between the upper tier's lowest edge and the
+                        // lower tier's highest edge. For example, a lowest edge of 10, clearance 0.5
+                        // and a highest edge of 9.8 move the lower tier down by 0.3.
+                        double elevationChange = nextTier.HighestElevation - (currentTier.LowestElevation - currentTier.HighestVerticalClearance);
+                        double newElevation = nextTier.Elevation - elevationChange;
                         nextTier.Elevation =  newElevation;
                         // Highest and lowest elevations shift by the same amount as Elevation, so
                         // later gap checks use the moved extents.
@@ -222,8 +222,8 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                     }
                     else
                     {
-                        double newElevation = currentTier.Elevation - (nextTier.HighestVerticalClearance + (currentTier.MaxTradeSize * 0.5) + (nextTier.MaxTradeSize * 0.5));
-                        double elevationChange = nextTier.Elevation - newElevation;
+                        double elevationChange = nextTier.HighestElevation - (currentTier.LowestElevation - nextTier.HighestVerticalClearance);
+                        double newElevation = nextTier.Elevation - elevationChange;
                         nextTier.Elevation = newElevation;
                         nextTier.HighestElevation = nextTier.HighestElevation - elevationChange;
                         nextTier.LowestElevation = nextTier.LowestElevation - elevationChange;
