@@ -372,7 +372,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             var origin1 = origin1Point1.DistanceTo(origin2Point1) > origin1Point2.DistanceTo(origin2Point1)
                 ? origin1Point1
                 : origin1Point2;
-            var origin2 = origin2Point1.DistanceTo(origin1Point1) > origin2Point2.DistanceTo(origin2Point1)
+            var origin2 = origin2Point1.DistanceTo(origin1Point1) > origin2Point2.DistanceTo(origin1Point1)
                 ? origin2Point1
                 : origin2Point2;
 
