@@ -12,20 +12,22 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         private int m_request;
         public DockablePaneRequestId Take()
         {
-            if (WorksApplication.SettingsViewModel.RevitDependentSettings.DockablePaneRequestId != DockablePaneRequestId.None)
+            DockablePaneRequestId settingsRequest = WorksApplication.SettingsViewModel.RevitDependentSettings.DockablePaneRequestId;
+            if (settingsRequest != DockablePaneRequestId.None)
             {
-                return WorksApplication.SettingsViewModel.RevitDependentSettings.DockablePaneRequestId;
+                WorksApplication.SettingsViewModel.RevitDependentSettings.DockablePaneRequestId = DockablePaneRequestId.None;
+                Interlocked.Exchange(ref m_request, 0);
+                return settingsRequest;
             }
             // Reading the local field resets it to 0 atomically, so each request is taken only
-            // once. The settings value is not cleared here, though, so it keeps being returned.
+            // once. The settings value is set back to None above when it is taken.
             return (DockablePaneRequestId)Interlocked.Exchange(ref m_request, 0);
         }
 
         public void Make(DockablePaneRequestId request)
         {
             WorksApplication.SettingsViewModel.RevitDependentSettings.DockablePaneRequestId = request;
-            // Writes both stores, which keeps Take returning this request until the settings value
-            // is set back to None.
+            // Writes both stores; Take returns this request once and clears both.
             Interlocked.Exchange(ref m_request, (int)request);
         }
     }
