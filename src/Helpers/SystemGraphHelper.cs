@@ -303,10 +303,15 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         /// <param name="connectableIndex">The index of the connectable to find the start and end connection points for.</param>
         private static void FindStartAndEndConnectionPoints(List<ConnectableBase> connectableList, int connectableIndex)
         {
-            // GetConnectionPoints is assumed to yield at least two points; a part with fewer makes
-            // these index reads throw, which the caller's catch turns into an empty result for the
-            // whole model.
+            // A part with a single connection point uses that point as both start and end; a part
+            // with none makes these index reads throw, which the caller's catch turns into an empty
+            // result for the whole model.
             List<XYZ> connectionPointList = connectableList[connectableIndex].GetConnectionPoints().ToPointList();
+
+            if (connectionPointList.Count == 1)
+            {
+                connectionPointList.Add(connectionPointList[0]);
+            }
 
             connectableList[connectableIndex].ConnectionStartPoint = connectionPointList[0];
             connectableList[connectableIndex].ConnectionEndPoint = connectionPointList[1];
@@ -354,6 +359,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             // Filters are tried in a fixed order and the first accepting one claims the element,
             // so an element matching several filters lands in one list only.
             bool found = false;
+            bool alreadyAdded = false;
 
             if (configuration.CableTrayConnectableFactory != null && cableTrayFilter.AllowElement(element))
             {
@@ -367,9 +373,10 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                 }
                 else
                 {
-                    // An element already listed has already had its connectors traversed, so
-                    // returning here stops repeated traversal from overlapping change sets.
-                    return; //already added to the list
+                    // An element already listed has had its connectors traversed unless it was a
+                    // branch junction where an earlier traversal stopped, so only junctions are
+                    // traversed again below.
+                    alreadyAdded = true; //already added to the list
                 }
             }
 
@@ -383,7 +390,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                 }
                 else
                 {
-                    return; //already added to the list
+                    alreadyAdded = true; //already added to the list
                 }
             }
 
@@ -397,7 +404,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                 }
                 else
                 {
-                    return; //already added to the list
+                    alreadyAdded = true; //already added to the list
                 }
             }
 
@@ -411,7 +418,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                 }
                 else
                 {
-                    return; //already added to the list
+                    alreadyAdded = true; //already added to the list
                 }
             }
 
@@ -455,6 +462,11 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                 FabricationPart fabPart = element as FabricationPart;
 
                 cm = fabPart.ConnectorManager;
+            }
+
+            if (alreadyAdded && (cm == null || GetEndConnectors(cm.Connectors).Count() <= 2))
+            {
+                return; //already added and traversed
             }
 
             if (cm != null)
