@@ -344,7 +344,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 return attachmentExtensibleStorage;
             }
             catch (Exception) { }
-            return new AttachmentExtensibleStorage();
+            return new AttachmentExtensibleStorage { readFailed = true };
         }
         /// <summary>
         /// Returns true only when every $type value is a string that resolves to a type in this
@@ -382,6 +382,10 @@ namespace Calrerel.Stratus.Works.Revit.Models
             {
                 if (schema == null)
                 {
+                    schema = Autodesk.Revit.DB.ExtensibleStorage.Schema.Lookup(schemaID);
+                }
+                if (schema == null)
+                {
                     SchemaBuilder schemaBuilder = new SchemaBuilder(schemaID);
                     // Vendor access limits reading and writing to add-ins registered with the same
                     // vendor id.
@@ -399,14 +403,15 @@ namespace Calrerel.Stratus.Works.Revit.Models
         [JsonProperty]
         private List<string> SplayedSeismicSupportElementUniqueIds { get; set; }
         /// <summary>
-        /// Does nothing when the document is not modifiable, and swallows every exception, so a
-        /// failed write goes unreported. It replaces the whole entity.
+        /// Does nothing when the document is not modifiable or the record came from a failed read,
+        /// and swallows every exception, so a failed write goes unreported. It replaces the whole
+        /// entity.
         /// </summary>
         private void Store(Element element)
         {
             try
             {
-                if (element.Document.IsModifiable)
+                if (element.Document.IsModifiable && !readFailed)
                 {
                     Entity ent = new Entity(Schema);
                     Field field = Schema.GetField(fieldName);
@@ -428,6 +433,8 @@ namespace Calrerel.Stratus.Works.Revit.Models
         [JsonProperty]
         private List<string> TransverseSeismicSupportElementUniqueIds { get; set; }
         private static readonly string fieldName = "JSON";
+        // Set on a record returned after a failed read so it never overwrites the saved data.
+        private bool readFailed;
         private static Schema schema = null;
         private static readonly string schemaDescription = "JSON BRATERIO Attachment Extensible Storage";
         private static readonly Guid schemaID = new Guid("B1BC693E-7D03-49E6-A91F-BD8C45F7ADC7");

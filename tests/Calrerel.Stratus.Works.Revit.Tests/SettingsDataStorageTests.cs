@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ExtensibleStorage;
 using Calrerel.Stratus.Works.Revit.Data;
 using Calrerel.Stratus.Works.Revit.Extensions;
+using Calrerel.Stratus.Works.Revit.Models;
 using Xunit;
 
 namespace Calrerel.Stratus.Works.Revit.Tests
@@ -35,6 +39,27 @@ namespace Calrerel.Stratus.Works.Revit.Tests
                 transaction.Commit();
             }
             Assert.Null(element.GetEntity<SettingsData>());
+        }
+
+        [Fact]
+        public void AttachmentRecordThatFailsToReadIsNotOverwritten()
+        {
+            var document = new Document();
+            var element = new Level(document, "Level 1", 0);
+            AttachmentExtensibleStorage.GetPreviousLocation(element);
+            Schema schema = Schema.Lookup(new Guid("B1BC693E-7D03-49E6-A91F-BD8C45F7ADC7"));
+            const string saved = "{ not json";
+            using (var transaction = new Transaction(document, "Attachment"))
+            {
+                transaction.Start();
+                var entity = new Entity(schema);
+                entity.Set(schema.GetField("JSON"), saved);
+                element.SetEntity(entity);
+                AttachmentExtensibleStorage.AddCutoffElevationElements(element, new List<Element> { element });
+                transaction.Commit();
+            }
+
+            Assert.Equal(saved, element.GetEntity(schema).Get<string>("JSON"));
         }
     }
 }
