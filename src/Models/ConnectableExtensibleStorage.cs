@@ -24,6 +24,8 @@ namespace Calrerel.Stratus.Works.Revit.Models
     [JsonProperty]
     private ElementLocation PreviousLocation { get; set; }
 
+    private bool isReadFailed;
+
     #endregion
 
     #region Constants
@@ -236,7 +238,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
         LogManager.Logger.Error(exception, "Error retrieving extensible storage.");
       }
 
-      return new ConnectableExtensibleStorage();
+      return new ConnectableExtensibleStorage() { isReadFailed = true };
     }
 
     /// <summary>
@@ -247,6 +249,10 @@ namespace Calrerel.Stratus.Works.Revit.Models
     {
       get
       {
+        if (schema == null)
+        {
+          schema = Autodesk.Revit.DB.ExtensibleStorage.Schema.Lookup(schemaID);
+        }
         if (schema == null)
         {
           SchemaBuilder schemaBuilder = new SchemaBuilder(schemaID);
@@ -274,7 +280,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
     {
       try
       {
-        if (element.Document.IsModifiable)
+        if (element.Document.IsModifiable && !this.isReadFailed)
         {
           Entity entity = new Entity(ConnectableExtensibleStorage.Schema);
           Field field = ConnectableExtensibleStorage.Schema.GetField(ConnectableExtensibleStorage.fieldName);
