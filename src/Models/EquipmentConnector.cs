@@ -560,12 +560,12 @@ namespace Calrerel.Stratus.Works.Revit.Models
             SourceInformationConnector other = null;
 
             // Only Revit rows borrow from an Excel entry: the first Excel source information of
-            // the owner. Each blank or zero field below is filled from that entry, but the
-            // Validate* colours still compare the row's own values.
+            // the owner with the same RunID. Each blank or zero field below is filled from that
+            // entry, but the Validate* colours still compare the row's own values.
             if (sic.SourceType == SourceType.Revit
-                && sic.Owner != null && sic.Owner.ExcelSourceInformation.FirstOrDefault() != null)
+                && sic.Owner != null)
             {
-                other = sic.Owner.ExcelSourceInformation.FirstOrDefault() as SourceInformationConnector;
+                other = sic.Owner.ExcelSourceInformation.FirstOrDefault(x => (x as SourceInformationConnector)?.RunID == sic.RunID) as SourceInformationConnector;
             }
 
             // A quantity of 0 counts as missing, and it is replaced only by a positive value from
