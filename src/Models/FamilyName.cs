@@ -98,8 +98,8 @@ namespace Calrerel.Stratus.Works.Revit.Models
         }
 
         /// <summary>
-        /// Trailing digits are stripped from the candidate, and then a canonical name must start
-        /// with what remains; "HW Strap2" becomes "HW Strap" and matches.
+        /// The candidate must start with a canonical name followed only by digits; "HW Strap2"
+        /// starts with "HW Strap" and matches.
         /// </summary>
         public static bool IsRedundantHangerOrSeismicSupportNestedComponentFamily(string familyName)
         {
@@ -109,12 +109,11 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 var digits = System.Linq.Enumerable.ToArray(new[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' });
                 foreach (var name in GetAllHangerAndSeismicSupportNestedComponentFamilyNames())
                 {
-                    // Computed the same way on every pass; a name made only of digits trims to an
-                    // empty string, which every canonical name starts with.
+                    // Computed the same way on every pass.
                     var withoutDigitsAtEnd = familyName.TrimEnd(digits);
-                    // Direction is reversed from the family check: the canonical name is tested
-                    // against the trimmed prefix, so a short fragment such as "HW" also matches.
-                    if (name.StartsWith(withoutDigitsAtEnd))
+                    // The candidate must start with the canonical name, and trimming the trailing
+                    // digits must not cut past the end of that canonical name.
+                    if (familyName.StartsWith(name, System.StringComparison.Ordinal) && withoutDigitsAtEnd.Length <= name.Length)
                     {
                         ret = true;
                         break;
