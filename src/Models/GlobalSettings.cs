@@ -966,8 +966,9 @@ namespace Calrerel.Stratus.Works.Revit.Models
 		#region Feeder Configuration Operations
 
 		/// <summary>
-		/// Only one feeder configuration is marked as default at a time: every entry is cleared
-		/// before the given one is set. A null argument leaves all flags untouched.
+		/// Only one feeder configuration is marked as default at a time: an entry is flagged when it
+		/// is the given one or has its name (a copy read back from stored JSON), and every other
+		/// entry is cleared. A null argument leaves all flags untouched.
 		/// _feederConfigurations has no initializer, so it must be assigned before a non-null
 		/// configuration is passed.
 		/// </summary>
@@ -977,7 +978,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
 			{
 				foreach (var cfg in _feederConfigurations)
 				{
-					cfg.IsDefault = false;
+					cfg.IsDefault = ReferenceEquals(cfg, configuration) || string.Equals(cfg.Name, configuration.Name);
 				}
 
 				configuration.IsDefault = true;

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using Autodesk.Revit.DB;
 using Calrerel.Stratus.Works.Revit.Models;
+using Calrerel.Stratus.Works.Revit.Schedules.Feeder;
 using Calrerel.Stratus.Works.Revit.UserInterface.ViewModels;
 using Xunit;
 
@@ -17,6 +19,9 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             var spacing = new SpacingMatrixVM { ConduitType = "EMT" };
             spacing.SpacingData.Add(new SpacingDataVM { DiameterDouble = 0.0625, MinimumHorizontalSpacing = 0.75 });
             settings.SpacingSettings = new Dictionary<string, SpacingMatrixVM> { ["EMT"] = spacing };
+            var feeder = new ExcelImportConfiguration("B");
+            settings.FeederConfigurations = new ObservableCollection<ExcelImportConfiguration> { new ExcelImportConfiguration("A"), feeder };
+            settings.SelectedFeederConfiguration = feeder;
 
             Assert.Null(GlobalSettings.Retrieve(document));
             using (var transaction = new Transaction(document, "Store Document Data"))
@@ -32,6 +37,8 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             Assert.Equal((0.125M, 1.5, @"C:\Sheets\map.xlsx", "EMT"), (stored.Rounding, stored.DockScale, stored.SheetMapPath, stored.DefaultSpacingConuitType));
             Assert.Equal("3/4\"", stored.SpacingSettings["EMT"].SpacingData[0].DiameterString);
             Assert.Equal(0.75, stored.SpacingSettings["EMT"].SpacingData[0].MinimumHorizontalSpacing);
+            // The selected configuration comes back as a copy of the listed one, which stays the default.
+            Assert.Equal("B", stored.GetDefaultFeederConfiguration()?.Name);
         }
     }
 }
