@@ -289,7 +289,12 @@ namespace Calrerel.Stratus.Works.Revit.Models
                     ParameterHelper.SetParameterValueWithRetry(costParameter, deviceComponent.Cost);
                 }
 
-                // Unlike the Manufacturer step, this reads Sheet.Catalog without a null check.
+                // Without a sheet or catalog there is no workbook to read, so the new type keeps the
+                // template's values.
+                if (deviceComponent.Sheet == null || deviceComponent.Sheet.Catalog == null)
+                {
+                    return FamilyHelper.GetFamilyType(_document, BuiltInCategory.OST_ElectricalFixtures, deviceComponent.Family, deviceComponent.FamilyTypeName);
+                }
                 var resourceName = deviceComponent.Sheet.Catalog.Name;
                 // The catalog name picks an embedded workbook, and the component type picks its
                 // sheet.
@@ -332,8 +337,8 @@ namespace Calrerel.Stratus.Works.Revit.Models
             Parameter boxParameter = GetBoxParameter(familySymbol, bracketPositionData.Key);
             Parameter mudRingParameter = GetMudRingParameter(familySymbol, bracketPositionData.Key);
             Parameter extensionRingParameter = GetExtensionRingParameter(familySymbol, bracketPositionData.Key);
-            // "None" is the sentinel for no box; null or empty names go on to the lookup branch.
-            if (bracketPositionData.Value.BoxName != "None")
+            // "None" is the sentinel for no box; null or empty names are treated the same way.
+            if (!string.IsNullOrEmpty(bracketPositionData.Value.BoxName) && bracketPositionData.Value.BoxName != "None")
             {
                 var boxComponent = _deviceSettingsVM.GetDeviceComponent(bracketPositionData.Value.BoxName);
                 // The type is looked up under a fixed family name such as "Back Box", so the
