@@ -1188,14 +1188,14 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 }
             }
 
-            // If this also leaves our SourceInformation list empty we need to remove 1) this connector from the Origin and 2) the Destination.InConnectors list = null;
+            // If this also leaves our SourceInformation list empty we need to remove this connector from 1) the Origin's OutConnectors and 2) the Destination's InConnectors;
             if (SourceInformation.Count == 0)
             {
                 Origin?.OutConnectors.Remove(this);
 
                 if (Destination != null)
                 {
-                    Destination.InConnectors = null;
+                    Destination.InConnectors.Remove(this);
                 }
             }
 

@@ -306,7 +306,7 @@ namespace Calrerel.Stratus.Works.Revit.Models {
                 }
                 else {
                     if (foundNode.InConnectors.Count > 0) {
-                        foreach (EquipmentConnector connector in foundNode.InConnectors) {
+                        foreach (EquipmentConnector connector in foundNode.InConnectors.ToList()) {
                             // The name is blanked in place, so the connector keeps its entry and
                             // SourceInformation.Count usually stays above zero.
                             RemoveRevitReferenceToEquipmentNodeInsideConnector(foundNode, connector);
@@ -314,7 +314,7 @@ namespace Calrerel.Stratus.Works.Revit.Models {
                             if (connector.SourceInformation.Count == 0) {
                                 // Stratus Works no longer has the connector ID in any node or element
                                 if (connector.Destination != null)
-                                    connector.Destination.InConnectors = null;
+                                    connector.Destination.InConnectors.Remove(connector);
 
                                 // remove it from Stratus Works
                                 AllEquipmentConnectors.Remove(connector.Name);
@@ -334,7 +334,7 @@ namespace Calrerel.Stratus.Works.Revit.Models {
                         if (connector.SourceInformation.Count == 0) {
                             // Stratus Works no longer has the connector ID in any node or element
                             if (connector.Destination != null)
-                                connector.Destination.InConnectors = null;
+                                connector.Destination.InConnectors.Remove(connector);
 
                             // remove it from Stratus Works
                             AllEquipmentConnectors.Remove(connector.Name);
