@@ -519,8 +519,8 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 // Any binding or reference taken to the old collection before this call stops
                 // seeing updates. The blank entry added earlier has an empty name, so it sorts
                 // first.
-                WorksApplication.SettingsViewModel.RevitDependentSettings.AvailableParameters = new ObservableCollection<SetupParameter>(AvailableParameters.OrderBy(x => x.Name));
-                WorksApplication.SettingsViewModel.RevitDependentSettings.AvailableParametersSchematic = new ObservableCollection<SetupParameter>(AvailableParametersSchematic.OrderBy(x => x.Name));
+                WorksApplication.SettingsViewModel.RevitDependentSettings.AvailableParameters = new ObservableCollection<SetupParameter>(WorksApplication.SettingsViewModel.RevitDependentSettings.AvailableParameters.OrderBy(x => x.Name));
+                WorksApplication.SettingsViewModel.RevitDependentSettings.AvailableParametersSchematic = new ObservableCollection<SetupParameter>(WorksApplication.SettingsViewModel.RevitDependentSettings.AvailableParametersSchematic.OrderBy(x => x.Name));
                 WorksApplication.SettingsViewModel.GlobalSettings.AvailablePanelParameters = new ObservableCollection<SetupParameter>(WorksApplication.SettingsViewModel.GlobalSettings.AvailablePanelParameters.OrderBy(x => x.Name));
                 WorksApplication.SettingsViewModel.GlobalSettings.AvailableCircuitParameters = new ObservableCollection<SetupParameter>(WorksApplication.SettingsViewModel.GlobalSettings.AvailableCircuitParameters.OrderBy(x => x.Name));
             }
