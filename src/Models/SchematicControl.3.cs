@@ -390,7 +390,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
 
             // The update is queued against the looked-up parameter of the given element. Queuing
             // does not change the model until the manager applies its updates.
-            dataManager.AddUpdateData(element, parameter, "n6");
+            dataManager.AddUpdateData(element, parameter, value.Value.ToString("n6"));
         }
 
         /// <summary>
