@@ -721,11 +721,11 @@ namespace Calrerel.Stratus.Works.Revit.Models
                     sourceInformationNode.IsSpliced = iIsSpliced != 0;
                 }
 
-                // The level is looked up in the host document even when the element comes from a
+                // The level is looked up in the document that owns the element, which may be a
                 // linked model.
                 if (element.LevelId != ElementId.InvalidElementId)
                 {
-                    Element elementLevel = _document.GetElement(element.LevelId);
+                    Element elementLevel = element.Document.GetElement(element.LevelId);
                     if (elementLevel != null)
                     {
                         equipmentNode.Location.Level = elementLevel.Name;
