@@ -129,9 +129,9 @@ namespace Calrerel.Stratus.Works.Revit.Models
                             systemGraph.SystemNode.AnchorConnectable, systemGraph.LastConnectable(), ref nodes, ref rooms, ref retrieveGeometry,
                             out Autodesk.Revit.DB.Element panelGeoFound, out Autodesk.Revit.DB.Element retrieveGeoFound, automaticNodeDetection, out _);
 
-                        // The comparison uses node.Key, the current name, rather than nodeKey. A
-                        // name is written only into an empty end, From before To, so ends that are
-                        // already filled are never overwritten here.
+                        // The comparison uses node.Key, the current name, rather than nodeKey. An
+                        // end holding the old name is renamed first; otherwise the name is written
+                        // only into an empty end, From before To.
                         if (panelGeoFound != null || retrieveGeoFound != null)
                         {
                             string nodeGeo1 = GetPanelOrJunctionBoxName(panelGeoFound);
@@ -139,7 +139,15 @@ namespace Calrerel.Stratus.Works.Revit.Models
 
                             if (nodeGeo1 == node.Key)
                             {
-                                if (string.IsNullOrEmpty(isConnectorSource.FromName))
+                                if (isConnectorSource.FromName == nodeKey)
+                                {
+                                    isConnectorSource.FromName = nodeGeo1;
+                                }
+                                else if (isConnectorSource.ToName == nodeKey)
+                                {
+                                    isConnectorSource.ToName = nodeGeo1;
+                                }
+                                else if (string.IsNullOrEmpty(isConnectorSource.FromName))
                                 {
                                     isConnectorSource.FromName = nodeGeo1;
                                 }
@@ -150,7 +158,15 @@ namespace Calrerel.Stratus.Works.Revit.Models
                             }
                             else if (nodeGeo2 == node.Key)
                             {
-                                if (string.IsNullOrEmpty(isConnectorSource.FromName))
+                                if (isConnectorSource.FromName == nodeKey)
+                                {
+                                    isConnectorSource.FromName = nodeGeo2;
+                                }
+                                else if (isConnectorSource.ToName == nodeKey)
+                                {
+                                    isConnectorSource.ToName = nodeGeo2;
+                                }
+                                else if (string.IsNullOrEmpty(isConnectorSource.FromName))
                                 {
                                     isConnectorSource.FromName = nodeGeo2;
                                 }
@@ -581,7 +597,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
             sic.TotalBendAngle = systemGraph.TotalBendAngle;
 
             // Endpoint names come from geometry detection and overwrite existing names, unlike the
-            // rename path above, which fills only empty ends.
+            // rename path above, which updates only ends that are empty or hold the old name.
             sic.FromName = node1nameGeoFound;
             sic.ToName = node2nameGeoFound;
 
