@@ -541,7 +541,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
             // Data is written back only on the outermost call. The Excel and Revit source entries
             // are picked by the current run ID, and the Revit entry must also include this key
             // element.
-            if (bInRecursiveUpdateCall == false && equipmentConnector != null)
+            if (bInRecursiveUpdateCall == false && equipmentConnector != null && configuration != null)
             {
                 SourceInformationBase sourceInfo = null;
                 if (equipmentConnector.SourceInfoContainsExcel)
