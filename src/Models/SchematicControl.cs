@@ -425,7 +425,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                     BoundingBoxIntersectsFilter boundingBoxFilterPanelsAndJunctionsAtPoint1, boundingBoxFilterRoomsAtPoint1, boundingBoxFilterPanelsAndJunctionsAtPoint2, boundingBoxFilterRoomsAtPoint2;
                     GetBoundingBoxFilters(c1point1, c2point2, out boundingBoxFilterPanelsAndJunctionsAtPoint1, out boundingBoxFilterRoomsAtPoint1, out boundingBoxFilterPanelsAndJunctionsAtPoint2, out boundingBoxFilterRoomsAtPoint2);
                     //Search for Panels.
-                    var validElementIds = validPanelElementIds;
+                    var validElementIds = validPanelElementIds.ToDictionary(p => p.Key, p => new List<ElementId>(p.Value));
                     foreach (KeyValuePair<Document, List<ElementId>> kp in validJunctionElementIds)
                     {
                         if (validElementIds.ContainsKey(kp.Key))
@@ -509,11 +509,12 @@ namespace Calrerel.Stratus.Works.Revit.Models
         /// </summary>
         Element PerformBoundingBoxCheck(Document workingDocument, XYZ point, Dictionary<Document, List<ElementId>> documentToElementsMap, BoundingBoxIntersectsFilter filter, Boolean bNodeDetectionEnabled, out Boolean bWasNodeDetected)
         {
-            // In each document, the listed element whose LocationPoint is closest to the point
+            // Across all documents, the listed element whose LocationPoint is closest to the point
             // wins. With node detection on, unlisted equipment elements are ranked by the centre
             // of their bounding box instead.
             Element result = null;
             bWasNodeDetected = false;
+            Double distance = -1.0;
 
             //If there are no document/element mappings and you are in node detection mode, create an empty document/elementId mapping to yourself.
             if (documentToElementsMap.Count == 0 & bNodeDetectionEnabled)
@@ -544,7 +545,20 @@ namespace Calrerel.Stratus.Works.Revit.Models
                                     Transform transformToUse = linkInstance.GetTotalTransform().Inverse;
 
                                     Outline transformedOutline = filter.GetBoundingBox();
-                                    adjustedFilter = new BoundingBoxIntersectsFilter(new Outline(transformToUse.OfPoint(transformedOutline.MinimumPoint), transformToUse.OfPoint(transformedOutline.MaximumPoint)));
+                                    XYZ outlineMin = transformedOutline.MinimumPoint;
+                                    XYZ outlineMax = transformedOutline.MaximumPoint;
+                                    Outline linkOutline = new Outline(transformToUse.OfPoint(outlineMin), transformToUse.OfPoint(outlineMin));
+                                    foreach (Double x in new[] { outlineMin.X, outlineMax.X })
+                                    {
+                                        foreach (Double y in new[] { outlineMin.Y, outlineMax.Y })
+                                        {
+                                            foreach (Double z in new[] { outlineMin.Z, outlineMax.Z })
+                                            {
+                                                linkOutline.AddPoint(transformToUse.OfPoint(new XYZ(x, y, z)));
+                                            }
+                                        }
+                                    }
+                                    adjustedFilter = new BoundingBoxIntersectsFilter(linkOutline);
                                     adjustedPoint = transformToUse.OfPoint(point);
                                     break;
                                 }
@@ -554,7 +568,6 @@ namespace Calrerel.Stratus.Works.Revit.Models
                     }
 
 
-                    Double distance = -1.0;
                     FilteredElementCollector collector = null;
                     if (kp.Value.Count > 0)
                     {
@@ -579,7 +592,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                             if (result == null)
                             {
                                 result = element;
-                                // distance is still -1 at this point, so this records the first
+                                // No result yet means no distance yet, so this records the first
                                 // hit's distance as the baseline for the comparisons that follow.
                                 if (distance < 0)
                                 {
@@ -607,20 +620,15 @@ namespace Calrerel.Stratus.Works.Revit.Models
                             {
                                 result = element;
                                 bWasNodeDetected = true;
+                                // The first hit's bounding box centre is the baseline for the
+                                // comparisons that follow. The box is taken in _rayTracingView,
+                                // and its centre is used because generic equipment is compared by
+                                // extent rather than by insertion point.
+                                BoundingBoxXYZ boundingBox = result.get_BoundingBox(_rayTracingView);
+                                distance = (new XYZ((boundingBox.Min.X + boundingBox.Max.X) / 2, (boundingBox.Min.Y + boundingBox.Max.Y) / 2, (boundingBox.Min.Z + boundingBox.Max.Z) / 2) - adjustedPoint).GetLength();
                             }
                             else
                             {
-                                // If the first generic hit came from this document, no distance
-                                // has been measured yet, so the current result's bounding box
-                                // centre is measured first.
-                                if (distance < 0)
-                                {
-                                    // The bounding box is taken in _rayTracingView, and its centre
-                                    // is used because generic equipment is compared by extent
-                                    // rather than by insertion point.
-                                    BoundingBoxXYZ boundingBox = result.get_BoundingBox(_rayTracingView);
-                                    distance = (new XYZ((boundingBox.Min.X + boundingBox.Max.X) / 2, (boundingBox.Min.Y + boundingBox.Max.Y) / 2, (boundingBox.Min.Z + boundingBox.Max.Z) / 2) - adjustedPoint).GetLength();
-                                }
                                 BoundingBoxXYZ elementBoundingBox = element.get_BoundingBox(_rayTracingView);
                                 Double tempDistance = (new XYZ((elementBoundingBox.Min.X + elementBoundingBox.Max.X) / 2, (elementBoundingBox.Min.Y + elementBoundingBox.Max.Y) / 2, (elementBoundingBox.Min.Z + elementBoundingBox.Max.Z) / 2) - adjustedPoint).GetLength();
                                 if (tempDistance < distance)
