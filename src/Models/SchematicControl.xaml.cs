@@ -425,12 +425,12 @@ public partial class SchematicControl : INotifyPropertyChanged
                         }
                     }
                 }
-                // iIndex stays -1 whenever no match was found, and it is only set together with
-                // bFoundExistingConnection, so this condition is never true as written.
-                if (!bFoundExistingConnection && iIndex != -1)
+                // When no out connector of the supplying node is one of this node's in connectors,
+                // the first in connector, whose Origin was set above, is hooked up.
+                if (!bFoundExistingConnection)
                 {
                     // hook up out connector
-                    enSupplyFrom.OutConnectors.Add(node.InConnectors[iIndex]);
+                    enSupplyFrom.OutConnectors.Add(node.InConnectors[0]);
                 }
             }
         }
