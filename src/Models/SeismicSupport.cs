@@ -291,9 +291,9 @@ namespace Calrerel.Stratus.Works.Revit.Models
             if (hangerElement == null)
             {
                 LevelHelper levelHelper = new LevelHelper(element.Document, projectSettings);
-                // Uses the relative attachment elevation here, unlike the shared path, which adds
-                // the host level elevation.
-                Level cutoffLevel = levelHelper.GetLevelAbove(AttachmentElevation);
+                // Adds the host level elevation for level-hosted braces, as the shared path does.
+                Level hostLevel = element is FamilyInstance ? ((FamilyInstance)element).Host as Level : null;
+                Level cutoffLevel = levelHelper.GetLevelAbove(AttachmentElevation + (hostLevel != null ? hostLevel.ProjectElevation : 0.0));
                 SeismicSupportExtensibleStorage.SetCutoffElevationElement(element, cutoffLevel);
                 SeismicSupportExtensibleStorage.SetHangerElement(element, GetHangerElement(dictCollection, systemMappingManager, fabricationPartHelper, projectSettings));
             }

@@ -1,6 +1,8 @@
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
 using Calrerel.Stratus.Works.Revit.Extensions;
 using Calrerel.Stratus.Works.Revit.Helpers;
+using Calrerel.Stratus.Works.Revit.Models;
 using Xunit;
 
 namespace Calrerel.Stratus.Works.Revit.Tests
@@ -55,6 +57,28 @@ namespace Calrerel.Stratus.Works.Revit.Tests
             XYZ end = ConduitRoutingHelper.GetBodyEndPoint("Right", 0, true, true, false, false, 0, 0, 2, XYZ.Zero, new XYZ(0.6, 0.8, 0));
 
             Assert.True(new XYZ(1.2, 1.6, 0).IsAlmostEqualTo(end, 1e-9));
+        }
+
+        [Fact]
+        public void CutoffOfALevelHostedBraceIsTheLevelAboveItsAbsoluteAttachment()
+        {
+            var document = new Document();
+            new Level(document, "Level 1", 0);
+            var level2 = new Level(document, "Level 2", 10);
+            var level3 = new Level(document, "Level 3", 20);
+            var symbol = new FamilySymbol(new Family(document, "Brace", BuiltInCategory.OST_MechanicalEquipment), "Brace");
+            using (var transaction = new Transaction(document, "Brace"))
+            {
+                transaction.Start();
+                FamilyInstance brace = document.Create.NewFamilyInstance(new XYZ(0, 0, 10), symbol, level2, StructuralType.NonStructural);
+                brace.Host = level2;
+                new Parameter(brace, "Attachment 1 Elevation", StorageType.Double).Set(5.0);
+                new Parameter(brace, "Locked", StorageType.Integer).Set(0);
+                new SeismicSupport(brace, null, null, null, null);
+                transaction.Commit();
+
+                Assert.Same(level3, SeismicSupportExtensibleStorage.GetCutoffElevationElement(document, brace));
+            }
         }
     }
 }
