@@ -1034,6 +1034,10 @@ namespace Calrerel.Stratus.Works.Revit.Models
 			{
 				if (_stratusWorksSchema == null)
 				{
+					_stratusWorksSchema = Schema.Lookup(_stratusWorksSchemaGuid);
+				}
+				if (_stratusWorksSchema == null)
+				{
 					SchemaBuilder schemaBuilder = new SchemaBuilder(_stratusWorksSchemaGuid);
 					// Vendor access limits reading and writing of this entity to add-ins
 					// registered with the matching vendor id.

@@ -761,6 +761,10 @@ namespace Calrerel.Stratus.Works.Revit.Models
             {
                 if (_ElectricalSystemProjectSchema == null)
                 {
+                    _ElectricalSystemProjectSchema = Schema.Lookup(SchematicControl._ElectricalSystemProjectSchemaGuid);
+                }
+                if (_ElectricalSystemProjectSchema == null)
+                {
                     SchemaBuilder builder = new SchemaBuilder(SchematicControl._ElectricalSystemProjectSchemaGuid);
                     builder.SetReadAccessLevel(AccessLevel.Vendor);
                     builder.SetWriteAccessLevel(AccessLevel.Vendor);

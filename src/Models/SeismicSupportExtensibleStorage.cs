@@ -16,6 +16,9 @@ namespace Calrerel.Stratus.Works.Revit.Models
 
         private static Schema schema = null;
 
+        // Set on a record returned after a failed read so it never overwrites the saved data.
+        private bool readFailed;
+
         private static readonly string schemaDescription = "JSON BRATERIO Seismic Support Extensible Storage";
 
         private static readonly Guid schemaID = new Guid("C9BECF3B-B7F9-451A-83C7-821DED6E4416");
@@ -82,7 +85,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
 
         /// <summary>
         /// Any read or parse failure yields an empty record with both links empty, so a corrupt
-        /// entry reads as unlinked.
+        /// entry reads as unlinked; that record is never stored over the saved one.
         /// </summary>
         private static SeismicSupportExtensibleStorage Retrieve(Element element)
         {
@@ -102,7 +105,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
             }
             catch (Exception)
             {
-
+                return new SeismicSupportExtensibleStorage { readFailed = true };
             }
             return new SeismicSupportExtensibleStorage();
         }
@@ -115,6 +118,10 @@ namespace Calrerel.Stratus.Works.Revit.Models
         {
             get
             {
+                if (schema == null)
+                {
+                    schema = Autodesk.Revit.DB.ExtensibleStorage.Schema.Lookup(schemaID);
+                }
                 if (schema == null)
                 {
 
@@ -140,7 +147,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
         {
             try
             {
-                if (element.Document.IsModifiable)
+                if (element.Document.IsModifiable && !readFailed)
                 {
                     Entity entityMarking = new Entity(Schema);
                     Field fieldMarking = Schema.GetField(fieldName);
