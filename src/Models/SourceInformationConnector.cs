@@ -61,6 +61,28 @@ namespace Calrerel.Stratus.Works.Revit.Models
         public List<SourceInformationConnectorWire> Wires { get; private set; }
 
         /// <summary>
+        /// Index of the ground in Wires, or -1. It is found from the stored wires, so it still holds
+        /// after the project is loaded again.
+        /// </summary>
+        private int GroundWireIndex
+        {
+            get
+            {
+                int i = this.Wires.Count > 0 && IsWireOf(this.Wires[0], this.WireType, this.WireSizeLabel, this.WireInsulation) ? 1 : 0;
+                return i < this.Wires.Count && IsWireOf(this.Wires[i], this.GroundType, this.GroundSizeLabel, this.GroundInsulation) ? i : -1;
+            }
+        }
+
+        /// <summary>
+        /// The match WireDatabase.GetRecordByWireData made when the wire was added.
+        /// </summary>
+        private static bool IsWireOf(SourceInformationConnectorWire wire, string material, string gauge, string insulation)
+        {
+            return !string.IsNullOrEmpty(material) && !string.IsNullOrEmpty(gauge) && !string.IsNullOrEmpty(insulation)
+                && wire.Material?.Trim() == material.Trim() && wire.Gauge?.Trim() == gauge.Trim() && wire.Insulation?.Trim() == insulation.Trim();
+        }
+
+        /// <summary>
         /// Builds an unowned instance; every length total then returns zero because the owner cast
         /// fails.
         /// </summary>
@@ -131,8 +153,8 @@ namespace Calrerel.Stratus.Works.Revit.Models
             this.UniqueIds = new List<string>() { r.RecordIndex };
             this.Wires = new List<SourceInformationConnectorWire>();
             // Wires are added in the order general, ground, phase, neutral, and a group is skipped
-            // when the database has no match. The two-wire branches in the totals below rely on
-            // index 0 being the general wire and index 1 the ground.
+            // when the database has no match. The two-wire branches in the totals below take
+            // index 0 as the general wire and index 1 as the ground, unless the ground came first.
             var wire = WireDatabase.GetRecordByWireData(this.WireDatabaseLabel, this.WireType, this.WireSizeLabel,
                 this.WireInsulation);
             if (wire != null) { this.Wires.Add(new SourceInformationConnectorWire(wire, this.WireQuantity, 0.0)); }
@@ -159,21 +181,21 @@ namespace Calrerel.Stratus.Works.Revit.Models
             {
                 owner.ValidateSicFromAndToNames(this, out string fromName, out string toName);
                 double makeup = owner.GetTotalWireMakeupLength(fromName, toName);
+                int groundIndex = this.GroundWireIndex;
                 if (bForOneWireOnly) { total = this.TotalLength + makeup; }
-                else if (this.Wires.Count == 2) { total += (this.TotalLength + makeup) * this.Wires[0].Quantity; }
+                else if (this.Wires.Count == 2 && groundIndex != 0) { total += (this.TotalLength + makeup) * this.Wires[0].Quantity; }
                 else if (this.Wires.Count > 0)
                 {
-                    foreach (var wire in this.Wires) { total += (this.TotalLength + makeup) * wire.Quantity; }
+                    foreach (var wire in this.Wires.Where((w, i) => i != groundIndex)) { total += (this.TotalLength + makeup) * wire.Quantity; }
                 }
                 else
                 {
                     // With no resolved wires, a model-sourced entry borrows the wire quantity from
-                    // the first schedule entry when its own is zero.
+                    // the schedule entry with the same RunID when its own is zero.
                     SourceInformationConnector sic = null;
-                    if (this.SourceType == SourceType.Revit &&
-                        owner.ExcelSourceInformation.FirstOrDefault() != null)
+                    if (this.SourceType == SourceType.Revit)
                     {
-                        sic = owner.ExcelSourceInformation.FirstOrDefault() as SourceInformationConnector;
+                        sic = owner.ExcelSourceInformation.FirstOrDefault(x => (x as SourceInformationConnector)?.RunID == this.RunID) as SourceInformationConnector;
                     }
                     int qty = this.WireQuantity;
                     if (qty == 0 && sic != null && sic.WireQuantity > 0) { qty = sic.WireQuantity; }
@@ -186,7 +208,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
         }
 
         /// <summary>
-        /// Ground length. With two wires it uses the second wire's quantity; otherwise it uses
+        /// Ground length. With two wires it uses the ground wire's quantity; otherwise it uses
         /// GroundQuantity, falling back to the schedule quantity, and unlike wire length it may
         /// stay zero.
         /// </summary>
@@ -201,14 +223,13 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 switch (this.Wires.Count)
                 {
                     case 2:
-                        total += (this.TotalLength + makeup) * this.Wires[1].Quantity;
+                        total += (this.TotalLength + makeup) * this.Wires[this.GroundWireIndex == 0 ? 0 : 1].Quantity;
                         break;
                     default:
                         SourceInformationConnector sic = null;
-                        if (this.SourceType == SourceType.Revit &&
-                            owner.ExcelSourceInformation.FirstOrDefault() != null)
+                        if (this.SourceType == SourceType.Revit)
                         {
-                            sic = owner.ExcelSourceInformation.FirstOrDefault() as SourceInformationConnector;
+                            sic = owner.ExcelSourceInformation.FirstOrDefault(x => (x as SourceInformationConnector)?.RunID == this.RunID) as SourceInformationConnector;
                         }
                         int qty = this.GroundQuantity;
                         if (qty == 0 && sic != null && sic.GroundQuantity > 0) { qty = sic.GroundQuantity; }
