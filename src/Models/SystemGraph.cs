@@ -100,8 +100,8 @@ namespace Calrerel.Stratus.Works.Revit.Models
         }
 
         /// <summary>
-        /// Keeps first-seen order and drops duplicates by UniqueId. Connectable2 is only looked at
-        /// when Connectable1 is new.
+        /// Keeps first-seen order and drops duplicates by UniqueId. Connectable2 is checked on its
+        /// own, whether or not Connectable1 is new.
         /// </summary>
         private void GetNestedConnectablesInOrder(SystemNode parentNode, List<IConnectable> connectables)
         {
@@ -110,11 +110,11 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 if (!connectables.Any(c => c.UniqueId == connection.Connectable1.UniqueId))
                 {
                     connectables.Add(connection.Connectable1);
-                    if (connection.Connectable2 != null &&
-                        !connectables.Any(c => c.UniqueId == connection.Connectable2.UniqueId))
-                    {
-                        connectables.Add(connection.Connectable2);
-                    }
+                }
+                if (connection.Connectable2 != null &&
+                    !connectables.Any(c => c.UniqueId == connection.Connectable2.UniqueId))
+                {
+                    connectables.Add(connection.Connectable2);
                 }
             }
             foreach (var node in parentNode.ChildNodes)
@@ -151,9 +151,9 @@ namespace Calrerel.Stratus.Works.Revit.Models
                         break;
                     }
                 }
-                // Connections after the match are dropped. A match at index 0 keeps all of them,
-                // because the test is index > 0.
-                if (index > 0)
+                // Connections after the match are dropped, including when the match is at
+                // index 0.
+                if (index >= 0)
                 {
                     for (int i = nodeToPrune.SingleConnections.Count - 1; i > index; i--)
                     {
