@@ -10,9 +10,9 @@ namespace Calrerel.Stratus.Works.Revit.Models
 		public const double Angle = .01;                            // Angles
 
 		/// <summary>
-		/// 1/16 inch is 0.0625 in, which is 0.0625 / 12 = 0.0026041666... ft.
+		/// 1/16 inch is 0.0625 in, which is 0.0625 / 12 = 0.0052083333... ft.
 		/// </summary>
-		public const double Length = 0.0026041666666666665;         // 1/16 Inch in Feet (Used for conduit length and round up)
+		public const double Length = 0.0625 / 12.0;                 // 1/16 Inch in Feet (Used for conduit length and round up)
 
 		public const double Point = 0.0001;                         // Points in 3D space
 
