@@ -156,9 +156,9 @@ namespace Calrerel.Stratus.Works.Revit.Reporting.Processors
                 // decimal or long fall through to text.
                 if (cellValue is double || cellValue is int || cellValue is float)
                 {
-                    // ToString here uses the current culture, so a comma decimal separator may end
-                    // up in the stored value.
-                    cell = new Cell() { DataType = CellValues.Number, CellValue = new CellValue(cellValue.ToString()), StyleIndex = cellStyleIndex };
+                    // The value is written with the invariant culture, so the decimal separator is
+                    // always a point in the stored value.
+                    cell = new Cell() { DataType = CellValues.Number, CellValue = new CellValue(Convert.ToString(cellValue, CultureInfo.InvariantCulture)), StyleIndex = cellStyleIndex };
                 }
                 else if (cellValue is DateTime)
                 {
@@ -446,8 +446,8 @@ namespace Calrerel.Stratus.Works.Revit.Reporting.Processors
             while (sharedStringItem != null)
             {
                 // Items made only of rich-text runs have no single Text child, so the Text
-                // property would be null here.
-                if (sharedStringItem.Text.Text == value)
+                // property is null and such items are skipped.
+                if (sharedStringItem.Text != null && sharedStringItem.Text.Text == value)
                 {
                     this.foundStrings[value] = index;
 
@@ -478,7 +478,7 @@ namespace Calrerel.Stratus.Works.Revit.Reporting.Processors
             {
                 if (currentIndex == index)
                 {
-                    return sharedStringItem.Text.InnerText;
+                    return sharedStringItem.Text != null ? sharedStringItem.Text.InnerText : sharedStringItem.InnerText;
                 }
 
                 currentIndex++;
