@@ -60,10 +60,15 @@ namespace Calrerel.Stratus.Works.Revit.Reporting.Processors
 
                     int itemIndex = 0;
                     // Progresses only because every row consumes items; a row whose cells contain
-                    // no matching parameter text would consume none and loop forever.
+                    // no matching parameter text consumes none, so the loop stops there.
                     while (itemIndex < reportItemList.Count)
                     {
+                        int startIndex = itemIndex;
                         wordParamTable.Append(CloneTableRow(originalTableRow, reportItemList, ref itemIndex));
+                        if (itemIndex == startIndex)
+                        {
+                            break;
+                        }
                     }
 
                     //Set last modified by user name
