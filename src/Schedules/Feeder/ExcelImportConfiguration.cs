@@ -610,6 +610,8 @@ namespace Calrerel.Stratus.Works.Revit.Schedules.Feeder
 		public ExcelImportConfiguration Duplicate()
 		{
 			ExcelImportConfiguration configuration = this.MemberwiseClone() as ExcelImportConfiguration;
+			configuration.WorksheetMap = new WorksheetMap();
+			configuration.LoadFromXmlNode(this.SaveToXmlNode(new XmlDocument()));
 
 			//find the best name for the new configuration	
 			configuration.Name = GetNextName(configuration.Name);
