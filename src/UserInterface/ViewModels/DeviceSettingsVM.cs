@@ -119,8 +119,8 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.ViewModels
                         if (component.Enabled)
                         {
                             // Builds "Sheet_Catalog_Component"; for sheet "Box", catalog "Std",
-                            // component "A1" the entry is "Box_Std_A1". GetDeviceComponent splits
-                            // it back on '_'.
+                            // component "A1" the entry is "Box_Std_A1". GetDeviceComponent matches
+                            // this joined form, so underscores inside a part are fine.
                             familyAndTypeNameList.Add(component.Sheet.Name + "_" + sheet.Catalog.Name + "_" + component.Name);
                         }
                     }
@@ -135,18 +135,14 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.ViewModels
         /// </summary>
         public DeviceComponent GetDeviceComponent(string componentName)
         {
-            // Any underscore inside a part breaks the split: "Box_Std_A_1" yields catalog "Std"
-            // and component "A", so the lookup misses. Fewer than two underscores throws
-            // IndexOutOfRangeException.
-            string[] componentNameData = componentName.Split('_');
+            // Compares against the joined "Sheet_Catalog_Component" form built by GetFamilyNameList,
+            // so underscores inside a part still match.
             // Searches all catalogs, enabled or not, unlike GetFamilyNameList.
-            DeviceComponentCatalog catalog = Catalogs.FirstOrDefault(c => c.Name.Equals(componentNameData[1]));
-            if (catalog != null)
+            foreach (DeviceComponentCatalog catalog in Catalogs)
             {
-                DeviceComponentSheet sheet = catalog.Sheets.FirstOrDefault(c => c.Name.Equals(componentNameData[0]));
-                if (sheet != null)
+                foreach (DeviceComponentSheet sheet in catalog.Sheets)
                 {
-                    DeviceComponent component = sheet.Components.FirstOrDefault(c => c.Name.Equals(componentNameData[2]));
+                    DeviceComponent component = sheet.Components.FirstOrDefault(c => (sheet.Name + "_" + catalog.Name + "_" + c.Name).Equals(componentName));
                     if (component != null)
                     {
                         return component;
