@@ -934,7 +934,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
                             }
                             else  if(schematicNodeTree.LayoutDataDictionary[destinationNode].Y < y + 1)
                             {
-                                schematicNodeTree.LayoutDataDictionary[destinationNode].Offset(x, y + 1);
+                                schematicNodeTree.LayoutDataDictionary[destinationNode] = new Point(x, y + 1);
                             }
 
                             AddRowDataRecursive(destinationNode, nodes, schematicNodeTree);
@@ -1324,9 +1324,9 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
             // Iterates a copy, so callers may add to the collection while results are used.
             foreach (Node item in nodes.ToArray())
             {
-                // Returns the first node, in collection order, whose ToString text contains the
+                // Returns the first node, in collection order, whose equipment name equals the
                 // name. Returns null if none does.
-                if (item.ToString().Contains(nodeName))
+                if (item.Content is EquipmentNode eqpNode && eqpNode.Name == nodeName)
                 {
                     return item as Node;
                 }
