@@ -73,7 +73,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
                 {
                     Export = true,
                     PanelName = panelName,
-                    PanelConfigurationName = panelInserts.Where(x => int.Parse(x.NumberOfCircuits) >= circuitCount).FirstOrDefault().ExportConfiguration,
+                    PanelConfigurationName = panelInserts.Where(x => int.Parse(x.NumberOfCircuits) >= circuitCount).FirstOrDefault()?.ExportConfiguration,
                     ConfigurationOptions = new ObservableCollection<string>(panelInserts.Where(x => int.Parse(x.NumberOfCircuits) >= circuitCount).ToDictionary(x => x.ExportConfiguration, x => x.NumberOfCircuits).Keys),
                     PanelConfigurationType = this.ExportTypeOptions[0],
                     PanelInserts = panelInserts,
