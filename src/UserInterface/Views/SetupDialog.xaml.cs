@@ -1145,7 +1145,9 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
                     // create duplicates.
                     var spacingMatrixVM = WorksApplication.SettingsViewModel.GlobalSettings.SpacingSettings[conduitType.Name];
                     //check if there are new conduit sizes that need to be added.
-                    foreach (var conduitSize in currentConduitSizes.FirstOrDefault(x => x.Key == standard.Name).Value)
+                    var currentSizes = currentConduitSizes.FirstOrDefault(x => x.Key == standard.Name).Value;
+                    if (currentSizes != null)
+                    foreach (var conduitSize in currentSizes)
                     {
                         if (spacingMatrixVM.SpacingData.FirstOrDefault(x => Math.Round(x.DiameterDouble, 7) == Math.Round(conduitSize.NominalDiameter, 7)) != null) continue;
                         var spacingData = new SpacingDataVM
@@ -1373,6 +1375,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
         /// </summary>
         private void btnDataUp_Click(object sender, RoutedEventArgs e)
         {
+            if (grdDataParameters.SelectedCells.Count == 0) return;
             this.selectedRow = (DataParameter)grdDataParameters.SelectedCells[0].Item;
             if (this.selectedRow == null) return;
             var index = this._dataParameters.IndexOf(this.selectedRow);
@@ -1381,6 +1384,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
         }
         private void btnDataDown_Click(object sender, RoutedEventArgs e)
         {
+            if (grdDataParameters.SelectedCells.Count == 0) return;
             this.selectedRow = (DataParameter)grdDataParameters.SelectedCells[0].Item;
             if (this.selectedRow == null) return;
             var index = this._dataParameters.IndexOf(this.selectedRow);
@@ -1450,7 +1454,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
                 newValue = newValue.Substring(1, newValue.Length - 1);
             }
 
-            double newValueDouble = Convert.ToDouble(newValue);
+            if (!double.TryParse(newValue, out double newValueDouble)) return;
 
             if (WorksApplication.SettingsViewModel.GlobalSettings.ProjStandard == "Imperial")
             {
