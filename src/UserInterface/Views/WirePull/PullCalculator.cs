@@ -27,8 +27,8 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull
             _document = document;
             _project = null;
 
-            // With resetData set, nothing is loaded. The project stays null until the next full
-            // update creates one.
+            // With resetData set, nothing is loaded. The project stays null until the next update
+            // creates one.
             if (!resetData)
             {
                 Retrieve();
@@ -466,6 +466,11 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull
                     }
                     else
                     {
+                        if (_project == null)
+                        {
+                            _project = new Calrerel.Stratus.Works.Revit.Models.ConduitPullProject();
+                        }
+
                         bool foundResult = false;
 
                         for (int i = 0; i < _project.Results.Count; i++)
@@ -777,7 +782,13 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull
         {
             get
             {
-                // The schema is built only once and cached in a static field for later calls.
+                // The schema is looked up, or built if not yet registered, only once and cached in
+                // a static field for later calls.
+                if (_ElectricalWirePullCalculatorDataSchema == null)
+                {
+                    _ElectricalWirePullCalculatorDataSchema = Schema.Lookup(_ElectricalWirePullCalculatorDataSchemaGuid);
+                }
+
                 if (_ElectricalWirePullCalculatorDataSchema == null)
                 {
                     SchemaBuilder schemaBuilder = new SchemaBuilder(_ElectricalWirePullCalculatorDataSchemaGuid);
