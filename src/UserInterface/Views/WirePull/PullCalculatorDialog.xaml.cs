@@ -343,7 +343,11 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull
           byte[] created = processor.ProcessReportTemplateBytes(reportBytes, data, out outputMessage);
 
           var filePath = _PullCalculator.Document.PathName;
-          if (filePath.Contains("BIM 360:"))
+          if (string.IsNullOrEmpty(filePath))
+          {
+            filePath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop), Path.ChangeExtension(_PullCalculator.Document.Title, ".rvt"));
+          }
+          else if (filePath.Contains("BIM 360:"))
           {
             var index = filePath.LastIndexOf("/");
             filePath = filePath.Remove(0, index).Replace("/","\\").Insert(0, System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
