@@ -202,6 +202,11 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
         {
             try
             {
+                if (txtMinLength_mm.Visibility == Visibility.Visible)
+                {
+                    ConvertToImperial();
+                }
+
                 // An empty feet box is read as 0' 0", which is 0 feet. An empty minimum is
                 // therefore accepted, but an empty maximum always fails the check below.
                 WorksApplication.SettingsViewModel.LocalSettings.MinLength = Utilities.ImperialToDecimalFeet(Nz(txtMinLength_ft.Text, "0' 0\""));
@@ -319,6 +324,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
             var maxLenToDecimalMM = Utilities.MetricToDecimalMM(Nz(txtMaxLength_mm.Text, "0mm")) / 25.4 / 12;
             txtMinLength_ft.Text = Utilities.ProcessLength(Math.Round(minLenToDecimalMM * 12, 0).ToString() + "\"");
             txtMaxLength_ft.Text = Utilities.ProcessLength(Math.Round(maxLenToDecimalMM * 12, 0).ToString() + "\"");
+            txtRoundLength_ft.Text = Utilities.ProcessLength(Math.Round(Utilities.MetricToDecimalMM(Nz(txtRoundLength_mm.Text, "0mm")) / 25.4, 0).ToString() + "\"");
 
         }
 
@@ -334,6 +340,10 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
 
             string maxLen = Regex.Match(Math.Round(maxLenToDecimalFeet * 12 * 25.4, 2).ToString(), @"\d+").Value;
             txtMaxLength_mm.Text = maxLen + "mm";
+
+            var roundLenToDecimalFeet = Utilities.ImperialToDecimalFeet(Nz(txtRoundLength_ft.Text, "0' 0\""));
+            string roundLen = Regex.Match(Math.Round(roundLenToDecimalFeet * 12 * 25.4, 2).ToString(), @"\d+").Value;
+            txtRoundLength_mm.Text = roundLen + "mm";
         }
 
         private void btnRefreshLengths_Click(object sender, RoutedEventArgs e)
