@@ -779,7 +779,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
 
             // The selected count is recomputed one second later, on a continuation, to give the
             // repopulated rows time to arrive.
-            Task.Delay(1000).ContinueWith(t => UpdateSelected());
+            Task.Delay(1000).ContinueWith(t => this.Dispatcher.Invoke(new Action(UpdateSelected)));
         }
 
         private void UpdateSelected()
@@ -871,7 +871,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
                 }
               
 
-                // Each term overwrites e.Accepted, so the result is set by the last term checked.
+                // The first term that does not match rejects the row, so every term must match.
                 // Matching is a case-insensitive substring test over the size and all ten
                 // parameters.
                 foreach (string searchTerm in searchTerms)
@@ -907,6 +907,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
                     else
                     {
                         e.Accepted = false;
+                        break;
                     }
                 }
 
