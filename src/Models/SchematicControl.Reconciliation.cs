@@ -13,7 +13,7 @@ using Calrerel.Stratus.Works.Revit.Helpers;
 namespace Calrerel.Stratus.Works.Revit.Models;
 
 /// <summary>
-/// Interaction logic for SchematicControl.xaml
+/// Reconciliation warnings, supply-from connections read from Revit and the junction search.
 /// </summary>
 public partial class SchematicControl : INotifyPropertyChanged
 {
@@ -436,7 +436,7 @@ public partial class SchematicControl : INotifyPropertyChanged
         }
     }
 
-    #region Support methods for LoadAndConvertToJSON
+    #region Junction connection search
 
     class Connection
     {
@@ -515,7 +515,7 @@ public partial class SchematicControl : INotifyPropertyChanged
         return connectedNodes;
     }
 
-    #endregion // #region Support methods for LoadAndConvertToJSON
+    #endregion // #region Junction connection search
 
     /// <summary>
     /// Fixed identifier of the extensible-storage schema. Data already stored in models is found by
