@@ -679,11 +679,11 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                 var allConduitFittings = GetAllConduitFittingsForDocument(doc);
                 var loopCount = 0;
                 var oldIdCount = conduitRunIdsInvolved.Count;
-                var keepLooking = false;
+                var doneLooking = false;
                 // The set of run ids grows step by step through shared fittings until one full
                 // pass adds nothing, so chains of runs linked by fittings are all gathered. The
                 // loop is capped at about 1000 passes.
-                while (!keepLooking)
+                while (!doneLooking)
                 {
                     foreach (var fitting in allConduitFittings)
                     {
@@ -707,7 +707,7 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
                     // Break when we find nothing new.
                     if (conduitRunIdsInvolved.Count == oldIdCount || loopCount > 1000)
                     {
-                        keepLooking = true;
+                        doneLooking = true;
                     }
 
                     oldIdCount = conduitRunIdsInvolved.Count;
