@@ -68,25 +68,25 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                 }
 
                 // Get a list of all the conduits we are dealing with.
-                List<Element> conduitsWithRun, conduitsWithoutRun, conduitFittings, flexConduits;
-                // Expands the filtered selection into whole runs, loose conduits, fittings and
-                // flex conduits.
-                ConduitHelper.Instance.GetAllConduitsFittingsAndRunsFor(uidoc.Document, existingConduits, out conduitsWithRun, out conduitsWithoutRun, out conduitFittings, out flexConduits);
+                List<Element> conduits, conduitFittings, conduitRuns, flexConduits;
+                // Expands the filtered selection into its conduits, fittings, runs and flex
+                // conduits.
+                ConduitHelper.Instance.GetAllConduitsFittingsAndRunsFor(uidoc.Document, existingConduits, out conduits, out conduitFittings, out conduitRuns, out flexConduits);
 
                 elements.Clear();
-                if (conduitsWithRun != null && conduitsWithRun.Count > 0)
+                if (conduits != null && conduits.Count > 0)
                 {
-                    elements.AddRange(conduitsWithRun);
-                }
-
-                if (conduitsWithoutRun != null && conduitsWithoutRun.Count > 0)
-                {
-                    elements.AddRange(conduitsWithoutRun);
+                    elements.AddRange(conduits);
                 }
 
                 if (conduitFittings != null && conduitFittings.Count > 0)
                 {
                     elements.AddRange(conduitFittings);
+                }
+
+                if (conduitRuns != null && conduitRuns.Count > 0)
+                {
+                    elements.AddRange(conduitRuns);
                 }
 
                 // Flex conduits are added without a null or count check, unlike the other lists,
