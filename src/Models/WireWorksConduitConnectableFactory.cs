@@ -80,15 +80,15 @@ namespace Calrerel.Stratus.Works.Revit.Models
                         }
                     }
 
-                    // Otherwise CheckForElbowType decides. It is true for any non-conduit element
+                    // Otherwise IsNonElbowFitting decides. It is true for any non-conduit element
                     // whose part type is neither Elbow nor Sleeve, so such elements are skipped as
                     // well.
                     if (!isPullPoint)
                     {
-                        isPullPoint = CheckForElbowType(element);
+                        isPullPoint = IsNonElbowFitting(element);
                     }
 
-                    if (isPullPoint || element is Conduit && CheckConduitSelectedParameterRunIdHasValue(element))
+                    if (isPullPoint || element is Conduit && RunIdParametersAreBlank(element))
                     {
                         continue;
                     }
@@ -111,7 +111,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
         /// when none of them has a non-blank value on the element, so an empty configured list
         /// gives true.
         /// </summary>
-        private bool CheckConduitSelectedParameterRunIdHasValue(Element element)
+        private bool RunIdParametersAreBlank(Element element)
         {
             if (WorksApplication.SettingsViewModel.GlobalSettings.SelectedParametersRunId == null)
                 return false;
@@ -120,7 +120,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
             return !keysSelectedParameters.Any(x => !string.IsNullOrWhiteSpace(ParameterHelper.LookupParameter(element, x)?.AsValueString()));
         }
 
-        private bool CheckForElbowType(Element element)
+        private bool IsNonElbowFitting(Element element)
         {
             return element is not Conduit && element.GetPartType() != (int)Works.PartType.Elbow && element.GetPartType() != (int)Works.PartType.Sleeve;
         }
