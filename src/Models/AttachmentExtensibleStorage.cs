@@ -24,11 +24,11 @@ namespace Calrerel.Stratus.Works.Revit.Models
         /// </summary>
         public static void AddConnectable(Element element, IConnectable connectable, int tierId)
         {
-            AttachmentExtensibleStorage connectableExtensibleStorage = Retrieve(element);
-            if (!connectableExtensibleStorage.Connectables.Where(c => c.UniqueId == connectable.UniqueId).Any())
+            AttachmentExtensibleStorage attachmentExtensibleStorage = Retrieve(element);
+            if (!attachmentExtensibleStorage.Connectables.Where(c => c.UniqueId == connectable.UniqueId).Any())
             {
-                connectableExtensibleStorage.Connectables.Add(new ConnectableInfo(connectable, tierId));
-                connectableExtensibleStorage.Store(element);
+                attachmentExtensibleStorage.Connectables.Add(new ConnectableInfo(connectable, tierId));
+                attachmentExtensibleStorage.Store(element);
             }
         }
         /// <summary>
@@ -90,10 +90,10 @@ namespace Calrerel.Stratus.Works.Revit.Models
         /// <summary>
         /// Appends without de-duplication, and nulls become empty ids, the same as the cutoff list.
         /// </summary>
-        public static void AddTransverseSeismicSupportElements(Element attachmentElement, List<Element> transversSeismicSupportElements)
+        public static void AddTransverseSeismicSupportElements(Element attachmentElement, List<Element> transverseSeismicSupportElements)
         {
             AttachmentExtensibleStorage attachmentExtensibleStorage = Retrieve(attachmentElement);
-            foreach (Element transverseSeismicSupportElement in transversSeismicSupportElements)
+            foreach (Element transverseSeismicSupportElement in transverseSeismicSupportElements)
             {
                 string uniqueId = string.Empty;
                 if (transverseSeismicSupportElement != null)
@@ -111,11 +111,11 @@ namespace Calrerel.Stratus.Works.Revit.Models
         public static Dictionary<int, List<IConnectable>> GetAllConnectables(Element element, IDictCollection dictCollection, ISystemMappingManager systemMappingManager, IFabricationPartHelper fabricationPartHelper, IProjectSettings projectSettings)
         {
             Dictionary<int, List<IConnectable>> connectableLists = new Dictionary<int, List<IConnectable>>();
-            AttachmentExtensibleStorage connectableExtensibleStorage = Retrieve(element);
-            foreach (var tierId in connectableExtensibleStorage.Connectables.Select(c => c.TierId).Distinct())
+            AttachmentExtensibleStorage attachmentExtensibleStorage = Retrieve(element);
+            foreach (var tierId in attachmentExtensibleStorage.Connectables.Select(c => c.TierId).Distinct())
             {
                 List<IConnectable> connectables = new List<IConnectable>();
-                foreach (ConnectableInfo connectableInfo in connectableExtensibleStorage.Connectables.Where(c => c.TierId == tierId))
+                foreach (ConnectableInfo connectableInfo in attachmentExtensibleStorage.Connectables.Where(c => c.TierId == tierId))
                 {
                     connectables.Add(connectableInfo.GetConnectable(element.Document, dictCollection, systemMappingManager, fabricationPartHelper, projectSettings));
                 }
@@ -200,15 +200,15 @@ namespace Calrerel.Stratus.Works.Revit.Models
         /// </summary>
         public static void RemoveAllConnectables(Element element)
         {
-            AttachmentExtensibleStorage connectableExtensibleStorage = Retrieve(element);
-            connectableExtensibleStorage.Connectables.Clear();
-            connectableExtensibleStorage.Store(element);
+            AttachmentExtensibleStorage attachmentExtensibleStorage = Retrieve(element);
+            attachmentExtensibleStorage.Connectables.Clear();
+            attachmentExtensibleStorage.Store(element);
         }
         public static void RemoveAllCutoffElevationElements(Element element)
         {
-            AttachmentExtensibleStorage connectableExtensibleStorage = Retrieve(element);
-            connectableExtensibleStorage.CutoffElevationElementUniqueIds.Clear();
-            connectableExtensibleStorage.Store(element);
+            AttachmentExtensibleStorage attachmentExtensibleStorage = Retrieve(element);
+            attachmentExtensibleStorage.CutoffElevationElementUniqueIds.Clear();
+            attachmentExtensibleStorage.Store(element);
         }
         /// <summary>
         /// Removes only the first match; AddConnectable keeps ids unique anyway. Nothing is written
@@ -216,12 +216,12 @@ namespace Calrerel.Stratus.Works.Revit.Models
         /// </summary>
         public static void RemoveConnectable(Element element, string uniqueId)
         {
-            AttachmentExtensibleStorage connectableExtensibleStorage = Retrieve(element);
-            ConnectableInfo connectableInfo = connectableExtensibleStorage.Connectables.Where(c => c.UniqueId == uniqueId).FirstOrDefault();
+            AttachmentExtensibleStorage attachmentExtensibleStorage = Retrieve(element);
+            ConnectableInfo connectableInfo = attachmentExtensibleStorage.Connectables.Where(c => c.UniqueId == uniqueId).FirstOrDefault();
             if (connectableInfo != null)
             {
-                connectableExtensibleStorage.Connectables.Remove(connectableInfo);
-                connectableExtensibleStorage.Store(element);
+                attachmentExtensibleStorage.Connectables.Remove(connectableInfo);
+                attachmentExtensibleStorage.Store(element);
             }
         }
         /// <summary>
@@ -230,21 +230,21 @@ namespace Calrerel.Stratus.Works.Revit.Models
         /// </summary>
         public static void RemoveLongitudinalSeismicSupport(Element element, string uniqueId)
         {
-            AttachmentExtensibleStorage connectableExtensibleStorage = Retrieve(element);
-            connectableExtensibleStorage.LongitudinalSeismicSupportElementUniqueIds.Remove(uniqueId);
-            connectableExtensibleStorage.Store(element);
+            AttachmentExtensibleStorage attachmentExtensibleStorage = Retrieve(element);
+            attachmentExtensibleStorage.LongitudinalSeismicSupportElementUniqueIds.Remove(uniqueId);
+            attachmentExtensibleStorage.Store(element);
         }
         public static void RemoveSplayedSeismicSupport(Element element, string uniqueId)
         {
-            AttachmentExtensibleStorage connectableExtensibleStorage = Retrieve(element);
-            connectableExtensibleStorage.SplayedSeismicSupportElementUniqueIds.Remove(uniqueId);
-            connectableExtensibleStorage.Store(element);
+            AttachmentExtensibleStorage attachmentExtensibleStorage = Retrieve(element);
+            attachmentExtensibleStorage.SplayedSeismicSupportElementUniqueIds.Remove(uniqueId);
+            attachmentExtensibleStorage.Store(element);
         }
         public static void RemoveTransverseSeismicSupport(Element element, string uniqueId)
         {
-            AttachmentExtensibleStorage connectableExtensibleStorage = Retrieve(element);
-            connectableExtensibleStorage.TransverseSeismicSupportElementUniqueIds.Remove(uniqueId);
-            connectableExtensibleStorage.Store(element);
+            AttachmentExtensibleStorage attachmentExtensibleStorage = Retrieve(element);
+            attachmentExtensibleStorage.TransverseSeismicSupportElementUniqueIds.Remove(uniqueId);
+            attachmentExtensibleStorage.Store(element);
         }
         /// <summary>
         /// The caller's dictionary is stored by reference and serialized at once.
@@ -257,9 +257,9 @@ namespace Calrerel.Stratus.Works.Revit.Models
         }
         public static void SetPreviousLocation(Element element, ElementLocation location)
         {
-            AttachmentExtensibleStorage connectableExtensibleStorage = Retrieve(element);
-            connectableExtensibleStorage.PreviousLocation = location;
-            connectableExtensibleStorage.Store(element);
+            AttachmentExtensibleStorage attachmentExtensibleStorage = Retrieve(element);
+            attachmentExtensibleStorage.PreviousLocation = location;
+            attachmentExtensibleStorage.Store(element);
         }
         private AttachmentExtensibleStorage()
         {
@@ -420,13 +420,13 @@ namespace Calrerel.Stratus.Works.Revit.Models
                         ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
                         TypeNameHandling = TypeNameHandling.Auto
                     };
-                    ent.Set(field, NewMethod(settings));
+                    ent.Set(field, SerializeToJson(settings));
                     element.SetEntity(ent);
                 }
             }
             catch (Exception) { }
         }
-        private string NewMethod(JsonSerializerSettings jsonSerializerSettings)
+        private string SerializeToJson(JsonSerializerSettings jsonSerializerSettings)
         {
             return JsonConvert.SerializeObject(this, jsonSerializerSettings);
         }
