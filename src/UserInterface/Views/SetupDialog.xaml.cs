@@ -777,9 +777,9 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
             // Tolerances must parse as doubles. Panel tolerances must be in 0 to 100 and room
             // tolerances in 0 to 1000, both inclusive.
             if (string.IsNullOrEmpty(WorksApplication.SettingsViewModel.GlobalSettings.ConduitExtendToPanelTolerance)
-                || !double.TryParse(WorksApplication.SettingsViewModel.GlobalSettings.ConduitExtendToPanelTolerance, out var panelTol)
-                || panelTol < 0
-                || panelTol > 100)
+                || !double.TryParse(WorksApplication.SettingsViewModel.GlobalSettings.ConduitExtendToPanelTolerance, out var extendToPanelTol)
+                || extendToPanelTol < 0
+                || extendToPanelTol > 100)
             {
                 MessageBox.Show("The Electrical Schematic Conduit Extend To Panel Tolerance must be between 0 and 100.", ApplicationData.APPNAME);
 
@@ -787,9 +787,9 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
             }
 
             if (string.IsNullOrEmpty(WorksApplication.SettingsViewModel.GlobalSettings.ConduitRadiusToPanelTolerance)
-                || !double.TryParse(WorksApplication.SettingsViewModel.GlobalSettings.ConduitRadiusToPanelTolerance, out var radsiusTol)
-                || radsiusTol < 0
-                || radsiusTol > 100)
+                || !double.TryParse(WorksApplication.SettingsViewModel.GlobalSettings.ConduitRadiusToPanelTolerance, out var radiusToPanelTol)
+                || radiusToPanelTol < 0
+                || radiusToPanelTol > 100)
             {
                 MessageBox.Show("The Electrical Schematic Conduit Radius To Panel Tolerance must be between 0 and 100.", ApplicationData.APPNAME);
 
@@ -797,9 +797,9 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
             }
 
             if (string.IsNullOrEmpty(WorksApplication.SettingsViewModel.GlobalSettings.ConduitExtendToRoomTolerance)
-                || !double.TryParse(WorksApplication.SettingsViewModel.GlobalSettings.ConduitExtendToRoomTolerance, out var roomtTol)
-                || roomtTol < 0
-                || roomtTol > 1000)
+                || !double.TryParse(WorksApplication.SettingsViewModel.GlobalSettings.ConduitExtendToRoomTolerance, out var extendToRoomTol)
+                || extendToRoomTol < 0
+                || extendToRoomTol > 1000)
             {
                 MessageBox.Show("The Electrical Schematic Conduit Extend To Room Tolerance must be between 0 and 1000.", ApplicationData.APPNAME);
 
@@ -807,9 +807,9 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
             }
 
             if (string.IsNullOrEmpty(WorksApplication.SettingsViewModel.GlobalSettings.ConduitRadiusToRoomTolerance)
-                || !double.TryParse(WorksApplication.SettingsViewModel.GlobalSettings.ConduitRadiusToRoomTolerance, out var roomTol)
-                || roomTol < 0
-                || roomTol > 1000)
+                || !double.TryParse(WorksApplication.SettingsViewModel.GlobalSettings.ConduitRadiusToRoomTolerance, out var radiusToRoomTol)
+                || radiusToRoomTol < 0
+                || radiusToRoomTol > 1000)
             {
                 MessageBox.Show("The Electrical Schematic Conduit Radius To Room Tolerance must be between 0 and 1000.", ApplicationData.APPNAME);
 
