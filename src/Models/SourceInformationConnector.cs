@@ -164,9 +164,9 @@ namespace Calrerel.Stratus.Works.Revit.Models
             var phase = WireDatabase.GetRecordByWireData(this.WireDatabaseLabel, this.PhaseWireType,
                 this.PhaseWireSizeLabel, this.PhaseWireInsulation);
             if (phase != null) { this.Wires.Add(new SourceInformationConnectorWire(phase, this.PhaseWireQuantity, 0.0)); }
-            var natural = WireDatabase.GetRecordByWireData(this.WireDatabaseLabel, this.NeutralWireType,
+            var neutral = WireDatabase.GetRecordByWireData(this.WireDatabaseLabel, this.NeutralWireType,
                 this.NeutralWireSizeLabel, this.NeutralWireInsulation);
-            if (natural != null) { this.Wires.Add(new SourceInformationConnectorWire(natural, this.NeutralWireQuantity, 0.0)); }
+            if (neutral != null) { this.Wires.Add(new SourceInformationConnectorWire(neutral, this.NeutralWireQuantity, 0.0)); }
         }
 
         /// <summary>
