@@ -33,15 +33,15 @@ namespace Calrerel.Stratus.Works.Revit.Schedules.Panel
             ExcelExportPanelScheduleConfigurations = new ObservableCollection<ExcelExportConfiguration>();
         }
 
-        public void LoadFromXmlNode(XmlNode excelImportConfigurationsNode)
+        public void LoadFromXmlNode(XmlNode excelExportConfigurationsNode)
         {
             // Clearing first makes a load replace the configurations rather than append; a null or
             // wrongly named node leaves the list empty.
             ExcelExportPanelScheduleConfigurations.Clear();
 
-            if (excelImportConfigurationsNode != null && excelImportConfigurationsNode.Name == "ExcelExportPanelScheduleConfigurations")
+            if (excelExportConfigurationsNode != null && excelExportConfigurationsNode.Name == "ExcelExportPanelScheduleConfigurations")
             {
-                XmlNodeList configurationNodes = excelImportConfigurationsNode.SelectNodes("ExcelExportPanelScheduleConfiguration");
+                XmlNodeList configurationNodes = excelExportConfigurationsNode.SelectNodes("ExcelExportPanelScheduleConfiguration");
                 foreach (XmlNode configurationNode in configurationNodes)
                 {
                     ExcelExportConfiguration config = new ExcelExportConfiguration();
