@@ -315,7 +315,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.ViewModels
             var reader = new ExcelDocumentReader();
 
             // This value is passed through to the reader unchanged for every sheet read.
-            int minColumnCount = 33;
+            int maxRowCount = 33;
 
             // The table is cleared before reading. If the read fails or no path is set, it stays
             // null and the header list keeps only the blank entry.
@@ -330,7 +330,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.ViewModels
                     string firstWorksheet = reader.ReadWorksheetNames(ExcelFilePath).FirstOrDefault();
                     if (firstWorksheet != null && !string.IsNullOrEmpty(ExcelFilePath))
                     {
-                        worksheetDataTable = reader.ReadWorksheetAsDataTable(ExcelFilePath, firstWorksheet, columnHeaderRowCount, headerRowStartNumber, minColumnCount);
+                        worksheetDataTable = reader.ReadWorksheetAsDataTable(ExcelFilePath, firstWorksheet, columnHeaderRowCount, headerRowStartNumber, maxRowCount);
                     }
                     else
                     {
@@ -339,7 +339,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.ViewModels
                 }
                 else if (!string.IsNullOrEmpty(ExcelFilePath))
                 {
-                    worksheetDataTable = reader.ReadWorksheetAsDataTable(ExcelFilePath, worksheetName, columnHeaderRowCount, headerRowStartNumber, minColumnCount);
+                    worksheetDataTable = reader.ReadWorksheetAsDataTable(ExcelFilePath, worksheetName, columnHeaderRowCount, headerRowStartNumber, maxRowCount);
                 }
 
                 // instead of allowing user to choose column headers, which they might decide to do so incorrectly, we just use the
