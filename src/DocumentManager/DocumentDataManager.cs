@@ -228,7 +228,7 @@ namespace Calrerel.Stratus.Works.Revit.DocumentManager
                     tran.Commit();
 
                     // Called after the commit, once the copied values are in the model.
-                    WorksApplication.SettingsViewModel.RevitDependentSettings.ClearIdingEventData();
+                    WorksApplication.SettingsViewModel.RevitDependentSettings.ClearIdlingEventData();
                     MessageBox.Show("Parameter value copy complete.", ApplicationData.APPNAME, MessageBoxButton.OK,
                         MessageBoxImage.Information);
                 }

@@ -901,7 +901,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
         /// Empties the change-tracking lists collected since the last idling update. The panel
         /// schedule collections are left untouched.
         /// </summary>
-        public void ClearIdingEventData()
+        public void ClearIdlingEventData()
         {
             SavedElements.Clear();
             DeletedElementIds.Clear();
