@@ -28,7 +28,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
             {
                 // Any error that escapes, including one from a null schematic, is only logged, and
                 // the command still reports success.
-                DoExcecute();
+                DoExecute();
             }
             catch (System.Exception ex)
             {
@@ -38,7 +38,7 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
             return Autodesk.Revit.UI.Result.Succeeded;
         }
 
-        private void DoExcecute()
+        private void DoExecute()
         {
             if (!WorksApplication.LicenseManager.ApplicationIsLicensed)
             {
