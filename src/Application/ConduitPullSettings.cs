@@ -57,7 +57,7 @@ namespace Calrerel.Stratus.Works.Revit.Application
         /// </summary>
         public string OutputText()
         {
-            string tension = WireWithLowestTensileStrength().ID;
+            string lowestStrengthWireId = WireWithLowestTensileStrength().ID;
             string wires = "";
             foreach (WireRecord wr in Wires)
             {
@@ -65,7 +65,7 @@ namespace Calrerel.Stratus.Works.Revit.Application
                     wires += ";";
                 wires += wr.ID;
             }
-            string logString = $"\nSETTINGS:  LowestStrengthWire={tension}  Wires={wires}  NumberOfWires={TotalWireQuantity().ToString()}  SafetyFactor={(SafetyFactor * 100D).ToString("F1")}%  WireConfiguration={WireConfiguration().ToString()}  MaxTotalBend={MaximumTotalBendAngle.ToString(CultureInfo.CurrentCulture)}";
+            string logString = $"\nSETTINGS:  LowestStrengthWire={lowestStrengthWireId}  Wires={wires}  NumberOfWires={TotalWireQuantity().ToString()}  SafetyFactor={(SafetyFactor * 100D).ToString("F1")}%  WireConfiguration={WireConfiguration().ToString()}  MaxTotalBend={MaximumTotalBendAngle.ToString(CultureInfo.CurrentCulture)}";
             // The " deg" suffix belongs to MaxTotalBend and is prepended to whichever reel segment
             // follows.
             if (UseReelResistanceMultiplier)
