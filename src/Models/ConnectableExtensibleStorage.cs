@@ -90,16 +90,16 @@ namespace Calrerel.Stratus.Works.Revit.Models
     /// </summary>
     public static bool GetIsAboveHangerAttachment(Element element, HangerAttachment hangerAttachment)
     {
-      bool x = true;
+      bool isAbove = true;
       // The lookup uses hangerAttachment.UniqueId, but SetIsAboveHangerAttachment matches on
       // hangerAttachment.Element.UniqueId.
       AttachmentInfo attachmentInfo = ConnectableExtensibleStorage.Retrieve(element).Attachments.Find(a => a.UniqueId.Equals(hangerAttachment.UniqueId));
       if (attachmentInfo != null)
       {
-        x = attachmentInfo.IsConnectableAboveAttachment;
+        isAbove = attachmentInfo.IsConnectableAboveAttachment;
       }
 
-      return x;
+      return isAbove;
     }
 
     /// <summary>
