@@ -206,9 +206,9 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                             case CellValues.Date:
                                 // Parsed with the invariant culture as an OLE Automation date.
                                 // Unparsable text leaves Data null.
-                                if (double.TryParse(cell.CellValue.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out double isDateResult))
+                                if (double.TryParse(cell.CellValue.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out double oaDate))
                                 {
-                                    excelCellData.Data = DateTime.FromOADate(isDateResult);
+                                    excelCellData.Data = DateTime.FromOADate(oaDate);
                                 }
                                 break;
                             case CellValues.Number:
@@ -216,13 +216,13 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                                 // example, "42" gives int 42 and "42.5" gives a double. The
                                 // integer parse uses the current culture and the double parse
                                 // the invariant culture.
-                                if (int.TryParse(cell.CellValue.InnerText, out int isInt32Result))
+                                if (int.TryParse(cell.CellValue.InnerText, out int intValue))
                                 {
-                                    excelCellData.Data = isInt32Result;
+                                    excelCellData.Data = intValue;
                                 }
-                                else if (double.TryParse(cell.CellValue.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out double isDoubleResult))
+                                else if (double.TryParse(cell.CellValue.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out double doubleValue))
                                 {
-                                    excelCellData.Data = isDoubleResult;
+                                    excelCellData.Data = doubleValue;
                                 }
                                 break;
                             case CellValues.SharedString:
