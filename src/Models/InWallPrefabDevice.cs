@@ -163,7 +163,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
             {
                 // The returned family is not used further here; the call only ensures the host
                 // family is in the document.
-                var hostFamily = GetHostFamily(revitVersion, GetHostFamily());
+                var hostFamily = GetHostFamily(revitVersion, GetHostFamilyFileType());
                 // Ensures the bracket type exists before SetTypeParameters looks it up by name.
                 var bracketComponent = _deviceSettingsVM.GetDeviceComponent(bracketName);
                 //load bracket
@@ -525,10 +525,9 @@ namespace Calrerel.Stratus.Works.Revit.Models
             return family;
         }
 
-        private FamilyFileType GetHostFamily()
+        private FamilyFileType GetHostFamilyFileType()
         {
-            FamilyFileType familyFileType = FamilyFileType.ThreePositionHost;
-            return familyFileType;
+            return FamilyFileType.ThreePositionHost;
         }
 
         /// <summary>
