@@ -22,7 +22,6 @@ using Color = System.Windows.Media.Color;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using Orientation = System.Windows.Controls.Orientation;
-using OfficeOpenXml = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument;
 using Visibility = System.Windows.Visibility;
 
 namespace Calrerel.Stratus.Works.Revit.Models
