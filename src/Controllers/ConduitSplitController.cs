@@ -89,7 +89,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                 // run data points to.
                 if (ele is Conduit && WorksApplication.SettingsViewModel.RevitDependentSettings.LftDocShown)
                 {
-                    Autodesk.Revit.DB.Electrical.ConduitRun run = doc.GetElement(((Conduit)ele as Conduit)?.RunId) as ConduitRun;
+                    Autodesk.Revit.DB.Electrical.ConduitRun run = doc.GetElement(((Conduit)ele)?.RunId) as ConduitRun;
                     if (run != null && !ElementsToUpdate.Contains(run.Id))
                         ElementsToUpdate.Add(run.Id);
                 }
@@ -266,12 +266,12 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                     {
                         // Only two conduits in a row are compared, so repeats from one run are
                         // caught only when they are adjacent in the list.
-                        if (((Conduit)ele as Conduit)?.RunId == firstRun && firstRun != ElementId.InvalidElementId)
+                        if (((Conduit)ele)?.RunId == firstRun && firstRun != ElementId.InvalidElementId)
                         {
                             TaskDialog.Show("Error", "You have selected multiple conduit straights from the same run.  Select parallel conduit from different runs.");
                             return;
                         }
-                        firstRun = ((Conduit)ele as Conduit)?.RunId;
+                        firstRun = ((Conduit)ele)?.RunId;
                     }
                 }
 
@@ -540,7 +540,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
 
                         if (ele is Conduit)
                         {
-                            Autodesk.Revit.DB.Electrical.ConduitRun run = doc.GetElement(((Conduit)ele as Conduit)?.RunId) as ConduitRun;
+                            Autodesk.Revit.DB.Electrical.ConduitRun run = doc.GetElement(((Conduit)ele)?.RunId) as ConduitRun;
 
                             ConduitRunDataController.PopulateConduitRun(doc, run, null);
                         }
@@ -1259,7 +1259,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                 }
                 var loc = ele.Location as LocationCurve;
 
-                ConduitRun run = doc.GetElement(((Conduit)ele as Conduit)?.RunId) as ConduitRun;
+                ConduitRun run = doc.GetElement(((Conduit)ele)?.RunId) as ConduitRun;
 
                 var ptOne = loc.Curve.GetEndPoint(0);
                 var ptTwo = loc.Curve.GetEndPoint(1);
@@ -1554,7 +1554,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                 // Run member data is captured before the cut so that it can be written again with
                 // the new coupling included.
                 ConduitRunDataController.ElementData.Clear();
-                var run2 = doc.GetElement(((Conduit)ele as Conduit)?.RunId) as ConduitRun;
+                var run2 = doc.GetElement(((Conduit)ele)?.RunId) as ConduitRun;
                 var newList = Utilities.GetConduitRunMembers(doc, null, run2, true);
 
                 ConduitRunDataController.ElementData.AddRange(ConduitRunDataController.GetConduitElementData(doc, newList).Where(x => run2 != null && x.elementId == run2.Id));

@@ -324,7 +324,7 @@ namespace Calrerel.Stratus.Works.Revit.Reporting.Processors
 
                 columnName = Convert.ToChar(65 + modulo).ToString() + columnName;
 
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
 
             return columnName;

@@ -621,7 +621,7 @@ namespace Calrerel.Stratus.Works.Revit.Schedules.Feeder
                             double.TryParse(match.Groups[3].Value, out c) &&
                             c > 0.0)
                         {
-                            carrierSize = (double)a + (double)b / (double)c;
+                            carrierSize = a + b / c;
                         }
                     }
                     else

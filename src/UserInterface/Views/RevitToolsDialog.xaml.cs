@@ -45,7 +45,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
     /// </summary>
     public void SetupDockablePane(DockablePaneProviderData data)
     {
-      data.FrameworkElement = this as FrameworkElement;
+      data.FrameworkElement = this;
       data.InitialState = new DockablePaneState()
       {
         // Dock the panel to the left by default.

@@ -608,8 +608,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views
 
         public void SetupDockablePane(DockablePaneProviderData data)
         {
-            data.FrameworkElement = this as FrameworkElement;
-            var data2 = new DockablePaneProviderData();
+            data.FrameworkElement = this;
 
             FrameworkElement = data.FrameworkElement;
 
