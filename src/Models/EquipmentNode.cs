@@ -368,8 +368,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
             get
             {
                 //  Return true unless there is an inbound relationship and it is not visible
-                var ret = this.InConnectors == null || this.InConnectors.Count == 0 || this.InConnectors[0].IsVisible;
-                return ret;
+                return this.InConnectors == null || this.InConnectors.Count == 0 || this.InConnectors[0].IsVisible;
             }
         }
         [Newtonsoft.Json.JsonIgnore]

@@ -638,8 +638,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
             }
             else
             {
-                var ins = 0.0;
-                ParameterDict.Add(DuctConnectable.InsulationThicknessParameterName, ins);
+                ParameterDict.Add(DuctConnectable.InsulationThicknessParameterName, 0.0);
             }
         }
 

@@ -702,9 +702,7 @@ namespace Calrerel.Stratus.Works.Revit.Models {
         }
 
         public int GetTotalConnectors() {
-            int count = 2;
-            
-            return count;  
+            return 2;
         }
 
     }

@@ -91,7 +91,6 @@ namespace Calrerel.Stratus.Works.Revit.Models
         {
             try
             {
-                SeismicSupportExtensibleStorage retrievedSeismicStorage = new SeismicSupportExtensibleStorage();
                 Entity entityMarking = element.GetEntity(Schema);
                 if (entityMarking != null &&
                             entityMarking.SchemaGUID == schemaID)

@@ -937,8 +937,7 @@ namespace Calrerel.Stratus.Works.Revit.UserInterface.Views.WirePull
          //
          foreach (IWire wire in Wires)
          {
-            SourceInformationConnectorWire sicw = new SourceInformationConnectorWire(wire);
-            sic.Wires.Add(sicw);
+            sic.Wires.Add(new SourceInformationConnectorWire(wire));
          }
 
          // The summary fields take only one or two entries. The first fills the main wire fields
