@@ -188,7 +188,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                 foreach (var member in members)
                 {
                     if ((member.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting)
-                        && Utilities.GetPartType(member) == 5)
+                        && Utilities.GetPartType(member) == (int)Works.PartType.Elbow)
                     {
                         if (visibleElbows.Contains(member.Id)) { continue; }
                         visibleElbows.Add(member.Id);
@@ -852,7 +852,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                                 // Track the contributed pipe segment
                                 visitedElements.Add(prevElement.Id);
                             }
-                            if (Utilities.GetPartType(prevElement) == 5)
+                            if (Utilities.GetPartType(prevElement) == (int)Works.PartType.Elbow)
                             {
                                 // If the connector is an elbow
                                 conduitRunLength = conduitRunLength + Utilities.GetSingleTangentLength(prevElement);
@@ -948,7 +948,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                                     foreach (var connector in Utilities.GetAllConnectors(doc, prevElement, false))
                                     {
 
-                                        if (connector.conOwner is object && Utilities.GetPartType(connector.conOwner) == 5)
+                                        if (connector.conOwner is object && Utilities.GetPartType(connector.conOwner) == (int)Works.PartType.Elbow)
                                         {
                                             // An elbow is connected at this end
                                             connectorRunLength = connectorRunLength + Utilities.GetTangentLength(connector.conOwner);
@@ -1875,7 +1875,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
             {
                 var member = doc.GetElement(memberId);
                 if (member.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting
-                    && Utilities.GetPartType(member) == 5)
+                    && Utilities.GetPartType(member) == (int)Works.PartType.Elbow)
                 {
                     var angleParam = Utilities.GetParam(member, "Angle", BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
                     if (angleParam != null)
@@ -2221,7 +2221,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                     && ele.Category.Id.IntegerValue != (int)BuiltInCategory.OST_ConduitFitting)
                 { return false; }
                 //check elbow part type
-                if ((ele.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting) && (Utilities.GetPartType(ele) != 5 && Utilities.GetPartType(ele) != 13))
+                if ((ele.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting) && (Utilities.GetPartType(ele) != (int)Works.PartType.Elbow && Utilities.GetPartType(ele) != (int)Works.PartType.Union))
                 {
                     return false;
                 }
