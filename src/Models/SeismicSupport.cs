@@ -183,7 +183,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                 // FirstOrDefault yields 0, so the tier falls back to 1.
                 TierID = Hanger.TierList.Select((Line 
                 value, int index) => new { value, index })
-                .Where(pair => Math.Abs(pair.value.Origin.Z - absoluteAttachmentElevation) < 0.0001)
+                .Where(pair => Math.Abs(pair.value.Origin.Z - absoluteAttachmentElevation) < Tolerance.Point)
                 .Select(pair => pair.index).FirstOrDefault() + 1;
                 // Offset from the hanger attachment point in plan, used only to tell left from
                 // right for longitudinal braces on multi-rod hangers.
@@ -330,7 +330,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
             Hanger = hangerAttachment;
             // Parallel uses a tight 0.0001 tolerance and perpendicular a looser 0.01; anything in
             // between is registered as splayed.
-            if (Direction.IsParallelTo(hangerAttachment.Direction, 0.0001))
+            if (Direction.IsParallelTo(hangerAttachment.Direction, Tolerance.Vector))
             {
                 hangerAttachment.AddLongitudinalSeismicSupports(new List<SeismicSupport>() { this });
             }
