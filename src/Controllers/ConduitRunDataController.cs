@@ -110,7 +110,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                             .GroupBy(x => (x as Conduit).RunId)
                             .Select((key, group) => key.First() as Conduit)
                             .ToList();
-            var conduitRunIds = Conduits
+            var conduitRunList = Conduits
                                 .Where(x => x != null && x.RunId != ElementId.InvalidElementId)
                                 .Select(x => doc.GetElement(x.RunId) as ConduitRun)
                                 .ToList();
@@ -121,7 +121,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
             
             //populate the collection with new conduit runs
             ConduitRuns.Clear();
-            foreach (var conduitRun in conduitRunIds)
+            foreach (var conduitRun in conduitRunList)
             {
                 try
                 {

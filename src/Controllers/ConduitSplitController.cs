@@ -1315,10 +1315,10 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                 if (len > maxLength && len <= maxLength + minLength)
                 {
                     var failSafe = 0.02;
-                    var tempMinLength = WorksApplication.SettingsViewModel.LocalSettings.MaxLength;
+                    var newMaxLength = WorksApplication.SettingsViewModel.LocalSettings.MaxLength;
                     if (_multiRemainderLength > 0)
-                        tempMinLength = _multiRemainderLength;
-                    var requiredRemainingLengthBeforeRounding = tempMinLength - maxLength;
+                        newMaxLength = _multiRemainderLength;
+                    var requiredRemainingLengthBeforeRounding = newMaxLength - maxLength;
                     // The offset is added before RoundDown and taken off after it, so rounding is
                     // done on the total length measured from the start of the budget and not on
                     // this piece alone. For example, with max 10, a carried budget of 6, len 6.5

@@ -93,14 +93,14 @@ namespace Calrerel.Stratus.Works.Revit.Extensions
         /// </summary>
         public static void SetBendingMoment(this Parameter parameter, double bendingMoment)
         {
-            var weight = bendingMoment * bendingConversionFactor;
+            var storedValue = bendingMoment * bendingConversionFactor;
 
-            if (Math.Abs(weight) > _LargestDouble)
+            if (Math.Abs(storedValue) > _LargestDouble)
             {
-                weight = 0.0;
+                storedValue = 0.0;
             }
 
-            ParameterHelper.SetParameterValueWithRetry(parameter, weight, 4);
+            ParameterHelper.SetParameterValueWithRetry(parameter, storedValue, 4);
         }
         #endregion
 
