@@ -149,7 +149,7 @@ namespace Calrerel.Stratus.Works.Revit.Excel
                     var endRange = currMergeCells?.Elements<MergeCell>().FirstOrDefault(x => x.Reference.Value.Split(':').Contains(mergeCellSet.CellsToMerge.Last()) && !x.Equals(startRange));
                     var centerRange = mergeCellSet.CellsToMerge.Count == 3 && currMergeCells != null ? currMergeCells.Elements<MergeCell>().FirstOrDefault(x => x.Reference.Value.Split(':').Contains(mergeCellSet.CellsToMerge[1])) : null;
 
-                    // When both ends already sit inside existing merges, those merges are replaced
+                    // When both ends are already ends of existing merges, those merges are replaced
                     // by one spanning from the start of the first to the end of the second; the
                     // middle merge is removed only when the set has exactly three references.
                     if ( startRange != null && endRange != null )
