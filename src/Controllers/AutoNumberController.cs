@@ -314,8 +314,9 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                         return;
                     }
 
-                    // Category IDs for conduits and conduit fittings; only a conduit carries a RunId
-                    if (ele.Category.Id.IntegerValue != -2008132 && ele.Category.Id.IntegerValue != -2008128 || !(ele is ElectricalConduit))
+                    // Only a conduit carries the RunId the number is written through; a picked
+                    // fitting passes the selection filter but stops here.
+                    if (!(ele is ElectricalConduit))
                     {
                         // Means selected element is not a conduit
                         return;
