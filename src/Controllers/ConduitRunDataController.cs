@@ -263,7 +263,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                             .SelectMany(dat => dat.parameterValues)
                             .FirstOrDefault(param => param.Parameter == dataParameter.Value && !string.IsNullOrEmpty(param.Value))?.Value;
 
-                    foreach (var eleData in conduitElementData.Where(x => x.parameterValues.Exists(y => y.Parameter == dataParameter.Value)))
+                    foreach (var eleData in conduitElementData.Where(x => !x.parameterValues.Exists(y => y.Parameter == dataParameter.Value)))
                     {
                         eleData.parameterValues.Add(new ParameterValue()
                         {
@@ -1466,6 +1466,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
             if (!excelKeyColumns.Any())
             {
                 TaskDialog.Show("Nothing to do", "No columns in the spreadsheet match the key columns of " + string.Join(", ", keyColumns));
+                if (resetSyncSetting) { WorksApplication.SettingsViewModel.GlobalSettings.AutoSyncRunData = true; }
                 return false;
             }
 
@@ -1494,7 +1495,11 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                 }
             }
 
-            if (!proceed) { return false; }
+            if (!proceed)
+            {
+                if (resetSyncSetting) { WorksApplication.SettingsViewModel.GlobalSettings.AutoSyncRunData = true; }
+                return false;
+            }
 
             _errorCount = 0;
             Transaction t = new Transaction(doc, "Sync Feeder Schedule");
@@ -1505,7 +1510,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
 
             if (resetSyncSetting)
             {
-                WorksApplication.SettingsViewModel.GlobalSettings.AutoSyncRunData = false;
+                WorksApplication.SettingsViewModel.GlobalSettings.AutoSyncRunData = true;
             }
             if (_errorCount > 0)
             {
@@ -1965,7 +1970,7 @@ namespace Calrerel.Stratus.Works.Revit.Controllers
                         foundOffsets.Add(foundOffset);
                         foundOffset.Present = true;
                     }
-                    else if (WorksApplication.SettingsViewModel.GlobalSettings.BendOffsets.Find(x => x != null && x.FamilyType == size.ConduitType && x.ConduitSizeDisplay == size.Size) != null)
+                    else if ((foundOffset = WorksApplication.SettingsViewModel.GlobalSettings.BendOffsets.Find(x => x != null && x.FamilyType == size.ConduitType && x.ConduitSizeDisplay == size.Size)) != null)
                     {
                         foundOffsets.Add(foundOffset);
                     }

@@ -29,9 +29,8 @@ namespace Calrerel.Stratus.Works.Revit.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Returns the parameter whatever the incoming bool is, so unchecking writes the same
-            // value as checking.
-            return parameter;
+            // Only the checked side writes its parameter; unchecking leaves the source alone.
+            return (bool)value != Inverse ? parameter : Binding.DoNothing;
         }
     }
 }

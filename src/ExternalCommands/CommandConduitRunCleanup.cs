@@ -742,13 +742,13 @@ namespace Calrerel.Stratus.Works.Revit.ExternalCommands
                                 ElementId wirePullStartId = ElementId.InvalidElementId;
                                 ElementId masterConduitId = ElementId.InvalidElementId;
                                 // Flags on selected elements take priority. Only elements of the
-                                // scanned input (conduitAndFittingList) count, and only the value
-                                // "1" marks a wire-pull start or a master conduit.
+                                // scanned input (conduitAndFittingList) in this group count, and
+                                // only the value "1" marks a wire-pull start or a master conduit.
                                 foreach (var selectedElementId in selectedElementIds)
                                 {
                                     if (conduitAndFittingList.Any(x => x.Id == selectedElementId))
                                     {
-                                        var element = conduitAndFittingList.FirstOrDefault(x => x.Id == selectedElementId);
+                                        var element = runConduitAndFittingList.FirstOrDefault(x => x.Id == selectedElementId);
                                         if (element == null)
                                         {
                                             continue;

@@ -166,9 +166,9 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
         }
 
         /// <summary>
-        /// Compares only direction vectors, never positions, so any two parallel or antiparallel
-        /// conduits pass: the distances computed below are between unit-length directions and stay
-        /// well under a threshold of at least 1.5.
+        /// Parallel or antiparallel conduits are in one bank when the start of line2 lies within the
+        /// threshold of line1's centreline, extended past its ends, both across in plan and in
+        /// height; how far apart they sit along the run does not count.
         /// </summary>
         private static bool AreLinesInTheSameBank(Conduit conduit1, Conduit conduit2)
         {
@@ -197,15 +197,15 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             if (!(line1.Direction.IsAlmostEqualTo(line2.Direction, 0.0001) ||
                     line1.Direction.Negate().IsAlmostEqualTo(line2.Direction, 0.0001))) return false;
 
-            var normalizedBankPoint = line1.Direction.IsAlmostEqualTo(line2.Direction, 0.0001) ? new XYZ(line1.Direction.X, line1.Direction.Y, line1.Direction.Z) : new XYZ(line1.Direction.Negate().X,
-                line1.Direction.Negate().Y, line1.Direction.Negate().Z);
+            // The point of line1's centreline nearest to the start of line2.
+            var normalizedBankPoint = origin1Point1 + line1.Direction * line1.Direction.DotProduct(origin2Point1 - origin1Point1);
 
-            var normalizedOtherBankPoint = new XYZ(line2.Direction.X, line2.Direction.Y, line1.Direction.Z);
+            var normalizedOtherBankPoint = new XYZ(origin2Point1.X, origin2Point1.Y, normalizedBankPoint.Z);
             var isDistXYLessThanThreshold = normalizedBankPoint.DistanceTo(normalizedOtherBankPoint) <= distThreshold;
 
             var normalizedBankPointXYZ = new XYZ(normalizedBankPoint.X, normalizedBankPoint.Y, normalizedBankPoint.Z);
             var normalizedOtherBankPointXYZ =
-                new XYZ(normalizedBankPoint.X, normalizedBankPoint.Y, line2.Direction.Z);
+                new XYZ(normalizedBankPoint.X, normalizedBankPoint.Y, origin2Point1.Z);
             var isDistXYZLessThanThreshold = normalizedBankPointXYZ.DistanceTo(normalizedOtherBankPointXYZ) <= distThreshold;
 
             if (isDistXYLessThanThreshold && isDistXYZLessThanThreshold)

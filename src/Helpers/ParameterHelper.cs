@@ -92,35 +92,41 @@ namespace Calrerel.Stratus.Works.Revit.Helpers
             // filename and get the shared parameter file object.
             document.Application.SharedParametersFilename = temporarySharedParameterFilename;
 
-            // This only reads the temporary file because SharedParametersFilename was switched
-            // just above; the user's own file is restored once the definition has been created.
-            var sharedParameterFile = document.Application
-                .OpenSharedParameterFile();
-
-            // Create a new shared parameter group.
-            var sharedParameterGroup = sharedParameterFile.Groups.Create(
-                sharedParameterGroupName);
-
             // Setup the parameter options
             ExternalDefinition parameterDefinition = null;
 
-            var opt = new ExternalDefinitionCreationOptions(parameterName, forgeTypeId)
+            try
             {
-                GUID = parameterGuid,
-                Description = parameterDescription,
-                UserModifiable = userModifiable,
-                Visible = visible
-            };
+                // This only reads the temporary file because SharedParametersFilename was switched
+                // just above; the user's own file is restored once the definition has been created,
+                // or creating it has failed.
+                var sharedParameterFile = document.Application
+                    .OpenSharedParameterFile();
 
-            // Creating the definition adds it to the temporary file, which is deleted afterwards;
-            // the definition object stays usable for the binding below.
-            parameterDefinition = sharedParameterGroup.Definitions.Create(opt) as ExternalDefinition;
+                // Create a new shared parameter group.
+                var sharedParameterGroup = sharedParameterFile.Groups.Create(
+                    sharedParameterGroupName);
 
-            // Restore the previous shared parameter filename.
-            document.Application.SharedParametersFilename = previousSharedParameterFilename;
+                var opt = new ExternalDefinitionCreationOptions(parameterName, forgeTypeId)
+                {
+                    GUID = parameterGuid,
+                    Description = parameterDescription,
+                    UserModifiable = userModifiable,
+                    Visible = visible
+                };
 
-            // Delete the temporary shared parameter filename.
-            System.IO.File.Delete(temporarySharedParameterFilename);
+                // Creating the definition adds it to the temporary file, which is deleted afterwards;
+                // the definition object stays usable for the binding below.
+                parameterDefinition = sharedParameterGroup.Definitions.Create(opt) as ExternalDefinition;
+            }
+            finally
+            {
+                // Restore the previous shared parameter filename.
+                document.Application.SharedParametersFilename = previousSharedParameterFilename;
+
+                // Delete the temporary shared parameter filename.
+                System.IO.File.Delete(temporarySharedParameterFilename);
+            }
 
             // Bind the definition to the categories
             var newBinding = document.Application.

@@ -410,9 +410,7 @@ namespace Calrerel.Stratus.Works.Revit.Models
                                 ParameterDict.Add(RungSpaceParameterName, parameterRungSpace.AsDouble());
                             }
 
-                            // A tee is recorded as FittingType.Cross, the same as the cross branch
-                            // below.
-                            this.FittingType = FittingType.Cross;
+                            this.FittingType = FittingType.Tee;
                         }
                     }
                     else if (this.FamilyName.Contains("Cross"))

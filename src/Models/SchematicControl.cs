@@ -828,8 +828,8 @@ namespace Calrerel.Stratus.Works.Revit.Models
             }
             String sError2;
             _project = importer.ImportFeederSchedule(configuration, sFileName, WorksApplication.SettingsViewModel.GlobalSettings.UseLegacySchematicAppearance, out sError2);
-            // When the import fails, the previous project is already gone at this point, because
-            // _project has been set to null.
+            // ImportFeederSchedule returns a new project or throws, so a failed read leaves the
+            // previous project in place.
             if (_project == null)
             {
                 progressDialog.Close();

@@ -107,13 +107,12 @@ namespace Calrerel.Stratus.Works.Revit.Models
         }
 
         /// <summary>
-        /// Returns false when no run-id parameters are configured. Otherwise it returns true only
-        /// when none of them has a non-blank value on the element, so an empty configured list
-        /// gives true.
+        /// Returns false when no run-id parameters are configured (null or an empty list).
+        /// Otherwise it returns true only when none of them has a non-blank value on the element.
         /// </summary>
         private bool RunIdParametersAreBlank(Element element)
         {
-            if (WorksApplication.SettingsViewModel.GlobalSettings.SelectedParametersRunId == null)
+            if (WorksApplication.SettingsViewModel.GlobalSettings.SelectedParametersRunId == null || WorksApplication.SettingsViewModel.GlobalSettings.SelectedParametersRunId.Count == 0)
                 return false;
 
             var keysSelectedParameters = WorksApplication.SettingsViewModel.GlobalSettings.SelectedParametersRunId.Select(x => x.Name);

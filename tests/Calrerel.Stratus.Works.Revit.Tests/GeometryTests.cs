@@ -1,5 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
+using Calrerel.Stratus.Works.Revit.Enums;
 using Calrerel.Stratus.Works.Revit.Extensions;
 using Calrerel.Stratus.Works.Revit.Helpers;
 using Calrerel.Stratus.Works.Revit.Models;
@@ -7,7 +8,10 @@ using Xunit;
 
 namespace Calrerel.Stratus.Works.Revit.Tests
 {
-    /// <summary>The XYZ rules behind hanger tier lines and seismic brace sorting (XYZExtensions, GeometryHelper).</summary>
+    /// <summary>
+    /// The XYZ rules behind hanger tier lines and seismic brace sorting (XYZExtensions, GeometryHelper),
+    /// and the fitting kind of a cable tray a hanger holds.
+    /// </summary>
     public class GeometryTests
     {
         [Fact]
@@ -79,6 +83,20 @@ namespace Calrerel.Stratus.Works.Revit.Tests
 
                 Assert.Same(level3, SeismicSupportExtensibleStorage.GetCutoffElevationElement(document, brace));
             }
+        }
+
+        [Fact]
+        public void CableTrayTeeIsRecordedAsATee()
+        {
+            var document = new Document();
+            var symbol = new FamilySymbol(new Family(document, "Cable Tray Tee", BuiltInCategory.OST_CableTrayFitting), "Standard");
+            FamilyInstance tee = document.Create.NewFamilyInstance(XYZ.Zero, symbol, new Level(document, "Level 1", 0), StructuralType.NonStructural);
+            foreach (string name in new[] { "Height", "Width 1", "Width 3" })
+            {
+                new Parameter(tee, name, StorageType.Double).Set(0.5);
+            }
+
+            Assert.Equal(FittingType.Tee, new CableTrayConnectable(tee).FittingType);
         }
     }
 }

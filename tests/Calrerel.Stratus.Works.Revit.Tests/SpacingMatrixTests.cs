@@ -1,12 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Electrical;
 using Calrerel.Stratus.Works.Revit.Helpers;
 using Xunit;
 
 namespace Calrerel.Stratus.Works.Revit.Tests
 {
-    /// <summary>The conduit spacing matrix read from its XML (ConduitSpacingHelper.LoadSpacingSettingsVM).</summary>
+    /// <summary>
+    /// Space parallel conduits: the conduit spacing matrix read from its XML
+    /// (ConduitSpacingHelper.LoadSpacingSettingsVM) and the banks a selection is split into.
+    /// </summary>
     public class SpacingMatrixTests
     {
         // As WriteDefaultMatrixSettings writes it: sizes and spacings in feet, one element per size named "_" + diameter.
@@ -52,6 +58,22 @@ namespace Calrerel.Stratus.Works.Revit.Tests
 
             Assert.Empty(empty);
             Assert.Equal("", selected);
+        }
+
+        [Fact]
+        public void ParallelConduitsAreOneBankOnlyWhenTheyRunSideBySide()
+        {
+            // CommandSpaceParallelConduits spaces a selection only when GetConduitBanks finds one bank.
+            var doc = new Document();
+            var type = new ConduitType(doc, "EMT", "EMT");
+            var level = new Level(doc, "Level 1", 0);
+            Element Run(double y, double z, double from, double to) => Conduit.Create(doc, type.Id, new XYZ(from, y, z), new XYZ(to, y, z), level.Id);
+
+            // Half a foot across, shifted along the run and drawn the other way: one tier.
+            Assert.Single(ConduitSelectionHelper.GetConduitBanks(new List<Element> { Run(0, 10, 0, 20), Run(0.5, 10, 25, 5) }));
+            // Ten feet apart in plan, or ten feet above: two banks each.
+            Assert.Equal(2, ConduitSelectionHelper.GetConduitBanks(new List<Element> { Run(0, 10, 0, 20), Run(10, 10, 0, 20) }).Count);
+            Assert.Equal(2, ConduitSelectionHelper.GetConduitBanks(new List<Element> { Run(0, 10, 0, 20), Run(0, 20, 0, 20) }).Count);
         }
     }
 }
